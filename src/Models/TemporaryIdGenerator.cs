@@ -1,0 +1,18 @@
+using System.Web;
+
+namespace TrackIt.Application.Web.TrackItWeb.Models
+{
+    /// <summary>
+    /// Hands out negative ids for unsaved objects so they never clash with stored positive ids.
+    /// </summary>
+    public static class TemporaryIdGenerator
+    {
+        private static int LastGeneratedId = -1;
+
+        public static int NextId
+        {
+            // Returns -1, then -2, and so on. The decrement is not atomic.
+            get { return LastGeneratedId--; }
+        }
+    }
+}
