@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using TrackIt.Application.Web.Base.Controllers;
-using TrackIt.Application.Web.Base.Models.Common;
 using TrackIt.Application.Web.Configuration;
 using TrackIt.Application.Web.Framework.Mvc;
 using TrackIt.Business.Administration;

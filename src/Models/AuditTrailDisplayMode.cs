@@ -1,7 +1,6 @@
 using System;
 using TrackIt.Business.Administration;
 using TrackIt.Core.BOM;
-using TrackIt.Core.BOM.AssetManagement;
 using TrackIt.Framework.ErrorHandling;
 
 namespace TrackIt.Application.Web.TrackItWeb.Models

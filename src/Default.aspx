@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="TrackIt.Application.Web.TrackItWeb._Default" %>

@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+
+namespace TrackIt.Core.BOM.Administration
+{
+    /// <summary>
+    /// A technician's account: the login, the password hash the sign-in checks, and the Windows
+    /// account it may sign in with.
+    /// </summary>
+    [Serializable]
+    public class Technician : IBOMObject
+    {
+        public int Id { get; set; }
+
+        public string Login { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets the password hash: "pbkdf2:{salt}:{hash}", both base 64, SHA-1 with 1000
+        /// iterations.
+        /// </summary>
+        public string PasswordHash { get; set; }
+
+        /// <summary>
+        /// Gets or sets the Windows account, DOMAIN\user, the technician may sign in with.
+        /// </summary>
+        public string DomainUser { get; set; }
+
+        /// <summary>
+        /// Gets or sets the security id of the Windows account.
+        /// </summary>
+        public string Sid { get; set; }
+
+        public bool IsAdministrator { get; set; }
+
+        /// <summary>
+        /// Gets or sets the names of the operations a technician who is not an administrator
+        /// may use.
+        /// </summary>
+        public List<string> AuthorizedOperations { get; set; }
+
+        public string EmailAddress { get; set; }
+
+        public string CultureName { get; set; }
+
+        public TechnicianInfo ToTechnicianInfo()
+        {
+            return new TechnicianInfo(Id, Login, Name);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+
+namespace TrackIt.Core.Credential
+{
+    /// <summary>
+    /// Who is acting: the technician of an open client session.
+    /// </summary>
+    [Serializable]
+    public class SecurityCredentials
+    {
+        public SecurityCredentials(int technicianId, string login, string fullName, int sessionId)
+        {
+            TechnicianId = technicianId;
+            Login = login;
+            FullName = fullName;
+            SessionId = sessionId;
+        }
+
+        public int TechnicianId { get; private set; }
+
+        public string Login { get; private set; }
+
+        public string FullName { get; private set; }
+
+        /// <summary>
+        /// Gets the id of the client session the credentials belong to.
+        /// </summary>
+        public int SessionId { get; private set; }
+    }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using TrackIt.Utility.Common;
+
+namespace TrackIt.Core.Localization
+{
+    /// <summary>
+    /// Looks labels up by their numeric id in App_Data/Labels/{culture}.txt, one "id TAB text"
+    /// line a label. A culture without a file, or a label missing from it, falls back to en-US.
+    /// </summary>
+    public class Localizer
+    {
+        public const string DefaultCultureName = "en-US";
+
+        private static readonly ConcurrentDictionary<string, Dictionary<int, string>> Labels = new ConcurrentDictionary<string, Dictionary<int, string>>(StringComparer.OrdinalIgnoreCase);
+
+        public Localizer(string cultureName)
+        {
+            Culture = CultureInfo.GetCultureInfo(string.IsNullOrEmpty(cultureName) ? DefaultCultureName : cultureName);
+        }
+
+        /// <summary>
+        /// Gets the culture the labels are given in.
+        /// </summary>
+        public CultureInfo Culture { get; private set; }
+
+        public string this[int id]
+        {
+            get { return GetLabelLocalized(id); }
+        }
+
+        /// <summary>
+        /// Gets the label text; an unknown id gives an empty string.
+        /// </summary>
+        public string GetLabelLocalized(int id)
+        {
+            string text;
+            if (GetLabels(Culture.Name).TryGetValue(id, out text) || GetLabels(DefaultCultureName).TryGetValue(id, out text))
+            {
+                return text;
+            }
+            return string.Empty;
+        }
+
+        public LocalizedMetadata GetLocalizedMetadata(int id)
+        {
+            return new LocalizedMetadata(id, GetLabelLocalized(id));
+        }
+
+        private static Dictionary<int, string> GetLabels(string cultureName)
+        {
+            return Labels.GetOrAdd(cultureName, name =>
+            {
+                var labels = new Dictionary<int, string>();
+                var path = Path.Combine(ApplicationFolders.AppData, "Labels", name + ".txt");
+                if (File.Exists(path))
+                {
+                    foreach (var line in File.ReadAllLines(path))
+                    {
+                        var tab = line.IndexOf('\t');
+                        int id;
+                        if (tab > 0 && int.TryParse(line.Substring(0, tab), NumberStyles.Integer, CultureInfo.InvariantCulture, out id))
+                        {
+                            labels[id] = line.Substring(tab + 1).Replace("\\n", "\n");
+                        }
+                    }
+                }
+                return labels;
+            });
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace TrackIt.Core.Security
+{
+    /// <summary>
+    /// What is asked of a securable operation.
+    /// </summary>
+    public enum SecurableOperationPermission
+    {
+        Execute,
+    }
+}

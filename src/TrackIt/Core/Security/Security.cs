@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using TrackIt.Core.BOM.Administration;
+using TrackIt.Core.Configuration;
+using TrackIt.Core.Credential;
+using TrackIt.Core.DataAccess;
+
+namespace TrackIt.Core.Security
+{
+    /// <summary>
+    /// The security service: administrators may use every operation, other technicians those
+    /// their account grants.
+    /// </summary>
+    public class Security : IDisposable
+    {
+        public const string ConfigurationLocatorKey = "TrackIt.Core.Security";
+
+        /// <summary>
+        /// Gets the root section of the security settings file.
+        /// </summary>
+        public static ConfigurationSection Configuration
+        {
+            get { return new SecuritySettings().Root; }
+        }
+
+        public bool IsAuthorized(SecurityCredentials credentials, SecurableOperation operation, SecurableOperationPermission permission)
+        {
+            if (credentials == null)
+            {
+                return false;
+            }
+            var db = DBSession.OpenNew(credentials);
+            try
+            {
+                using (db.Connect())
+                {
+                    var technician = db.Get<Technician>(credentials.TechnicianId);
+                    return technician != null
+                        && (technician.IsAdministrator || (technician.AuthorizedOperations ?? new List<string>()).Contains(operation.Name));
+                }
+            }
+            finally
+            {
+                db.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+
+        private sealed class SecuritySettings : ConfigurationDataHandler
+        {
+            public SecuritySettings()
+                : base(ConfigurationLocatorKey)
+            {
+            }
+
+            public ConfigurationSection Root
+            {
+                get { return ComponentRootSection; }
+            }
+        }
+    }
+}
