@@ -3,13 +3,14 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using TrackIt.Utility.Common;
 
 namespace TrackIt.Core.Localization
 {
     /// <summary>
-    /// Looks labels up by their numeric id in App_Data/Labels/{culture}.txt, one "id TAB text"
-    /// line a label. A culture without a file, or a label missing from it, falls back to en-US.
+    /// Looks labels up by their numeric id in App_Data/Labels/{culture}.txt and
+    /// {culture}.{part}.txt, one "id TAB text" line a label. A culture without a file, or a label missing from it, falls back to en-US.
     /// </summary>
     public class Localizer
     {
@@ -55,8 +56,9 @@ namespace TrackIt.Core.Localization
             return Labels.GetOrAdd(cultureName, name =>
             {
                 var labels = new Dictionary<int, string>();
-                var path = Path.Combine(ApplicationFolders.AppData, "Labels", name + ".txt");
-                if (File.Exists(path))
+                var folder = Path.Combine(ApplicationFolders.AppData, "Labels");
+                var files = Directory.Exists(folder) ? Directory.GetFiles(folder, name + ".*txt") : new string[0];
+                foreach (var path in files.Where(f => Path.GetFileName(f).StartsWith(name + ".", StringComparison.OrdinalIgnoreCase)))
                 {
                     foreach (var line in File.ReadAllLines(path))
                     {
