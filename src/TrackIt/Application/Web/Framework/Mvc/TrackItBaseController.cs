@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Web;
 using System.Web.Mvc;
 
-namespace TrackIt.Application.Web.Base.Controllers
+namespace TrackIt.Application.Web.Framework.Mvc
 {
     /// <summary>
     /// Base of the controllers: reads typed parameters of the request.
