@@ -248,6 +248,83 @@ namespace TrackIt.Core.DataAccess
             }
         }
 
+        /// <summary>
+        /// Locks the object for the session's technician. The object tells the outcome: locked
+        /// (now or already by the same technician), or held by another technician, named in
+        /// LockedBy.
+        /// </summary>
+        /// <returns>Whether the technician holds the lock.</returns>
+        public bool Lock<T>(T entity) where T : LockableBOMObject
+        {
+            using (Connect())
+            {
+                bool ownTransaction = _transaction == null;
+                if (ownTransaction)
+                {
+                    BeginTransaction();
+                }
+                try
+                {
+                    var held = FindLock(typeof(T), entity.Id);
+                    entity.WasAlreadyLockedBySelf = held != null && held.TechnicianId == Credentials.TechnicianId;
+                    entity.WasLocked = held == null || entity.WasAlreadyLockedBySelf;
+                    entity.LockedBy = held == null ? Credentials.FullName : held.TechnicianName;
+                    if (held == null)
+                    {
+                        Save(new EntityLock
+                        {
+                            EntityName = Database.TableName(typeof(T)),
+                            EntityId = entity.Id,
+                            TechnicianId = Credentials.TechnicianId,
+                            TechnicianName = Credentials.FullName,
+                            LockedDate = DateTime.Now,
+                        });
+                    }
+                    if (ownTransaction)
+                    {
+                        CommitTransaction();
+                    }
+                }
+                finally
+                {
+                    if (ownTransaction)
+                    {
+                        RollbackTransaction();
+                    }
+                }
+                return entity.WasLocked;
+            }
+        }
+
+        /// <summary>
+        /// Releases the session's technician's lock on the object.
+        /// </summary>
+        /// <returns>False when another technician holds the lock, else true.</returns>
+        public bool Unlock<T>(T entity) where T : LockableBOMObject
+        {
+            using (Connect())
+            {
+                var held = FindLock(typeof(T), entity.Id);
+                if (held != null && held.TechnicianId != Credentials.TechnicianId)
+                {
+                    return false;
+                }
+                if (held != null)
+                {
+                    Delete<EntityLock>(held.Id);
+                }
+                entity.WasLocked = false;
+                entity.WasAlreadyLockedBySelf = false;
+                return true;
+            }
+        }
+
+        private EntityLock FindLock(Type type, int id)
+        {
+            var name = Database.TableName(type);
+            return Query<EntityLock>().FirstOrDefault(l => l.EntityName == name && l.EntityId == id);
+        }
+
         internal SqliteConnection Connection
         {
             get

@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using System.Web.Mvc;
 using TrackIt.Application.Web.Base.Mvc;
 using TrackIt.Application.Web.Framework.Mvc;
@@ -8,6 +9,7 @@ using TrackIt.Core.DataAccess;
 using TrackIt.Core.Licensing;
 using TrackIt.Core.Localization;
 using TrackIt.Core.SessionManagement;
+using TrackIt.Framework.ErrorHandling;
 using TrackIt.Utility.Common.Logging;
 using Session = TrackIt.Core.ClientSession.ClientSession;
 
@@ -136,6 +138,21 @@ namespace TrackIt.Application.Web.Base.Controllers
             {
                 Log.Error(e, "Failed to roll back the transaction.");
             }
+        }
+
+        /// <summary>
+        /// Gets the HTML page shown in place of a report or preview that failed.
+        /// </summary>
+        protected string BuildErrorHtmlReport(JsonActionException exception)
+        {
+            Log.Error(exception);
+            return string.Format("<!DOCTYPE html><html><head><meta charset=\"utf-8\" /></head><body><p class=\"error\">{0}</p></body></html>",
+                HttpUtility.HtmlEncode(exception.Message));
+        }
+
+        protected string BuildErrorHtmlReport(Exception exception, ErrorCode errorCode, params object[] args)
+        {
+            return BuildErrorHtmlReport(new JsonActionException(exception, errorCode, args));
         }
 
         public static LicenseInfo GetLicenseInfo()

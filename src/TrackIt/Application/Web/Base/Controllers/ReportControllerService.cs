@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Linq;
+using CrystalDecisions.CrystalReports.Engine;
+using CrystalDecisions.Shared;
+using TrackIt.Core.BOM;
+
+namespace TrackIt.Application.Web.Base.Controllers
+{
+    /// <summary>
+    /// Runs the program's reports (Reports/*.rpt) for the records a field selects, as a PDF
+    /// stream or as an HTML page that embeds the PDF.
+    /// </summary>
+    public class ReportControllerService
+    {
+        private const string ReportsFolder = "~/Reports/";
+
+        private readonly TrackItController _controller;
+
+        public ReportControllerService(TrackItController controller)
+        {
+            _controller = controller;
+        }
+
+        /// <summary>
+        /// Exports the report for the records whose field holds one of the ids.
+        /// </summary>
+        public Stream CreateReport(string reportName, string selectionField, ExportFormatType formatType, params int[] ids)
+        {
+            using (var report = new ReportDocument())
+            {
+                report.Load(_controller.Server.MapPath(ReportsFolder + reportName));
+                report.RecordSelectionFormula = string.Format("{{{0}}} in [{1}]", selectionField, string.Join(", ", ids));
+                return report.ExportToStream(formatType);
+            }
+        }
+
+        public string CreateEmbeddedPdfReport(string reportName, string selectionField, int id)
+        {
+            return CreateEmbeddedPdfReport(reportName, selectionField, new IdCollection { id });
+        }
+
+        /// <summary>
+        /// Gets an HTML page that shows the report's PDF for the records.
+        /// </summary>
+        public string CreateEmbeddedPdfReport(string reportName, string selectionField, IdCollection ids)
+        {
+            using (var stream = CreateReport(reportName, selectionField, ExportFormatType.PortableDocFormat, (ids ?? new IdCollection()).ToArray()))
+            using (var buffer = new MemoryStream())
+            {
+                stream.CopyTo(buffer);
+                return string.Format(
+                    "<!DOCTYPE html><html><head><meta charset=\"utf-8\" /><title>{0}</title></head><body style=\"margin:0\">"
+                    + "<embed type=\"application/pdf\" width=\"100%\" height=\"100%\" src=\"data:application/pdf;base64,{1}\" /></body></html>",
+                    reportName, Convert.ToBase64String(buffer.ToArray()));
+            }
+        }
+    }
+}
