@@ -34,6 +34,7 @@ namespace TrackIt.Core.DataAccess
         public static SqliteConnection OpenConnection()
         {
             var path = FilePath;
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             var connection = new SqliteConnection("Data Source=" + path + ";Version=3;Default Timeout=30");
             connection.Open();
             using (var command = connection.CreateCommand())
