@@ -1,0 +1,20 @@
+using System;
+
+namespace TrackIt.Core.BOM.Inventory
+{
+    /// <summary>
+    /// A product in the catalogue that tracked items are made from.
+    /// </summary>
+    [Serializable]
+    public class Product : IBOMObject
+    {
+        public Product()
+        {
+            SummaryInfo = new ProductSummaryInfo();
+        }
+
+        public int Id { get; set; }
+
+        public ProductSummaryInfo SummaryInfo { get; set; }
+    }
+}
