@@ -1,9 +1,6 @@
-using System;
-using System.IO;
 using TrackIt.Core.BOM;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
-using TrackIt.Utility.Common;
 using Xunit;
 
 namespace TrackIt.Web.Tests
@@ -18,9 +15,7 @@ namespace TrackIt.Web.Tests
 
         static DataAccessTests()
         {
-            var root = Path.Combine(Path.GetTempPath(), "trackit-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(root);
-            Environment.SetEnvironmentVariable(ApplicationFolders.WebRootVariable, root);
+            Assert.NotNull(TestWebRoot.Path);
         }
 
         [Fact]
