@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using TrackIt.Core.BOM.Administration;
+using TrackIt.Core.BOM.Common;
+using TrackIt.Core.DAO.Administration;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
 
@@ -67,6 +69,39 @@ namespace TrackIt.Business.Administration
             {
                 session.Close();
             }
+        }
+
+        /// <summary>
+        /// Gets every announcement, expired ones too, newest first.
+        /// </summary>
+        public AnnouncementCollection GetAllAnnouncements(DBSession session)
+        {
+            return new AnnouncementCollection(session.Query<Announcement>().OrderByDescending(a => a.CreatedDate));
+        }
+
+        /// <summary>
+        /// Counts the announcements not yet expired that were made after the date (UTC).
+        /// </summary>
+        public int GetNewAnnouncementCount(DBSession session, DateTime checkDateUtc)
+        {
+            var now = DateTime.UtcNow;
+            return session.Query<Announcement>().Count(a => a.ExpirationDate.ToUniversalTime() > now && a.CreatedDate.ToUniversalTime() > checkDateUtc);
+        }
+
+        /// <summary>
+        /// Gets the vendor with the name; an unknown name throws.
+        /// </summary>
+        public Vendor GetVendor(DBSession session, string name)
+        {
+            return VendorDAO.Instance().Get(session, name);
+        }
+
+        /// <summary>
+        /// Deletes the grid view.
+        /// </summary>
+        public void DeleteGridView(DBSession session, GridView gridView)
+        {
+            session.Delete<GridView>(gridView.Id);
         }
 
         public void Dispose()

@@ -46,6 +46,31 @@ namespace TrackIt.Core.Localization
             return string.Empty;
         }
 
+        /// <summary>
+        /// Gets the label text, or the given text when there is no label of the id.
+        /// </summary>
+        public string GetLabelLocalized(int id, string defaultText)
+        {
+            var text = GetLabelLocalized(id);
+            return text.Length == 0 ? defaultText : text;
+        }
+
+        /// <summary>
+        /// Gets the label of this culture whose en-US text is the given text, or the text itself
+        /// when no label has it.
+        /// </summary>
+        public string GetLabelByDefaultText(string defaultText)
+        {
+            foreach (var label in GetLabels(DefaultCultureName))
+            {
+                if (label.Value == defaultText)
+                {
+                    return GetLabelLocalized(label.Key);
+                }
+            }
+            return defaultText;
+        }
+
         public LocalizedMetadata GetLocalizedMetadata(int id)
         {
             return new LocalizedMetadata(id, GetLabelLocalized(id));

@@ -45,6 +45,30 @@ namespace TrackIt.Core.Security
             }
         }
 
+        /// <summary>
+        /// Gets whether the technician of the credentials is an administrator.
+        /// </summary>
+        public bool IsAdministrator(SecurityCredentials credentials)
+        {
+            if (credentials == null)
+            {
+                return false;
+            }
+            var db = DBSession.OpenNew(credentials);
+            try
+            {
+                using (db.Connect())
+                {
+                    var technician = db.Get<Technician>(credentials.TechnicianId);
+                    return technician != null && technician.IsAdministrator;
+                }
+            }
+            finally
+            {
+                db.Close();
+            }
+        }
+
         public void Dispose()
         {
         }

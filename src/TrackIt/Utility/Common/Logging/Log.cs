@@ -42,6 +42,11 @@ namespace TrackIt.Utility.Common.Logging
             Write("ERROR", exception, format, args);
         }
 
+        public static void Error(string format, params object[] args)
+        {
+            Write("ERROR", null, format, args);
+        }
+
         public static void Error(Exception exception)
         {
             Write("ERROR", exception, null);

@@ -1,7 +1,12 @@
 using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using TrackIt.Application.Web.Base.Configuration;
 using TrackIt.Application.Web.Base.Mvc;
+using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Application.Web.Framework.Mvc;
 using TrackIt.Core.BOM.Administration;
 using TrackIt.Core.Credential;
@@ -10,6 +15,7 @@ using TrackIt.Core.Licensing;
 using TrackIt.Core.Localization;
 using TrackIt.Core.SessionManagement;
 using TrackIt.Framework.ErrorHandling;
+using TrackIt.Utility.Common;
 using TrackIt.Utility.Common.Logging;
 using Session = TrackIt.Core.ClientSession.ClientSession;
 
@@ -23,6 +29,7 @@ namespace TrackIt.Application.Web.Base.Controllers
     {
         private SessionHelperBase _sessionHelper;
         private TrackItControllerService _service;
+        private AttachmentService _attachmentService;
 
         protected virtual SessionHelperBase CreateSessionHelper()
         {
@@ -153,6 +160,111 @@ namespace TrackIt.Application.Web.Base.Controllers
         protected string BuildErrorHtmlReport(Exception exception, ErrorCode errorCode, params object[] args)
         {
             return BuildErrorHtmlReport(new JsonActionException(exception, errorCode, args));
+        }
+
+        /// <summary>
+        /// Gets the pending and stored attachments of the records being edited.
+        /// </summary>
+        protected AttachmentService AttachmentService
+        {
+            get { return _attachmentService ?? (_attachmentService = new AttachmentService(this)); }
+        }
+
+        /// <summary>
+        /// Gets the version of the web client, the web site's assembly.
+        /// </summary>
+        protected Version ClientVersion
+        {
+            get { return GetType().Assembly.GetName().Version; }
+        }
+
+        /// <summary>
+        /// Gets the version of the program's server side.
+        /// </summary>
+        protected Version ProductVersion
+        {
+            get { return typeof(TrackItController).Assembly.GetName().Version; }
+        }
+
+        /// <summary>
+        /// Gets the culture of the system, whose currency the amounts are shown in.
+        /// </summary>
+        protected CultureInfo GetSystemCulture()
+        {
+            return CultureInfo.GetCultureInfo(Localizer.DefaultCultureName);
+        }
+
+        /// <summary>
+        /// Gets the technician's culture, whose dates and numbers the client shows.
+        /// </summary>
+        protected CultureInfo GetUserCulture()
+        {
+            return Localizer.Culture;
+        }
+
+        /// <summary>
+        /// Gets a date field's label followed by the technician's short date pattern, such as
+        /// "Due date (M/d/yyyy)", HTML-encoded when asked.
+        /// </summary>
+        public string FormatDateFieldLabel(int metadataId, bool encode)
+        {
+            var label = string.Format("{0} ({1})", Localizer.GetLabelLocalized(metadataId), GetUserCulture().DateTimeFormat.ShortDatePattern);
+            return encode ? HttpUtility.HtmlEncode(label) : label;
+        }
+
+        /// <summary>
+        /// Gets the address of the online help, of the mobile pages or of the main page.
+        /// </summary>
+        protected string GetOnlineHelpUrl(bool isMobile)
+        {
+            var configuration = new WebSiteConfiguration();
+            return ToAbsoluteUrl(isMobile ? configuration.MobileOnlineHelpUrl : configuration.OnlineHelpUrl);
+        }
+
+        /// <summary>
+        /// Gets the copyright notice for the current year.
+        /// </summary>
+        protected string GetCopyrightMessageInternal()
+        {
+            return string.Format(CultureInfo.InvariantCulture, new WebSiteConfiguration().CopyrightMessage, DateTime.Now.Year);
+        }
+
+        /// <summary>
+        /// Records the error the client reports under its id, in the log and as a report file
+        /// under App_Data/ErrorReports for support to read, and gives the support site's address
+        /// for the error.
+        /// </summary>
+        protected string PostErrorInformationToSupportWebsite(string errorId, string exceptionType, string message, string stackTrace)
+        {
+            var id = string.IsNullOrWhiteSpace(errorId) ? Guid.NewGuid().ToString("N") : errorId.Trim();
+            var fileName = new string(id.Select(c => char.IsLetterOrDigit(c) || c == '-' ? c : '_').ToArray());
+            var folder = Directory.CreateDirectory(Path.Combine(ApplicationFolders.AppData, "ErrorReports")).FullName;
+            System.IO.File.WriteAllText(Path.Combine(folder, fileName + ".txt"),
+                                        string.Format("Error: {0}\nTechnician: {1}\nType: {2}\nMessage: {3}\nStack trace:\n{4}\n",
+                                                      id, ClientCredentials == null ? string.Empty : ClientCredentials.Login, exceptionType, message, stackTrace));
+            Log.Error("Client error {0} reported: {1}: {2}", id, exceptionType, message);
+            return ToAbsoluteUrl(string.Format(CultureInfo.InvariantCulture, new WebSiteConfiguration().SupportWebSiteUrl, Uri.EscapeDataString(id)));
+        }
+
+        private string ToAbsoluteUrl(string url)
+        {
+            if (string.IsNullOrEmpty(url) || Uri.IsWellFormedUriString(url, UriKind.Absolute))
+            {
+                return url;
+            }
+            return Url.Content("~/" + url.TrimStart('/', '~'));
+        }
+
+        /// <summary>
+        /// Reads the stream to its end.
+        /// </summary>
+        public static byte[] ReadFromStream(Stream stream)
+        {
+            using (var buffer = new MemoryStream())
+            {
+                stream.CopyTo(buffer);
+                return buffer.ToArray();
+            }
         }
 
         public static LicenseInfo GetLicenseInfo()

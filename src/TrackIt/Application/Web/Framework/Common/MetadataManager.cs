@@ -46,5 +46,14 @@ namespace TrackIt.Application.Web.Framework.Common
             }
             return version;
         }
+
+        /// <summary>
+        /// Translates a text of the program, given in en-US, into the culture of the current
+        /// thread through the label that has it; a text no label has is given back as it is.
+        /// </summary>
+        public static string T2(string text)
+        {
+            return new Localizer(System.Threading.Thread.CurrentThread.CurrentUICulture.Name).GetLabelByDefaultText(text);
+        }
     }
 }

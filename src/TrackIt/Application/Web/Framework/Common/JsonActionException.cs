@@ -2,7 +2,7 @@ using System;
 using System.Web.Mvc;
 using TrackIt.Framework.ErrorHandling;
 
-namespace TrackIt.Application.Web.Framework.Mvc
+namespace TrackIt.Application.Web.Framework.Common
 {
     /// <summary>
     /// The failure of an action, answered to the client as
@@ -10,6 +10,14 @@ namespace TrackIt.Application.Web.Framework.Mvc
     /// </summary>
     public class JsonActionException : Exception
     {
+        /// <summary>
+        /// A failure the action found itself, with no exception behind it.
+        /// </summary>
+        public JsonActionException(ErrorCode errorCode, params object[] args)
+            : this(null, errorCode, args)
+        {
+        }
+
         public JsonActionException(Exception innerException, ErrorCode errorCode, params object[] args)
             : base(BuildMessage(innerException, errorCode, args), innerException)
         {

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using TrackIt.Application.Web.Base.Models;
+using TrackIt.Core.FileStorage;
+
+namespace TrackIt.Application.Web.Base.Controllers
+{
+    /// <summary>
+    /// The attachments a record being edited has pending, under the Guid the client gives the
+    /// edit: files added go to the temporary folder "Temp/{guid}" of their kind's repository,
+    /// and the list of added files and of names to delete is kept on disk beside them, in the
+    /// "Pending" repository, until the record is saved or the edit dropped.
+    /// </summary>
+    public class AttachmentService
+    {
+        private const string PendingRepository = "Pending";
+        private const string TemporaryFolder = "Temp";
+        private static readonly object SyncRoot = new object();
+
+        public AttachmentService(TrackItController controller)
+        {
+            Controller = controller;
+        }
+
+        protected TrackItController Controller { get; private set; }
+
+        /// <summary>
+        /// Gets the key of the folder, in a repository, that holds the files added under the Guid.
+        /// </summary>
+        public string GetTemporaryAttachmentDirectory(Guid guid)
+        {
+            return Path.Combine(TemporaryFolder, guid.ToString("D"));
+        }
+
+        /// <summary>
+        /// Stores a file added under the Guid and lists it, replacing a file added before with
+        /// the same name.
+        /// </summary>
+        public void Add(BaseAttachmentType type, Guid guid, AttachmentDTO attachment, byte[] data)
+        {
+            using (var storage = FileStorageFactory.GetInstance())
+            {
+                storage.Create(new FileContent(data), BaseAttachmentFactory.GetBaseAttachment(type).Repository,
+                               Path.Combine(GetTemporaryAttachmentDirectory(guid), Path.GetFileName(attachment.Name)));
+            }
+            lock (SyncRoot)
+            {
+                var added = GetAddedAttachments(guid);
+                added.RemoveAll(a => string.Equals(a.Name, attachment.Name, StringComparison.OrdinalIgnoreCase));
+                added.Add(attachment);
+                SetAddedAttachments(guid, added);
+            }
+        }
+
+        /// <summary>
+        /// Gets the content of an attachment: the file added under the Guid when there is one of
+        /// that name, else the file stored with the record.
+        /// </summary>
+        public byte[] Get(BaseAttachmentType type, int id, Guid guid, string name)
+        {
+            var repository = BaseAttachmentFactory.GetBaseAttachment(type).Repository;
+            using (var storage = FileStorageFactory.GetInstance())
+            {
+                var temporaryKey = Path.Combine(GetTemporaryAttachmentDirectory(guid), Path.GetFileName(name));
+                if (GetAddedAttachments(guid).Any(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)) && storage.Exists(repository, temporaryKey))
+                {
+                    return storage.Get(repository, temporaryKey).RawBytes;
+                }
+                return storage.Get(repository, FileStoragePath.GetFileStoragePath(id, name)).RawBytes;
+            }
+        }
+
+        /// <summary>
+        /// Gets the files added under the Guid; none gives an empty list.
+        /// </summary>
+        public List<AttachmentDTO> GetAddedAttachments(Guid guid)
+        {
+            return ReadPending(guid).Added;
+        }
+
+        public void SetAddedAttachments(Guid guid, List<AttachmentDTO> attachments)
+        {
+            var pending = ReadPending(guid);
+            pending.Added = attachments ?? new List<AttachmentDTO>();
+            WritePending(guid, pending);
+        }
+
+        /// <summary>
+        /// Gets the names of the stored files the edit under the Guid deletes.
+        /// </summary>
+        public List<string> GetDeletedAttachmentNames(Guid guid)
+        {
+            return ReadPending(guid).Deleted;
+        }
+
+        /// <summary>
+        /// Drops what is pending under the Guid: the added files of the kind and both lists.
+        /// </summary>
+        public void ClearPendingAttachments(Guid guid, BaseAttachmentType type)
+        {
+            using (var storage = FileStorageFactory.GetInstance())
+            {
+                storage.DeleteFolder(BaseAttachmentFactory.GetBaseAttachment(type).Repository, GetTemporaryAttachmentDirectory(guid));
+                storage.Delete(PendingRepository, PendingKey(guid));
+            }
+        }
+
+        private static string PendingKey(Guid guid)
+        {
+            return guid.ToString("D") + ".json";
+        }
+
+        private static PendingAttachments ReadPending(Guid guid)
+        {
+            using (var storage = FileStorageFactory.GetInstance())
+            {
+                if (!storage.Exists(PendingRepository, PendingKey(guid)))
+                {
+                    return new PendingAttachments();
+                }
+                var json = System.Text.Encoding.UTF8.GetString(storage.Get(PendingRepository, PendingKey(guid)).RawBytes);
+                return JsonConvert.DeserializeObject<PendingAttachments>(json) ?? new PendingAttachments();
+            }
+        }
+
+        private static void WritePending(Guid guid, PendingAttachments pending)
+        {
+            using (var storage = FileStorageFactory.GetInstance())
+            {
+                storage.Create(new FileContent(System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(pending))), PendingRepository, PendingKey(guid));
+            }
+        }
+
+        private sealed class PendingAttachments
+        {
+            public PendingAttachments()
+            {
+                Added = new List<AttachmentDTO>();
+                Deleted = new List<string>();
+            }
+
+            public List<AttachmentDTO> Added { get; set; }
+
+            public List<string> Deleted { get; set; }
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Concurrent;
+using TrackIt.Core.Credential;
+using TrackIt.Core.DataAccess;
+
+namespace TrackIt.Business.Cache
+{
+    /// <summary>
+    /// Lists read often and changed seldom, kept in memory for the whole application. A list is
+    /// read from the database on first use and again after its refresh flag was set.
+    /// </summary>
+    public class Cache : IDisposable
+    {
+        private static readonly ConcurrentDictionary<CachedEntityType, object> Entities = new ConcurrentDictionary<CachedEntityType, object>();
+        private static readonly ConcurrentDictionary<CachedEntityType, bool> RefreshFlags = new ConcurrentDictionary<CachedEntityType, bool>();
+
+        public Cache(SecurityCredentials credentials)
+        {
+            Credentials = credentials;
+        }
+
+        protected SecurityCredentials Credentials { get; private set; }
+
+        /// <summary>
+        /// Marks the list to be read again from the database on its next use, or clears the mark.
+        /// </summary>
+        public void SetRefreshCacheFlag(CachedEntityType entityType, bool refresh)
+        {
+            RefreshFlags[entityType] = refresh;
+        }
+
+        public object GetEntities(CachedEntityType entityType)
+        {
+            return GetEntities(entityType, Credentials);
+        }
+
+        /// <summary>
+        /// Gets the cached list, reading it when it was never read or is marked for refresh.
+        /// </summary>
+        public object GetEntities(CachedEntityType entityType, SecurityCredentials credentials)
+        {
+            object entities;
+            bool refresh;
+            if (RefreshFlags.TryRemove(entityType, out refresh) && refresh || !Entities.TryGetValue(entityType, out entities))
+            {
+                var session = DBSession.OpenNew(credentials);
+                try
+                {
+                    using (session.Connect())
+                    {
+                        entities = Load(session, entityType);
+                    }
+                }
+                finally
+                {
+                    session.Close();
+                }
+                Entities[entityType] = entities;
+            }
+            return entities;
+        }
+
+        /// <summary>
+        /// Reads a list from the database.
+        /// </summary>
+        private static object Load(DBSession session, CachedEntityType entityType)
+        {
+            switch (entityType)
+            {
+                default:
+                    throw new NotSupportedException(string.Format("The entity cache cannot read {0}.", entityType));
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
