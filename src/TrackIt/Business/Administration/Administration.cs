@@ -5,6 +5,7 @@ using TrackIt.Core.BOM.Common;
 using TrackIt.Core.DAO.Administration;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
+using TrackIt.Core.FileStorage;
 
 namespace TrackIt.Business.Administration
 {
@@ -102,6 +103,77 @@ namespace TrackIt.Business.Administration
         public void DeleteGridView(DBSession session, GridView gridView)
         {
             session.Delete<GridView>(gridView.Id);
+        }
+
+        /// <summary>
+        /// Gets the user with the id, locked for the technician when asked; an unknown id throws
+        /// ObjectNotFoundException.
+        /// </summary>
+        public User GetUser(DBSession session, int? id, bool lockUser = false)
+        {
+            var user = UserDAO.Instance().Get(session, id ?? 0);
+            if (lockUser)
+            {
+                session.Lock(user);
+            }
+            return user;
+        }
+
+        /// <summary>
+        /// Gets the user with the full name; an unknown name throws ObjectNotFoundException.
+        /// </summary>
+        public User GetUserByFullName(DBSession session, string fullName)
+        {
+            return UserDAO.Instance().GetByFullName(session, fullName);
+        }
+
+        /// <summary>
+        /// Gets the technician with the name, ignoring case; an unknown name throws
+        /// ObjectNotFoundException.
+        /// </summary>
+        public Technician GetTechnicianByName(DBSession session, string name)
+        {
+            var technician = session.Query<Technician>().FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (technician == null)
+            {
+                throw new ObjectNotFoundException("Technician", 0);
+            }
+            return technician;
+        }
+
+        /// <summary>
+        /// Reads a file kept for a record in a file repository, such as a user's picture.
+        /// </summary>
+        public byte[] GetFileAttachment(string repositoryName, int id, string fileName)
+        {
+            using (var storage = FileStorageFactory.GetInstance())
+            {
+                return storage.Get(repositoryName, FileStoragePath.GetFileStoragePath(id, fileName)).RawBytes;
+            }
+        }
+
+        /// <summary>
+        /// Tells whether work may be given to the technician: no technician always may, a name
+        /// that no technician has may not.
+        /// </summary>
+        public bool CheckAccessToTechnician(TechnicianInfo technicianInfo)
+        {
+            if (technicianInfo == null)
+            {
+                return true;
+            }
+            var session = DBSession.OpenNew(Credentials);
+            try
+            {
+                using (session.Connect())
+                {
+                    return session.Query<Technician>().Any(t => string.Equals(t.Name, technicianInfo.Name, StringComparison.OrdinalIgnoreCase));
+                }
+            }
+            finally
+            {
+                session.Close();
+            }
         }
 
         public void Dispose()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using TrackIt.Core.Credential;
+using TrackIt.Core.DAO.Administration;
 using TrackIt.Core.DataAccess;
 
 namespace TrackIt.Business.Cache
@@ -67,6 +68,12 @@ namespace TrackIt.Business.Cache
         {
             switch (entityType)
             {
+                case CachedEntityType.DepartmentInfoEntityType:
+                    return DepartmentDAO.Instance().GetAllInfos(session);
+                case CachedEntityType.DepartmentNumberInfoEntityType:
+                    return DepartmentNumberDAO.Instance().GetAllInfos(session);
+                case CachedEntityType.LocationInfoEntityType:
+                    return LocationDAO.Instance().GetAllInfos(session);
                 default:
                     throw new NotSupportedException(string.Format("The entity cache cannot read {0}.", entityType));
             }

@@ -44,6 +44,44 @@ namespace TrackIt.Core.BOM.Administration
 
         public string CultureName { get; set; }
 
+        /// <summary>
+        /// Gets or sets the address that text messages to the technician are mailed to.
+        /// </summary>
+        public string TextMessageAddress { get; set; }
+
+        /// <summary>
+        /// Gets or sets the longest text message the technician's phone takes, or null for the
+        /// usual 160 characters.
+        /// </summary>
+        public int? TextMessageMaxLength { get; set; }
+
+        /// <summary>
+        /// Gets the technician's e-mail address when there is one.
+        /// </summary>
+        public bool TryGetEmailAddress(out string emailAddress)
+        {
+            emailAddress = EmailAddress;
+            return !string.IsNullOrEmpty(emailAddress);
+        }
+
+        /// <summary>
+        /// Gets the technician's text message address when there is one; the maximum length is
+        /// replaced only when the technician sets one.
+        /// </summary>
+        public bool TryGetTextMessageAddress(ref string address, ref int maxLength)
+        {
+            if (string.IsNullOrEmpty(TextMessageAddress))
+            {
+                return false;
+            }
+            address = TextMessageAddress;
+            if (TextMessageMaxLength.HasValue)
+            {
+                maxLength = TextMessageMaxLength.Value;
+            }
+            return true;
+        }
+
         public TechnicianInfo ToTechnicianInfo()
         {
             return new TechnicianInfo(Id, Login, Name);
