@@ -23,6 +23,14 @@ namespace TrackIt.Business.Administration
         protected SecurityCredentials Credentials { get; private set; }
 
         /// <summary>
+        /// Gets the administration settings.
+        /// </summary>
+        public static AdministrationConfigurationManager ConfigurationManager
+        {
+            get { return new AdministrationConfigurationManager(); }
+        }
+
+        /// <summary>
         /// Gets the technician with the login, ignoring case, or null.
         /// </summary>
         public TechnicianInfo GetTechnicianInfoByLogin(DBSession session, string login)

@@ -16,6 +16,14 @@ namespace TrackIt.Core.Configuration
         /// <summary>
         /// Gets the locator of a technician's preferences section.
         /// </summary>
+        /// <summary>
+        /// Gets the locator of a component's settings for one host, "{key}.{host}".
+        /// </summary>
+        public static ConfigurationLocator GetRampConfigurationLocator(string key, string host)
+        {
+            return new ConfigurationLocator(key + "." + host);
+        }
+
         public static ConfigurationLocator GetTechnicianPreferencesLocator(string login)
         {
             return new ConfigurationLocator("TechnicianPreferences." + login);

@@ -5,12 +5,12 @@ using TrackIt.Utility.Common;
 namespace TrackIt.Core.FileStorage
 {
     /// <summary>
-    /// Stores files on disk under App_Data/FileStorage/{repository}/{key}, where a key is a
+    /// Stores files on disk under App_Data/Files/{repository}/{key}, where a key is a
     /// relative path such as "12/report.pdf" or "Temp/{guid}/report.pdf".
     /// </summary>
     public class FileStorage : IDisposable
     {
-        public const string FolderName = "FileStorage";
+        public const string FolderName = "Files";
 
         /// <summary>
         /// Stores the content under the key, replacing a file stored there before.

@@ -10,6 +10,14 @@ namespace TrackIt.Utility.Common
         /// <summary>
         /// Throws <see cref="ArgumentNullException"/> when the value is null.
         /// </summary>
+        /// <summary>
+        /// Gets whether the text is neither null nor empty.
+        /// </summary>
+        public static bool IsNotEmptyOrNullString(string value)
+        {
+            return !string.IsNullOrEmpty(value);
+        }
+
         public static void AssertNotNullObject(string name, object value)
         {
             if (value == null)

@@ -17,5 +17,10 @@ namespace TrackIt.Core.BOM.Administration
         /// Gets or sets the web client's preferences as JSON.
         /// </summary>
         public string WebUserPreferences { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the technician was already invited to the survey.
+        /// </summary>
+        public bool SurveyPrompted { get; set; }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net.Configuration;
 using System.Net.Mail;
 using System.Text;
 using TrackIt.Framework.ErrorHandling;
@@ -39,19 +41,42 @@ namespace TrackIt.Core.BOM.Notification
 
                 mail.Subject = message.Subject ?? string.Empty;
                 mail.Body = message.Body ?? string.Empty;
-                mail.SubjectEncoding = Encoding.UTF8;
-                mail.BodyEncoding = Encoding.UTF8;
+                mail.SubjectEncoding = new UTF8Encoding(false);
+                mail.BodyEncoding = new UTF8Encoding(false);
                 mail.IsBodyHtml = LooksLikeHtml(mail.Body);
                 foreach (var attachment in message.Attachments)
                 {
                     mail.Attachments.Add(new MailAttachment(new MemoryStream(attachment.Data ?? new byte[0]), attachment.Name));
                 }
 
-                using (var client = new SmtpClient())
+                using (var client = CreateClient(mail))
                 {
                     client.Send(mail);
                 }
             }
+        }
+
+        /// <summary>
+        /// Makes the client from the mail settings, applied here in full because not every
+        /// runtime's client reads the delivery method and the default sender by itself.
+        /// </summary>
+        private static SmtpClient CreateClient(MailMessage mail)
+        {
+            var client = new SmtpClient();
+            var settings = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+            if (settings != null)
+            {
+                client.DeliveryMethod = settings.DeliveryMethod;
+                if (settings.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                {
+                    client.PickupDirectoryLocation = settings.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                }
+                if (mail.From == null && !string.IsNullOrEmpty(settings.From))
+                {
+                    mail.From = new MailAddress(settings.From);
+                }
+            }
+            return client;
         }
 
         private static void AddAddresses(MailAddressCollection target, System.Collections.Generic.IEnumerable<string> entries)

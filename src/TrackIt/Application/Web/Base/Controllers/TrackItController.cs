@@ -231,14 +231,14 @@ namespace TrackIt.Application.Web.Base.Controllers
 
         /// <summary>
         /// Records the error the client reports under its id, in the log and as a report file
-        /// under App_Data/ErrorReports for support to read, and gives the support site's address
+        /// under App_Data/Logs/ErrorReports for support to read, and gives the support site's address
         /// for the error.
         /// </summary>
         protected string PostErrorInformationToSupportWebsite(string errorId, string exceptionType, string message, string stackTrace)
         {
             var id = string.IsNullOrWhiteSpace(errorId) ? Guid.NewGuid().ToString("N") : errorId.Trim();
             var fileName = new string(id.Select(c => char.IsLetterOrDigit(c) || c == '-' ? c : '_').ToArray());
-            var folder = Directory.CreateDirectory(Path.Combine(ApplicationFolders.AppData, "ErrorReports")).FullName;
+            var folder = Directory.CreateDirectory(Path.Combine(ApplicationFolders.AppData, "Logs", "ErrorReports")).FullName;
             System.IO.File.WriteAllText(Path.Combine(folder, fileName + ".txt"),
                                         string.Format("Error: {0}\nTechnician: {1}\nType: {2}\nMessage: {3}\nStack trace:\n{4}\n",
                                                       id, ClientCredentials == null ? string.Empty : ClientCredentials.Login, exceptionType, message, stackTrace));

@@ -12,7 +12,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models
         /// <summary>
         /// Gets the technician's stored preferences, or null when none were stored.
         /// </summary>
-        public static WebUserPreferences Get(int technicianId)
+        public static T Get<T>(int technicianId) where T : class
         {
             var db = DBSession.OpenNew(null);
             try
@@ -20,7 +20,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models
                 using (db.Connect())
                 {
                     var stored = db.Get<TechnicianPreferences>(technicianId);
-                    return stored == null ? null : JsonConvert.DeserializeObject<WebUserPreferences>(stored.WebUserPreferences);
+                    return stored == null || string.IsNullOrEmpty(stored.WebUserPreferences) ? null : JsonConvert.DeserializeObject<T>(stored.WebUserPreferences);
                 }
             }
             finally
@@ -29,14 +29,19 @@ namespace TrackIt.Application.Web.TrackItWeb.Models
             }
         }
 
-        public static void Set(int technicianId, WebUserPreferences preferences)
+        /// <summary>
+        /// Stores the technician's preferences, keeping the technician's other stored preferences.
+        /// </summary>
+        public static void Set<T>(int technicianId, T preferences) where T : class
         {
             var db = DBSession.OpenNew(null);
             try
             {
                 using (db.Connect())
                 {
-                    db.Save(new TechnicianPreferences { Id = technicianId, WebUserPreferences = JsonConvert.SerializeObject(preferences) });
+                    var stored = db.Get<TechnicianPreferences>(technicianId) ?? new TechnicianPreferences { Id = technicianId };
+                    stored.WebUserPreferences = JsonConvert.SerializeObject(preferences);
+                    db.Save(stored);
                 }
             }
             finally

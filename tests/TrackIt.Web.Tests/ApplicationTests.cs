@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TrackIt.Web.Tests
+{
+    /// <summary>
+    /// The main page and what it asks for: announcements, about box, e-mail, vendors, grid
+    /// layouts and the technician's preferences.
+    /// </summary>
+    [Collection("web")]
+    public class ApplicationTests
+    {
+        private readonly WebServerFixture _server;
+
+        public ApplicationTests(WebServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void MainAndMobilePagesShowTheTechniciansEnvironmentOrSendToSignIn()
+        {
+            var anonymous = _server.NewClient();
+            var main = anonymous.Get("Application/Main");
+            Assert.Equal(HttpStatusCode.Found, main.StatusCode);
+            Assert.Contains("/Account/LogIn", main.Headers.Location.ToString());
+            Assert.Contains("isMobile=True", anonymous.Get("Application/Mobile").Headers.Location.ToString(), StringComparison.OrdinalIgnoreCase);
+
+            var client = _server.SignedIn("tech");
+            var page = client.GetText("Application/Main");
+            Assert.Contains("\"FullName\":\"Terry Tech\"", page);
+            Assert.Contains("\"IsAdministrator\":false", page);
+            Assert.Contains("\"AuthorizedOperations\":[]", page);
+            Assert.Contains("\"LicensedItems\":[]", page);
+            Assert.Contains("UserName: \"Terry Tech\"", client.GetText("Application/Mobile"));
+        }
+
+        [Fact]
+        public void AnnouncementsListOnlyUnexpiredOnesAndFlagThemNewUntilChecked()
+        {
+            var client = _server.SignedIn();
+            client.GetText("Application/Main");
+
+            var listed = (JArray)client.GetJson("Application/GetAnnouncements?updateLastCheckDate=false")["data"];
+            Assert.Single(listed);
+            Assert.Contains("help desk", (string)listed[0]["Message"]);
+            var newCount = (int)client.GetJson("Application/GetNewAnnouncementCount")["data"];
+            Assert.Equal(listed.Count(a => (bool)a["New"]), newCount);
+            Assert.Equal(newCount, (int)client.GetJson("Application/GetNewAnnouncementCount")["data"]);
+
+            client.GetJson("Application/GetAnnouncements");
+            Assert.Equal(0, (int)client.GetJson("Application/GetNewAnnouncementCount")["data"]);
+            Assert.False((bool)client.GetJson("Application/GetAnnouncements")["data"][0]["New"]);
+        }
+
+        [Fact]
+        public void AboutBoxAndSupportAnswerTheSessionUnlicensedAndTheErrorsAddress()
+        {
+            var client = _server.SignedIn();
+            var info = client.GetJson("Application/GetSessionInfo")["data"];
+            Assert.Equal("admin", (string)info["TechnicianLogin"]);
+            Assert.Equal(JTokenType.Null, info["LicenseKey"].Type);
+            Assert.Equal(0, (int)info["LicensedClients"]);
+            Assert.Equal(0, (int)info["LicensedConcurrentClients"]);
+            Assert.Equal("TrackIt.db", (string)info["DatabaseName"]);
+            Assert.Contains(DateTime.Now.Year.ToString(), client.GetText("Application/GetCopyrightMessage"));
+
+            var url = client.PostJson("Application/GetSupportWebSiteURL", "errorId", "err-42", "exceptionType", "TypeError",
+                "message", "<b>x</b> is undefined", "stackTrace", "at f()")["data"]["ErrorUrl"];
+            Assert.EndsWith("error=err-42", (string)url);
+            Assert.Contains("x</b> is undefined", File.ReadAllText(Path.Combine(_server.WebRoot, "App_Data", "Logs", "ErrorReports", "err-42.txt")));
+        }
+
+        [Fact]
+        public void SendEmailDeliversToEveryRecipientWithItsAttachmentsAndRefusesNone()
+        {
+            var client = _server.SignedIn();
+            var guid = Guid.NewGuid();
+            AddPendingAttachment(guid, "note.txt", "hello attachment");
+            var subject = "Printer " + guid;
+
+            var sent = client.PostJson("Application/SendEmail", "emailDTO", EmailDto(guid, "one@example.test; two@example.test", subject));
+            Assert.True((bool)sent["success"], sent.ToString());
+            var mail = File.ReadAllText(Directory.GetFiles(Path.Combine(_server.WebRoot, "App_Data", "Mail"), "*.eml")
+                .Single(f => File.ReadAllText(f).Contains(subject)));
+            Assert.Contains("To: one@example.test, two@example.test", mail);
+            Assert.Contains("filename=note.txt", mail);
+            Assert.Contains(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("The printer is fixed.")), mail);
+
+            var refused = client.PostJson("Application/SendEmail", "emailDTO", EmailDto(guid, "", subject));
+            Assert.Equal("Web.Application.004", (string)refused["errorCode"]);
+            Assert.Contains("no recipient", (string)refused["errorMessage"]);
+
+            Assert.True((bool)client.PostJson("Application/UnlockEmail", "guid", guid.ToString())["success"]);
+            Assert.False(Directory.Exists(Path.Combine(_server.WebRoot, "App_Data", "Files", "EmailRepository", "Temp", guid.ToString())));
+        }
+
+        [Fact]
+        public void GetVendorAnswersTheVendorByNameAndAnErrorForAnUnknownName()
+        {
+            var client = _server.SignedIn();
+            var vendor = client.GetJson("Administration/GetVendor?name=bluegate%20computers")["data"];
+            Assert.Equal("Bluegate Computers", (string)vendor["Name"]);
+            Assert.Equal("orders@bluegate.test", (string)vendor["EmailAddress"]);
+
+            var unknown = client.GetJson("Administration/GetVendor?name=Nobody");
+            Assert.Equal("Web.Administration.001", (string)unknown["errorCode"]);
+            Assert.Contains("Vendor Nobody", (string)unknown["errorMessage"]);
+        }
+
+        [Fact]
+        public void GridStateMakesOneLocalCopyOfADefaultViewThatClearStateDrops()
+        {
+            var client = _server.SignedIn("tech");
+            Assert.True((bool)client.PostJson("Grid/SetState", "id", "WebGrid.11", "state", "{\"columns\":[1,2]}")["success"]);
+            Assert.True((bool)client.PostJson("Grid/SetState", "id", "WebGrid.11", "state", "{\"columns\":[2]}")["success"]);
+            Assert.Equal("Web.Grid.001", (string)client.PostJson("Grid/SetState", "id", "WebGrid.11", "state", "")["errorCode"]);
+
+            Assert.True((bool)client.PostJson("Grid/ClearState", "id", "WebGrid.11")["success"]);
+            Assert.Equal("Web.Grid.002", (string)client.PostJson("Grid/ClearState", "id", "WebGrid.11")["errorCode"]);
+            Assert.Equal("Web.Grid.001", (string)client.PostJson("Grid/SetState", "id", "WebGrid.999", "state", "{}")["errorCode"]);
+        }
+
+        [Fact]
+        public void PreferencesAreKeptForTheNextSignIn()
+        {
+            var client = _server.SignedIn("tech");
+            var module = client.GetText("Application/Main").Contains("\"defaultModuleId\":\"Library\"") ? "Purchasing" : "Library";
+            Assert.True((bool)client.PostJson("UserPreferences/SetDefaultModule", "module", module)["success"]);
+            Assert.True((bool)client.PostJson("UserPreferences/SetStretchImage", "stretchImage", "true")["success"]);
+            Assert.True((bool)client.PostJson("UserPreferences/SetActiveHardwareTreeView", "assetType", "Computer", "viewId", "4")["success"]);
+            Assert.True((bool)client.PostJson("UserPreferences/SetActiveGridView", "key", "WebGrid.HelpDesk", "name", "WebGrid.5")["success"]);
+            Assert.Equal("Web.UserPreferences.001", (string)client.PostJson("UserPreferences/SetActiveGridView", "key", "WebGrid.None", "name", "x")["errorCode"]);
+
+            var page = _server.SignedIn("tech").GetText("Application/Main");
+            Assert.Contains("\"UserPreferences\":{\"defaultModuleId\":\"" + module + "\",\"newWorkOrderNotePanelCollapsed\":false,\"stretchImage\":true}", page);
+        }
+
+        private static string EmailDto(Guid guid, string to, string subject)
+        {
+            return new JObject
+            {
+                ["Id"] = 0, ["Guid"] = guid.ToString(), ["FromAddress"] = "admin@helpdesk.test", ["ToAddress"] = to,
+                ["CcAddress"] = "", ["BccAddress"] = null, ["Subject"] = subject, ["BodyText"] = "The printer is fixed.",
+            }.ToString();
+        }
+
+        /// <summary>
+        /// Leaves a file pending under the message's Guid, as the client's upload does.
+        /// </summary>
+        private void AddPendingAttachment(Guid guid, string name, string content)
+        {
+            var files = Path.Combine(_server.WebRoot, "App_Data", "Files");
+            Directory.CreateDirectory(Path.Combine(files, "EmailRepository", "Temp", guid.ToString()));
+            File.WriteAllText(Path.Combine(files, "EmailRepository", "Temp", guid.ToString(), name), content);
+            Directory.CreateDirectory(Path.Combine(files, "Pending"));
+            File.WriteAllText(Path.Combine(files, "Pending", guid + ".json"),
+                new JObject { ["Added"] = new JArray(new JObject { ["Type"] = 7, ["Name"] = name, ["Size"] = content.Length }) }.ToString());
+        }
+    }
+}
