@@ -27,7 +27,7 @@ namespace TrackIt.Web.Tests
             var anonymous = _server.NewClient();
             var main = anonymous.Get("Application/Main");
             Assert.Equal(HttpStatusCode.Found, main.StatusCode);
-            Assert.Contains("/Account/LogIn", main.Headers.Location.ToString());
+            Assert.Contains("name=\"password\"", anonymous.GetText(main.Headers.Location.ToString()));
             Assert.Contains("isMobile=True", anonymous.Get("Application/Mobile").Headers.Location.ToString(), StringComparison.OrdinalIgnoreCase);
 
             var client = _server.SignedIn("tech");
