@@ -12,7 +12,7 @@ namespace TrackIt.Core.Localization
     /// Looks labels up by their numeric id in App_Data/Labels/{culture}.txt and
     /// {culture}.{part}.txt, one "id TAB text" line a label. A culture without a file, or a label missing from it, falls back to en-US.
     /// </summary>
-    public class Localizer
+    public class Localizer : ILocalizer
     {
         public const string DefaultCultureName = "en-US";
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -132,6 +133,14 @@ namespace TrackIt.Application.Web.Base.Controllers
         }
 
         /// <summary>
+        /// Rolls back the transaction of the request's database session.
+        /// </summary>
+        protected void RollbackTransaction()
+        {
+            RollbackTransaction(DatabaseSession);
+        }
+
+        /// <summary>
         /// Rolls the transaction back; a failure of the rollback is logged, so it does not hide
         /// the error that caused it.
         /// </summary>
@@ -160,6 +169,17 @@ namespace TrackIt.Application.Web.Base.Controllers
         protected string BuildErrorHtmlReport(Exception exception, ErrorCode errorCode, params object[] args)
         {
             return BuildErrorHtmlReport(new JsonActionException(exception, errorCode, args));
+        }
+
+        /// <summary>
+        /// Gets, of the fields named, those among the modified values, keyed by field name, for
+        /// the client to refresh.
+        /// </summary>
+        protected Dictionary<string, object> GetJsonUpdatedFields(IDictionary<string, object> modifiedValues, params string[] fieldNames)
+        {
+            return modifiedValues
+                .Where(v => fieldNames.Contains(v.Key))
+                .ToDictionary(v => v.Key, v => v.Value);
         }
 
         /// <summary>
