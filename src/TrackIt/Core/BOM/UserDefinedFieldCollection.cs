@@ -4,35 +4,50 @@ using System.Collections.Generic;
 namespace TrackIt.Core.BOM
 {
     /// <summary>
-    /// The user-defined fields of a record, a numbered list for each kind of value.
+    /// The user-defined fields of a record, one list a kind.
     /// </summary>
     [Serializable]
-    public class UserDefinedFieldCollection : Dictionary<UserDefinedFieldType, List<UserDefinedField>>
+    public class UserDefinedFieldCollection
     {
         public UserDefinedFieldCollection()
         {
+            Fields = new Dictionary<UserDefinedFieldType, BOMCollection<MappedFieldHelper>>();
         }
 
         /// <summary>
-        /// Makes the given number of empty fields of each kind.
+        /// Makes a set with the given number of fields of each kind, in the order given.
         /// </summary>
-        public UserDefinedFieldCollection(int textCount, int dateCount, int numericCount, int intCount, int lookupCount)
+        public UserDefinedFieldCollection(params KeyValuePair<UserDefinedFieldType, int>[] counts)
+            : this()
         {
-            AddFields(UserDefinedFieldType.Text, textCount);
-            AddFields(UserDefinedFieldType.Date, dateCount);
-            AddFields(UserDefinedFieldType.Numeric, numericCount);
-            AddFields(UserDefinedFieldType.Int, intCount);
-            AddFields(UserDefinedFieldType.Lookup, lookupCount);
+            foreach (var count in counts)
+            {
+                var list = new BOMCollection<MappedFieldHelper>();
+                for (int i = 0; i < count.Value; i++)
+                {
+                    list.Add(new MappedFieldHelper(count.Key));
+                }
+                Fields[count.Key] = list;
+            }
         }
 
-        private void AddFields(UserDefinedFieldType type, int count)
+        public Dictionary<UserDefinedFieldType, BOMCollection<MappedFieldHelper>> Fields { get; set; }
+
+        /// <summary>
+        /// Gets the fields of a kind; a kind the record has none of gives an empty list.
+        /// </summary>
+        public BOMCollection<MappedFieldHelper> this[UserDefinedFieldType type]
         {
-            var fields = new List<UserDefinedField>();
-            for (int i = 0; i < count; i++)
+            get
             {
-                fields.Add(new UserDefinedField(type));
+                BOMCollection<MappedFieldHelper> list;
+                if (!Fields.TryGetValue(type, out list))
+                {
+                    list = new BOMCollection<MappedFieldHelper>();
+                    Fields[type] = list;
+                }
+                return list;
             }
-            this[type] = fields;
         }
     }
 }

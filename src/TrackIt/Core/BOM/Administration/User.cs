@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TrackIt.Core.BOM.Common;
 
 namespace TrackIt.Core.BOM.Administration
@@ -14,7 +15,7 @@ namespace TrackIt.Core.BOM.Administration
             Email = new EmailAddress();
             Phone = new PhoneNumber();
             Fax = new PhoneNumber();
-            UserDefinedFields = new UserDefinedFieldCollection(2, 0, 0, 0, 0);
+            UserDefinedFields = new UserDefinedFieldCollection(new KeyValuePair<UserDefinedFieldType, int>(UserDefinedFieldType.Text, 2));
         }
 
         public string FullName { get; set; }
