@@ -8,14 +8,10 @@ using TrackIt.Business.Library;
 using TrackIt.Business.Administration;
 
 using TrackIt.Core.BOM;
-using TrackIt.Core.DAO;
 using TrackIt.Core.Configuration;
 using TrackIt.Core.DataAccess;
-using TrackIt.Core.Session;
 using TrackIt.Core.ClientSession;
 using TrackIt.Core.BOM.Inventory;
-using TrackIt.Core.Security.SystemResource.Web;
-using TrackIt.Core.Security.Constant;
 
 using TrackIt.Application.Web.Base;
 using TrackIt.Application.Web.Base.Controllers;

@@ -9,7 +9,6 @@ using TrackIt.Core.BOM;
 using TrackIt.Core.BOM.Common;
 using TrackIt.Core.BOM.Administration;
 using TrackIt.Core.BOM.Inventory;
-using TrackIt.Core.BOM.PropertyBinding;
 using TrackIt.Core.ClientSession;
 using TrackIt.Core.Licensing;
 using TrackIt.Core.DataAccess;
@@ -18,10 +17,7 @@ using TrackIt.Business.Cache;
 using TrackIt.Business.Administration;
 using TrackIt.Framework.ErrorHandling;
 using TrackIt.Utility.Common;
-using TrackIt.Utility.Common.Localization;
-using TrackIt.Utility.Common.Collections;
 using TrackIt.Utility.Common.Logging;
-using TrackIt.Utility.Common.Reflection;
 using TrackIt.Core.SessionManagement;
 using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Application.Web.Framework.Mvc;
@@ -466,7 +462,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 						.Select(g => new {
 							commitTime = g.Key.CreatedTime,
 							committer = g.Key.PrincipalName,
-							data = FormatAuditTrailItems(g.ToList())
+							data = FormatAuditTrailItems(g.ToList(), null)
 						});
 
 					// Groups whose formatted items are all filtered out are dropped, so empty
@@ -488,7 +484,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			{
 				var serializer = new JavaScriptSerializer();
 				// The ids arrive as a JSON array in the "ids" request parameter.
-				var itemIds = serializer.Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids", null));
+				var itemIds = new IdCollection(serializer.Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids", null)));
 				var connectedAsset = Service.GetConnectedAsset(guid);
 				var asset = connectedAsset.Object;
 				var dbSession = connectedAsset.DBSession;
@@ -530,7 +526,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			try
 			{
 				var serializer = new JavaScriptSerializer();
-				var itemIds = serializer.Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids", null));
+				var itemIds = new IdCollection(serializer.Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids", null)));
 				// Only items the asset reports as deleted can be restored; ids not among them are
 				// ignored.
 				ItemCollection deletedItems = Service.GetAsset(guid).GetDeletedItems();

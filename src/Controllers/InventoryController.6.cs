@@ -7,10 +7,8 @@ using System.Web.Script.Serialization;
 using TrackIt.Application.Web.Base.Controllers;
 using TrackIt.Application.Web.Base.Models;
 using TrackIt.Application.Web.Base.Models.Grid;
-using TrackIt.Application.Web.Base.Models.Inventory;
 using TrackIt.Application.Web.Framework.Mvc;
 using TrackIt.Application.Web.Framework.Mvc.Attribute;
-using TrackIt.Application.Web.Framework.Mvc.Filters;
 using TrackIt.Application.Web.TrackItWeb.Models.Inventory;
 using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Business.Administration;
@@ -25,28 +23,6 @@ using TrackIt.Core.FileStorage;
 
 namespace TrackIt.Application.Web.TrackItWeb.Controllers
 {
-    // internal for unit tests.
-    internal enum InventoryWebErrorCode : int
-    {
-        Unknown = 0,
-        OpenTrackedItem = 1,
-        SaveTrackedItem = 2,
-        PromoteItemToAsset = 3,
-        AuditWorkstations = 4,
-        MergeAuditData = 5,
-        GetMergeRequestProgress = 6,
-        StopMergeRequestTracking = 7,
-        CancelMergeRequest = 8,
-        GetAuditDates = 9,
-        GetMergeLogFileContent = 10,
-        GetHardwareTreeViews = 11,
-        GetHardwareTree = 12,
-        GetAuditQueueExtendedInformation = 13,
-        IsDuplicateSerialNumber = 14,
-        TransferToUnassigned = 15,
-        TransferToAnotherAsset = 16
-    }
-
     public partial class InventoryController : TrackItWebController
     {
         #region ItemType: IMEI
@@ -167,7 +143,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             try
             {
                 JavaScriptSerializer jsonSerializer = new JavaScriptSerializer();
-                IdCollection ids = jsonSerializer.Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids", null));
+                IdCollection ids = new IdCollection(jsonSerializer.Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids", null)));
                 Asset asset = Service.GetAsset(guid);
                 using (DBSession db = DatabaseSession.Connect())
                 using (Inventory inventoryService = InventoryFactory.GetInstance(ClientCredentials))
@@ -199,7 +175,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             try
             {
                 JavaScriptSerializer jsonSerializer = new JavaScriptSerializer();
-                IdCollection ids = jsonSerializer.Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids", null));
+                IdCollection ids = new IdCollection(jsonSerializer.Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids", null)));
                 Asset asset = Service.GetAsset(guid);
                 using (DBSession db = DatabaseSession.Connect())
                 using (Inventory inventoryService = InventoryFactory.GetInstance(ClientCredentials))

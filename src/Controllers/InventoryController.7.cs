@@ -7,7 +7,6 @@ using System.Web.Script.Serialization;
 using TrackIt.Application.Web.TrackItWeb.Models.Inventory;
 using TrackIt.Application.Web.Base.Controllers;
 using TrackIt.Application.Web.Framework.Mvc;
-using TrackIt.Application.Web.Framework.Mvc.Controllers;
 using TrackIt.Application.Web.Framework.Mvc.Attribute;
 using TrackIt.Business.Administration;
 using TrackIt.Business.Inventory;
@@ -22,7 +21,6 @@ using TrackIt.Framework.ErrorHandling;
 using TrackIt.Utility.Common;
 using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Business.Cache.Inventory;
-using TrackIt.Business.Purchasing;
 
 namespace TrackIt.Application.Web.TrackItWeb.Controllers
 {
@@ -245,7 +243,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             {
                 // Overwrites the bound argument. The ids are taken only from the JSON text in the
                 // "ids" field.
-                ids = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids"));
+                ids = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids")));
                 using (Inventory inventory = InventoryFactory.GetInstance(ClientCredentials))
                 {
                     using (DatabaseSession.Connect())
@@ -282,7 +280,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             try
             {
-                ids = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids"));
+                ids = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids")));
                 using (Inventory inventory = InventoryFactory.GetInstance(ClientCredentials))
                 {
                     using (DatabaseSession.Connect())
@@ -467,7 +465,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
             try
             {
-                IdCollection trackedAssetIds = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "assetIds"));
+                IdCollection trackedAssetIds = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "assetIds")));
 
                 using (DatabaseSession.Connect())
                 {

@@ -21,8 +21,6 @@ using TrackIt.Core.DataAccess;
 using TrackIt.Core.Credential;
 using TrackIt.Core.Security;
 using TrackIt.Core.Localization;
-using TrackIt.Core.SystemNotification;
-using TrackIt.Core.Localization.SystemNotification.SystemEntity;
 using TrackIt.Core.SessionManagement;
 using TrackIt.Core.ClientSession;
 using TrackIt.Core.ServiceManagement;
@@ -33,7 +31,6 @@ using TrackIt.Framework.ErrorHandling;
 
 using TrackIt.Business.Inventory;
 using TrackIt.Business.Administration;
-using TrackIt.Business.ChangeManagement; 
 using TrackIt.Business.Cache;
 using TrackIt.Business.Library;
 
@@ -43,7 +40,6 @@ using TrackIt.Application.Web.Framework.Mvc;
 using TrackIt.Application.Web.Framework.Mvc.Attribute;
 using TrackIt.Application.Web.Framework.Mvc.Model;
 using TrackIt.Application.Web.TrackItWeb.Models.Library;
-using TrackIt.Application.Web.TrackItWeb.Models.Administration;
 using TrackIt.Application.Web.TrackItWeb.Models.Inventory;
 
 namespace TrackIt.Application.Web.TrackItWeb.Controllers
@@ -56,7 +52,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             // Parsing happens before the try, so a malformed ids string escapes without the
             // DeleteAsset error code.
-            IdCollection assetIds = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "assetIds"));
+            IdCollection assetIds = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "assetIds")));
             bool transferItemsToUnassignedEquipment = GetRequestParam<bool>(Request, "transferItemsToUnassignedEquipment", false);
 
             try
@@ -81,7 +77,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         [RequiresDBSession]
         public JsonResult RetireAssets()
         {
-            IdCollection assetIds = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "assetIds"));
+            IdCollection assetIds = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "assetIds")));
             var transferItemsToUnassignedEquipment = GetRequestParam<bool>(Request, "transferItemsToUnassignedEquipment", false);
             var retireDateTimeString = GetRequestParam<string>(Request, "retireDateTime");
             // The date arrives as a JSON-serialized string; a malformed value throws before the
@@ -259,7 +255,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             {
                 // Ids arrive as a JSON string; a decode failure is reported through the error HTML
                 // like report failures.
-                ids = System.Web.Helpers.Json.Decode<IdCollection>(GetRequestParam<string>(Request, "ids"));
+                ids = new IdCollection(System.Web.Helpers.Json.Decode<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids")));
 
                 var reportController = new ReportControllerService(this);
                 // The ids select rows by the WORKSTAT.WS_NUM field of this report.
@@ -339,7 +335,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             switch (purgeScope)
             {
                 case PurgeAuditHistoryScope.RowsSelected:
-                    assetIds = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids"));
+                    assetIds = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids")));
                     break;
                 case PurgeAuditHistoryScope.AllOnGridView:
                     var service = new GridControllerBaseService(this);

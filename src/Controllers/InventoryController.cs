@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Web.Mvc;
 using TrackIt.Application.Web.Framework.Common;
-using TrackIt.Application.Web.Framework.Common.Diagnostic;
 using TrackIt.Application.Web.Framework.Mvc;
 using TrackIt.Application.Web.Framework.Mvc.Attribute;
 using TrackIt.Application.Web.TrackItWeb.Models.Inventory;

@@ -8,13 +8,11 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
 	using TrackIt.Application.Web.Base.Controllers;
 	using TrackIt.Application.Web.Framework.Mvc;
-	using TrackIt.Application.Web.TrackItWeb.Models.Home;
 	using TrackIt.Application.Web.TrackItWeb.Models.Inventory;
 	using TrackIt.Business.Inventory;
     using TrackIt.Business.Cache;
 	using TrackIt.Core.BOM.Inventory;
 	using TrackIt.Core.DataAccess;
-	using TrackIt.Utility.Localization;
 
 	/// <summary>
 	/// Per-request service that tracks the assets a user has open, keyed by a Guid, and turns their

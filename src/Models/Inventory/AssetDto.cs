@@ -4,8 +4,6 @@ using TrackIt.Core.BOM;
 using TrackIt.Core.BOM.Administration;
 using TrackIt.Core.BOM.Common;
 using TrackIt.Core.BOM.Inventory;
-using TrackIt.Core.BOM.Security;
-using TrackIt.Core.BOM.Watchdog;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
 using TrackIt.Utility.Common;

@@ -15,6 +15,11 @@ namespace TrackIt.Business.Administration
     /// </summary>
     public class Administration : IDisposable
     {
+        /// <summary>
+        /// The grid key of the hardware tree views of a system asset type, before the type's name.
+        /// </summary>
+        public const string HardwareTreeGridKeyPrefix = "HardwareTree.";
+
         public Administration(SecurityCredentials credentials)
         {
             Credentials = credentials;
@@ -128,6 +133,15 @@ namespace TrackIt.Business.Administration
         }
 
         /// <summary>
+        /// Gets the short form of the user with the id; an unknown id throws
+        /// ObjectNotFoundException.
+        /// </summary>
+        public UserInfo GetUserInfo(DBSession session, int? id)
+        {
+            return GetUser(session, id).ToUserInfo();
+        }
+
+        /// <summary>
         /// Gets the user with the full name; an unknown name throws ObjectNotFoundException.
         /// </summary>
         public User GetUserByFullName(DBSession session, string fullName)
@@ -182,6 +196,39 @@ namespace TrackIt.Business.Administration
             {
                 session.Close();
             }
+        }
+
+        /// <summary>
+        /// Gets the hardware tree views of the system asset type that the technician may use:
+        /// the shared ones and the technician's own.
+        /// </summary>
+        public GridViewCollection FindHardwareTreeViews(DBSession session, string assetType, int technicianId)
+        {
+            var gridKey = HardwareTreeGridKeyPrefix + assetType;
+            return new GridViewCollection(session.Query<GridView>().Where(v =>
+                string.Equals(v.GridKey, gridKey, StringComparison.OrdinalIgnoreCase)
+                && (v.TechnicianId == 0 || v.TechnicianId == technicianId)));
+        }
+
+        /// <summary>
+        /// Gets the hardware tree view with the id among those the technician may use, or null.
+        /// </summary>
+        public GridView FindHardwareTreeView(DBSession session, string assetType, int technicianId, int viewId)
+        {
+            return FindHardwareTreeViews(session, assetType, technicianId).FirstOrDefault(v => v.Id == viewId);
+        }
+
+        /// <summary>
+        /// Gets the shared default hardware tree view of the system asset type; a type without
+        /// one gets an unsaved view that shows everything.
+        /// </summary>
+        public GridView GetDefaultHardwareTreeView(DBSession session, string assetType)
+        {
+            var gridKey = HardwareTreeGridKeyPrefix + assetType;
+            return session.Query<GridView>().FirstOrDefault(v =>
+                       string.Equals(v.GridKey, gridKey, StringComparison.OrdinalIgnoreCase)
+                       && v.TechnicianId == 0 && v.LinkedViewId == -1)
+                   ?? new GridView { Name = "Default", GridKey = gridKey, Type = "Default", Layout = "<XtraTreeListView />" };
         }
 
         public void Dispose()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using TrackIt.Business.Cache.Inventory;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DAO.Administration;
 using TrackIt.Core.DataAccess;
@@ -74,6 +75,12 @@ namespace TrackIt.Business.Cache
                     return DepartmentNumberDAO.Instance().GetAllInfos(session);
                 case CachedEntityType.LocationInfoEntityType:
                     return LocationDAO.Instance().GetAllInfos(session);
+                case CachedEntityType.AssetTypeEntityType:
+                    return AssetTypeCache.LoadAssetTypes(session);
+                case CachedEntityType.AssetTypeInfoEntityType:
+                    return AssetTypeCache.LoadAssetTypeInfos(session);
+                case CachedEntityType.ProductTypeInfoEntityType:
+                    return AssetTypeCache.LoadProductTypes(session);
                 default:
                     throw new NotSupportedException(string.Format("The entity cache cannot read {0}.", entityType));
             }

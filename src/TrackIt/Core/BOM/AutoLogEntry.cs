@@ -31,6 +31,24 @@ namespace TrackIt.Core.BOM
 
         public DateTime ChangeDate { get; set; }
 
+        /// <summary>
+        /// Gets when the change was made: the <see cref="ChangeDate"/>.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public DateTime CreatedTime
+        {
+            get { return ChangeDate; }
+        }
+
+        /// <summary>
+        /// Gets who made the change: the <see cref="TechnicianName"/>.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string PrincipalName
+        {
+            get { return TechnicianName; }
+        }
+
         public DateTime DateValueOld { get; set; }
 
         public DateTime DateValueNew { get; set; }

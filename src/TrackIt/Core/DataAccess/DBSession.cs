@@ -237,6 +237,18 @@ namespace TrackIt.Core.DataAccess
         }
 
         /// <summary>
+        /// Stops tracking the object: changes made to it from now on are not written back by
+        /// <see cref="SaveChanges"/>, and the session loads a fresh copy when asked for it again.
+        /// </summary>
+        public void Detach(object entity)
+        {
+            foreach (var key in _tracked.Where(entry => ReferenceEquals(entry.Value.Entity, entity)).Select(entry => entry.Key).ToList())
+            {
+                _tracked.Remove(key);
+            }
+        }
+
+        /// <summary>
         /// Deletes the stored object of the type with the id.
         /// </summary>
         public void Delete<T>(int id) where T : class, IBOMObject

@@ -48,6 +48,17 @@ namespace TrackIt.Core.FileStorage
         }
 
         /// <summary>
+        /// Stores a copy of the file under the source key under the key, replacing a file stored
+        /// there before.
+        /// </summary>
+        public void Copy(string repository, string sourceKey, string key)
+        {
+            var path = GetPath(repository, key);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(GetPath(repository, sourceKey), path, true);
+        }
+
+        /// <summary>
         /// Deletes the folder of files under the key, if there is one.
         /// </summary>
         public void DeleteFolder(string repository, string key)

@@ -9,5 +9,13 @@ namespace TrackIt.Core.FileStorage
         {
             return new FileStorage();
         }
+
+        /// <summary>
+        /// Hands out the file storage; the files are the same for every technician.
+        /// </summary>
+        public static FileStorage GetInstance(TrackIt.Core.Credential.SecurityCredentials credentials)
+        {
+            return new FileStorage();
+        }
     }
 }

@@ -24,5 +24,21 @@ namespace TrackIt.Utility.Common
             }
             return text.Substring(0, cut).TrimEnd() + suffix;
         }
+
+        /// <summary>
+        /// Gets null for empty text, else the text.
+        /// </summary>
+        public static string EmptyStringToNull(string text)
+        {
+            return text.EmptyStringToNull();
+        }
+
+        /// <summary>
+        /// Gets the text with every line break written as CR LF.
+        /// </summary>
+        public static string NormalizeLineBreaks(string text)
+        {
+            return text.NormalizeLineBreaks();
+        }
     }
 }

@@ -25,5 +25,13 @@ namespace TrackIt.Utility.Common
                 throw new ArgumentNullException(name);
             }
         }
+
+        /// <summary>
+        /// Gets whether the text is null or empty.
+        /// </summary>
+        public static bool IsEmptyOrNullString(string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
     }
 }

@@ -62,7 +62,7 @@ namespace TrackIt.Core.BOM.Administration
 
         public UserInfo ToUserInfo()
         {
-            return new UserInfo(FullName);
+            return new UserInfo(FullName) { Id = Id };
         }
     }
 }

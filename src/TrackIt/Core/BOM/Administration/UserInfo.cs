@@ -17,6 +17,11 @@ namespace TrackIt.Core.BOM.Administration
             FullName = fullName;
         }
 
+        /// <summary>
+        /// Gets or sets the id of the user.
+        /// </summary>
+        public int Id { get; set; }
+
         public string FullName { get; set; }
     }
 }

@@ -8,6 +8,15 @@ namespace TrackIt.Core.BOM.Administration
     [Serializable]
     public class VendorInfo
     {
+        public VendorInfo()
+        {
+        }
+
+        public VendorInfo(string name)
+        {
+            Name = name;
+        }
+
         public string Name { get; set; }
     }
 }

@@ -52,6 +52,12 @@ namespace TrackIt.Core.BOM.Common
 
         public DateTime LastModifiedDate { get; set; }
 
+        /// <summary>
+        /// Gets or sets the layout of a hardware tree view: an XML document whose elements name
+        /// the hardware components and properties, with Display="0" on those hidden.
+        /// </summary>
+        public string Layout { get; set; }
+
         public void UpdateWebLayout(string state)
         {
             WebLayout = state;

@@ -37,6 +37,27 @@ namespace TrackIt.Utility.Common.Logging
             Write("WARN", null, format, args);
         }
 
+        public static void Warn(Exception exception)
+        {
+            Write("WARN", exception, null);
+        }
+
+        /// <summary>
+        /// Writes a warning line that is always kept.
+        /// </summary>
+        public static void WarnForce(string format, params object[] args)
+        {
+            Write("WARN", null, format, args);
+        }
+
+        /// <summary>
+        /// Writes a warning line of the category (none when null) that is always kept.
+        /// </summary>
+        public static void WarnForce(LoggingCategory category, Exception exception, string format, params object[] args)
+        {
+            Write("WARN", exception, category == null ? format : "[" + category.Name + "] " + format, args);
+        }
+
         public static void Error(Exception exception, string format, params object[] args)
         {
             Write("ERROR", exception, format, args);

@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using TrackIt.Application.Web.Base.Models;
+using TrackIt.Core.BOM.FileAttachment;
+using TrackIt.Core.BOM.Inventory;
 using TrackIt.Core.FileStorage;
 
 namespace TrackIt.Application.Web.Base.Controllers
@@ -94,6 +96,60 @@ namespace TrackIt.Application.Web.Base.Controllers
         public List<string> GetDeletedAttachmentNames(Guid guid)
         {
             return ReadPending(guid).Deleted;
+        }
+
+        /// <summary>
+        /// Applies what is pending under the Guid to the record's attachment list: the names
+        /// deleted are taken off, the files added put on (replacing those of the same name).
+        /// </summary>
+        public void ProcessAttachments(AttachmentCollection attachments, Guid guid)
+        {
+            foreach (var name in GetDeletedAttachmentNames(guid))
+            {
+                attachments.RemoveAll(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase));
+            }
+            foreach (var added in GetAddedAttachments(guid))
+            {
+                attachments.RemoveAll(a => string.Equals(a.Name, added.Name, StringComparison.OrdinalIgnoreCase));
+                attachments.Add(new RecordAttachment
+                {
+                    Name = added.Name,
+                    Size = added.Size,
+                    CreatedBy = added.CreatedBy,
+                    CreationDate = added.CreationDate,
+                    LastModifiedBy = added.LastModifiedBy,
+                    LastModifiedDate = added.LastModifiedDate,
+                });
+            }
+        }
+
+        /// <summary>
+        /// After the record with the id was saved: moves the files added under the Guid into the
+        /// record's folder, deletes the stored files of the names deleted, and drops what was
+        /// pending. The record's own files (such as an asset's graphic) are left alone.
+        /// </summary>
+        public void SynchronizeAttachments(AttachmentCollection attachments, FileAttachmentCollection fileAttachments, BaseAttachmentType type, int id, Guid guid)
+        {
+            var repository = BaseAttachmentFactory.GetBaseAttachment(type).Repository;
+            using (var storage = FileStorageFactory.GetInstance())
+            {
+                foreach (var name in GetDeletedAttachmentNames(guid))
+                {
+                    if (attachments.Find(name) == null)
+                    {
+                        storage.Delete(repository, FileStoragePath.GetFileStoragePath(id, name));
+                    }
+                }
+                foreach (var added in GetAddedAttachments(guid))
+                {
+                    var temporaryKey = Path.Combine(GetTemporaryAttachmentDirectory(guid), Path.GetFileName(added.Name));
+                    if (storage.Exists(repository, temporaryKey))
+                    {
+                        storage.Copy(repository, temporaryKey, FileStoragePath.GetFileStoragePath(id, added.Name));
+                    }
+                }
+            }
+            ClearPendingAttachments(guid, type);
         }
 
         /// <summary>

@@ -2,6 +2,9 @@ using System;
 using System.Linq;
 using TrackIt.Application.Web.Base.Models.Grid;
 using TrackIt.Application.Web.Framework.Mvc;
+using TrackIt.Application.Web.Framework.Mvc.Model;
+using TrackIt.Core.BOM;
+using TrackIt.Core.BOM.Inventory;
 using TrackIt.Core.BOM.Common;
 using TrackIt.Core.DataAccess;
 
@@ -12,6 +15,11 @@ namespace TrackIt.Application.Web.Base.Controllers
     /// </summary>
     public class GridControllerBaseService : TrackItControllerService
     {
+        /// <summary>
+        /// The grid key of the asset list.
+        /// </summary>
+        public const string InventoryGridKey = "WebGrid.Inventory";
+
         public GridControllerBaseService(TrackItController controller)
             : base(controller)
         {
@@ -27,6 +35,23 @@ namespace TrackIt.Application.Web.Base.Controllers
             var views = session.Query<GridView>().Where(v => string.Equals(v.Name, gridViewName, StringComparison.OrdinalIgnoreCase)).ToList();
             return views.FirstOrDefault(v => v.Type == WebGridViewType.Local.ToString() && v.TechnicianId == technicianId)
                 ?? views.FirstOrDefault(v => v.Type == WebGridViewType.Default.ToString());
+        }
+
+        /// <summary>
+        /// Gets the ids of every record the grid of the view lists.
+        /// </summary>
+        public IdCollection GetAllRecordIds(GridView gridView, GridParams gridParams)
+        {
+            using (DatabaseSession.Connect())
+            {
+                switch (gridView.GridKey)
+                {
+                    case InventoryGridKey:
+                        return new IdCollection(DatabaseSession.Query<Asset>().Select(a => a.Id));
+                    default:
+                        throw new NotSupportedException(string.Format("The grid {0} cannot list its record ids.", gridView.GridKey));
+                }
+            }
         }
     }
 }

@@ -276,6 +276,14 @@ namespace TrackIt.Application.Web.Base.Controllers
         }
 
         /// <summary>
+        /// Gets plain text as an HTML fragment: encoded, with each line break as a break tag.
+        /// </summary>
+        public static string FormatMultiLineString(string text)
+        {
+            return HttpUtility.HtmlEncode(text).Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", "<br />");
+        }
+
+        /// <summary>
         /// Reads the stream to its end.
         /// </summary>
         public static byte[] ReadFromStream(Stream stream)
@@ -285,6 +293,19 @@ namespace TrackIt.Application.Web.Base.Controllers
                 stream.CopyTo(buffer);
                 return buffer.ToArray();
             }
+        }
+
+        /// <summary>
+        /// Gets a mailto: address for the recipients, with the subject when one is given.
+        /// </summary>
+        protected static string BuildMailToUrl(string mailTo, string subject)
+        {
+            var url = "mailto:" + Uri.EscapeDataString(mailTo ?? string.Empty).Replace("%40", "@").Replace("%3B", ";");
+            if (!string.IsNullOrEmpty(subject))
+            {
+                url += "?subject=" + Uri.EscapeDataString(subject);
+            }
+            return url;
         }
 
         public static LicenseInfo GetLicenseInfo()

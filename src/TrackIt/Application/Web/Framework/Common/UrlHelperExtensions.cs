@@ -1,3 +1,5 @@
+using System.Web.Mvc;
+
 namespace TrackIt.Application.Web.Framework.Common
 {
     /// <summary>
@@ -13,6 +15,22 @@ namespace TrackIt.Application.Web.Framework.Common
         public static string GetContentFolderVirtualPath()
         {
             return "~/" + ContentFolderName + "/";
+        }
+
+        /// <summary>
+        /// Gets the name of the content folder.
+        /// </summary>
+        public static string GetContentFolderName()
+        {
+            return ContentFolderName;
+        }
+
+        /// <summary>
+        /// Gets the path on disk of a file under the content folder.
+        /// </summary>
+        public static string VersionedContent(this UrlHelper url, string contentPath)
+        {
+            return url.RequestContext.HttpContext.Server.MapPath(GetContentFolderVirtualPath() + contentPath);
         }
     }
 }

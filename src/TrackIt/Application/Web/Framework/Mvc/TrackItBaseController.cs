@@ -27,6 +27,15 @@ namespace TrackIt.Application.Web.Framework.Mvc
         }
 
         /// <summary>
+        /// Gets the parameter converted to the type; a missing or empty one gives the type's
+        /// default value.
+        /// </summary>
+        public static T GetRequestParam<T>(HttpRequestBase request, string name)
+        {
+            return GetRequestParam(request, name, default(T));
+        }
+
+        /// <summary>
         /// Gets the parameter converted to the type, or null when the request has none.
         /// </summary>
         public static T? GetNullableRequestParam<T>(HttpRequestBase request, string name) where T : struct

@@ -1,0 +1,12 @@
+namespace TrackIt.Core.ServiceManagement
+{
+    /// <summary>
+    /// The outcome of asking a monitor for a cycle.
+    /// </summary>
+    public enum MonitorCycleBeginStatus
+    {
+        Success = 0,
+        AlreadyRunning = 1,
+        UnknownService = 2,
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace TrackIt.Utility.Common
+{
+    /// <summary>
+    /// A list of strings.
+    /// </summary>
+    [Serializable]
+    public class StringList : List<string>
+    {
+    }
+}
