@@ -172,6 +172,20 @@ namespace TrackIt.Application.Web.Base.Controllers
         }
 
         /// <summary>
+        /// Reads the JSON values the client posts, as actions name it: Json.Decode. Being a type,
+        /// it is what the name Json means in the controllers except where Json(...) is called,
+        /// which still reaches the controller's JSON result methods. Lists of a type of their own,
+        /// such as IdCollection, are read too.
+        /// </summary>
+        protected static class Json
+        {
+            public static T Decode<T>(string value)
+            {
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(value);
+            }
+        }
+
+        /// <summary>
         /// Gets, of the fields named, those among the modified values, keyed by field name, for
         /// the client to refresh.
         /// </summary>
