@@ -12,7 +12,6 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
     using TrackIt.Application.Web.Framework.Mvc;
     using TrackIt.Application.Web.Framework.Mvc.Attribute;
     using TrackIt.Application.Web.TrackItWeb.Models.Library;
-    using TrackIt.Application.Web.TrackItWeb.Utility;
     using TrackIt.Business.Administration;
     using TrackIt.Business.Cache;
     using TrackIt.Business.Library;

@@ -4,7 +4,6 @@ using System.Resources;
 using TrackIt.Core.BOM.Administration;
 using TrackIt.Core.BOM.Library;
 using TrackIt.Core.DataAccess;
-using TrackIt.Core.FileStorage.Handlers;
 using TrackIt.Core.Security;
 using TrackIt.Application.Web.Base.Controllers;
 using TrackIt.Application.Web.Framework.Common;
