@@ -20,6 +20,14 @@ namespace TrackIt.Core.Credential
 
         public string Login { get; private set; }
 
+        /// <summary>
+        /// Gets the name the technician signed in with, recorded as the author of changes.
+        /// </summary>
+        public string PrincipalName
+        {
+            get { return Login; }
+        }
+
         public string FullName { get; private set; }
 
         /// <summary>

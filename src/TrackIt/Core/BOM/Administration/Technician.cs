@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
+using TrackIt.Core.BOM.Common;
 
 namespace TrackIt.Core.BOM.Administration
 {
@@ -41,6 +43,15 @@ namespace TrackIt.Core.BOM.Administration
         public List<string> AuthorizedOperations { get; set; }
 
         public string EmailAddress { get; set; }
+
+        /// <summary>
+        /// Gets the technician's e-mail address as an address object.
+        /// </summary>
+        [JsonIgnore]
+        public EmailAddress Email
+        {
+            get { return new EmailAddress(EmailAddress); }
+        }
 
         public string CultureName { get; set; }
 

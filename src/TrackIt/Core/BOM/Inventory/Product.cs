@@ -16,5 +16,10 @@ namespace TrackIt.Core.BOM.Inventory
         public int Id { get; set; }
 
         public ProductSummaryInfo SummaryInfo { get; set; }
+
+        /// <summary>
+        /// Gets or sets the unit price the product is bought at.
+        /// </summary>
+        public double? Price { get; set; }
     }
 }

@@ -20,7 +20,7 @@ namespace TrackIt.Core.DAO.Administration
 
         /// <summary>
         /// Gets the vendor with the name, ignoring case and surrounding blanks; an unknown name
-        /// throws the data access error EntityNotFound.
+        /// throws <see cref="ObjectNotFoundException"/>, which callers catch to go on without one.
         /// </summary>
         public Vendor Get(DBSession session, string name)
         {
@@ -28,7 +28,7 @@ namespace TrackIt.Core.DAO.Administration
             var vendor = session.Query<Vendor>().FirstOrDefault(v => string.Equals((v.Name ?? string.Empty).Trim(), key, StringComparison.OrdinalIgnoreCase));
             if (vendor == null)
             {
-                throw new TrackItException(DataAccessErrorCode.EntityNotFound, "Vendor", name);
+                throw new ObjectNotFoundException("Vendor", 0);
             }
             return vendor;
         }

@@ -67,9 +67,13 @@ namespace TrackIt.Application.Web.Base.Controllers
             using (var storage = FileStorageFactory.GetInstance())
             {
                 var temporaryKey = Path.Combine(GetTemporaryAttachmentDirectory(guid), Path.GetFileName(name));
-                if (GetAddedAttachments(guid).Any(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase)) && storage.Exists(repository, temporaryKey))
+                // An added file is kept in the repository of the type it was added as, which may
+                // differ from the type asked (an order's PDF added to an e-mail).
+                var added = GetAddedAttachments(guid).FirstOrDefault(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase));
+                var addedRepository = added == null ? repository : BaseAttachmentFactory.GetBaseAttachment(added.Type).Repository;
+                if (added != null && storage.Exists(addedRepository, temporaryKey))
                 {
-                    return storage.Get(repository, temporaryKey).RawBytes;
+                    return storage.Get(addedRepository, temporaryKey).RawBytes;
                 }
                 return storage.Get(repository, FileStoragePath.GetFileStoragePath(id, name)).RawBytes;
             }
