@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -106,6 +107,221 @@ namespace TrackIt.Web.Tests
             var reopened = Data(admin.GetJson("Inventory/OpenAsset/" + id));
             Assert.Equal(1, (int)reopened["State"]);
             Assert.Equal("This asset cannot be copied.", (string)Data(admin.GetJson("Inventory/CopyAsset?id=" + id + "&numberOfCopies=1&copyItems=false"))["message"]);
+        }
+
+        [Fact]
+        public void AssetViewsShowPropertiesPreviewAuditTrailPrintAndMail()
+        {
+            var admin = _server.SignedIn();
+            var identifier = UniqueIdentifier("VW");
+            var asset = NewSavedAsset(admin, identifier, a => { a["UserId"] = 1; a["Description"] = "Desk <b>3</b>"; });
+            int id = (int)asset["Id"];
+
+            var properties = Data(admin.GetJson("Inventory/GetAssetProperties/" + id));
+            var values = properties["Properties"].ToDictionary(p => (string)p["Name"], p => (string)p["Value"]);
+            Assert.Equal(identifier, values["identifier"]);
+            Assert.Equal("Alice Archer", values["user"]);
+            Assert.Equal("0", values["software"]);
+            Assert.False(values.ContainsKey("network"));
+            Assert.Equal("alice@helpdesk.test", (string)properties["UserEmail"]);
+
+            Assert.Contains(identifier, admin.GetText("Inventory/GetAssetPreview/" + id + "?isComputer=true"));
+            Assert.Equal("Desk <b>3</b>", (string)Data(admin.GetJson("Inventory/GetAssetPreviewNote/" + id))["description"]);
+            Assert.Equal("mailto:alice@helpdesk.test", (string)Data(admin.GetJson("Inventory/BuildAssetUserEmailMessage?assetId=" + id))["mailToURL"]);
+            Assert.Contains("application/pdf", admin.GetText("Inventory/PrintAsset?ids=%5B" + id + "%5D"));
+
+            asset["Location"] = "Warehouse";
+            Data(admin.PostJson("Inventory/SaveAsset", "asset", asset.ToString()));
+            var trail = Data(admin.GetJson("Inventory/GetAssetAuditTrail/" + id));
+            Assert.Equal(2, trail.Count());
+            Assert.Contains("Asset identifier set to \"" + identifier + "\"", trail[0]["data"].Select(d => (string)d["First"]));
+            Assert.Equal("Administrator", (string)trail[1]["committer"]);
+            Assert.Equal(new[] { "Location set to \"Warehouse\"" }, trail[1]["data"].Select(d => (string)d["First"]));
+
+            var missing = admin.GetJson("Inventory/GetAssetPreviewNote/999999");
+            Assert.Equal("Web.Inventory.006", (string)missing["errorCode"]);
+        }
+
+        [Fact]
+        public void AssetTypeTreesAndImagesAndAnAssetGraphicKeptThroughSave()
+        {
+            var admin = _server.SignedIn();
+            var roots = Data(admin.GetJson("Inventory/GetAllAssetTypesTree"));
+            var computer = roots.Single(t => (string)t["text"] == "Computer");
+            Assert.Equal(new[] { "Desktop", "Laptop", "Server" }, computer["childs"].Select(t => (string)t["text"]));
+            Assert.EndsWith("/Inventory/GetAssetTypeImage/2", (string)computer["icon"]);
+            Assert.EndsWith("tree/s.gif", (string)roots.Single(t => (string)t["text"] == "Other")["icon"]);
+
+            var mobile = Data(admin.GetJson("Inventory/GetAssetTypesTreeForMobile?rootAssetTypeId=2"));
+            Assert.Equal(4, (int)mobile["count"]);
+            Assert.Equal(new[] { 0, 1, 1, 1 }, mobile["treeHierarchy"].Select(t => (int)t["depth"]));
+
+            var icon = admin.Get("Inventory/GetAssetTypeImage/2");
+            Assert.Equal("image/x-icon", icon.Content.Headers.ContentType.MediaType);
+            Assert.Equal(0x89, icon.Content.ReadAsByteArrayAsync().Result[0]);
+
+            var asset = NewSavedAsset(admin, UniqueIdentifier("GR"), a => { });
+            var guid = (string)asset["Guid"];
+            var picture = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+            using (var http = new HttpClient(new HttpClientHandler { CookieContainer = admin.Cookies }) { BaseAddress = _server.BaseAddress })
+            using (var form = new MultipartFormDataContent())
+            {
+                form.Add(new ByteArrayContent(picture), "file", "front.png");
+                form.Add(new ByteArrayContent(new byte[0]), "empty", "empty.png");
+                var answer = http.PostAsync("Inventory/AddAssetGraphic?guid=" + guid, form).Result.Content.ReadAsStringAsync().Result;
+                Assert.Contains("\"SUCCESSLIST\":[\"front.png\"]", answer);
+                Assert.Contains("\"ERRLIST\":[\"empty.png\"]", answer);
+            }
+            Assert.Equal(picture, admin.Get("Inventory/GetAssetGraphic?guid=" + guid + "&isTemporaryFile=true").Content.ReadAsByteArrayAsync().Result);
+
+            asset["IsAssetGraphicDirty"] = true;
+            var saved = Data(admin.PostJson("Inventory/SaveAsset", "asset", asset.ToString()));
+            Assert.Equal("front.png", (string)saved["LastSavedAssetGraphicFileName"]);
+            var stored = admin.Get("Inventory/GetAssetGraphic?guid=" + guid + "&isTemporaryFile=false");
+            Assert.Equal("image/png", stored.Content.Headers.ContentType.MediaType);
+            Assert.Equal(picture, stored.Content.ReadAsByteArrayAsync().Result);
+
+            Data(admin.GetJson("Inventory/DeleteAssetGraphic?guid=" + guid + "&isTemporaryFile=false"));
+            Assert.Equal("image/gif", admin.Get("Inventory/GetAssetGraphic?guid=" + guid + "&isTemporaryFile=false").Content.Headers.ContentType.MediaType);
+        }
+
+        [Fact]
+        public void TrackedItemsAreMadeEditedCheckedDeletedMovedAndPromoted()
+        {
+            var admin = _server.SignedIn();
+            var asset = NewSavedAsset(admin, UniqueIdentifier("TI"), a => { });
+            var target = NewSavedAsset(admin, UniqueIdentifier("TT"), a => { });
+            var guid = (string)asset["Guid"];
+            var ids = new[] { asset["Id"], target["Id"] }.Select(t => (int)t).ToArray();
+
+            var item = Data(admin.GetJson("Inventory/NewTrackedItem?guid=" + guid + "&productId=1"))["item"];
+            int itemId = (int)item["Id"];
+            Assert.True(itemId < 0);
+            Assert.Equal("Keyboard K100", (string)item["Product"]);
+            item["SerialNumber"] = "KB-1001";
+            item["Note"] = "Spare";
+            Data(admin.PostJson("Inventory/SaveTrackedItem?guid=" + guid, "item", item.ToString()));
+            Assert.Equal("Spare", (string)Data(admin.GetJson("Inventory/OpenTrackedItem?guid=" + guid + "&id=" + itemId))["item"]["Note"]);
+            Assert.True((bool)Data(admin.GetJson("Inventory/IsDuplicateSerialNumber?guid=" + guid + "&itemId=" + itemId + "&serialNumber=KB-1001"))["duplicated"]);
+            Assert.False((bool)Data(admin.GetJson("Inventory/IsDuplicateSerialNumber?guid=" + guid + "&itemId=" + itemId + "&serialNumber=" + UniqueIdentifier("SN")))["duplicated"]);
+
+            var second = (int)Data(admin.GetJson("Inventory/NewTrackedItem?guid=" + guid + "&productId=2"))["item"]["Id"];
+            Data(admin.PostJson("Inventory/DeleteTrackedItems?guid=" + guid, "ids", "[" + second + "]"));
+            Assert.False((bool)admin.GetJson("Inventory/OpenTrackedItem?guid=" + guid + "&id=" + second)["success"]);
+
+            Data(admin.PostJson("Inventory/SaveAsset", "asset", asset.ToString()));
+            Assert.Equal(1, (int)Data(admin.PostJson("Inventory/GetTrackedItemsCount", "assetIds", "[" + ids[0] + "]"))["countItems"]);
+
+            var moved = (int)Data(admin.GetJson("Inventory/NewTrackedItem?guid=" + guid + "&productId=2"))["item"]["Id"];
+            Data(admin.PostJson("Inventory/TransferToAnotherAsset?guid=" + guid + "&assetId=" + ids[1], "ids", "[" + moved + "]"));
+            Assert.Equal(1, (int)Data(admin.PostJson("Inventory/GetTrackedItemsCount", "assetIds", "[" + ids[1] + "]"))["countItems"]);
+            var unassigned = (int)Data(admin.GetJson("Inventory/NewTrackedItem?guid=" + guid + "&productId=1"))["item"]["Id"];
+            Data(admin.PostJson("Inventory/TransferToUnassigned?guid=" + guid, "ids", "[" + unassigned + "]"));
+            Assert.Equal(2, (int)Data(admin.PostJson("Inventory/GetTrackedItemsCount", "assetIds", "[" + ids[0] + "," + ids[1] + "]"))["countItems"]);
+            Assert.False((bool)admin.PostJson("Inventory/TransferToUnassigned?guid=" + guid, "ids", "[" + unassigned + "]")["success"]);
+
+            var toPromote = (int)Data(admin.GetJson("Inventory/NewTrackedItem?guid=" + guid + "&productId=1"))["item"]["Id"];
+            var promoted = Data(admin.GetJson("Inventory/PromoteItemToAsset?guid=" + guid + "&itemId=" + toPromote + "&typeId=1"));
+            Assert.Equal("Keyboard K100", (string)Data(admin.GetJson("Inventory/GetAssetProperties/" + promoted["id"]))["Properties"].Single(p => (string)p["Name"] == "name")["Value"]);
+            Assert.Equal("KB-1001", (string)Data(admin.GetJson("Inventory/GetTrackedItemProperties/1"))["Properties"].Single(p => (string)p["Name"] == "serialNumber")["Value"]);
+        }
+
+        [Fact]
+        public void TheAuditedAssetsHardwareIsShownEditedCapturedAndMadeIntoItemsAndAssets()
+        {
+            var admin = _server.SignedIn();
+            admin.GetText("Application/Mobile");
+            var asset = Data(admin.GetJson("Inventory/OpenAsset/1"));
+            var guid = (string)asset["Guid"];
+            try
+            {
+                Assert.Equal(new[] { "Standard", "Drives only" }, Data(admin.GetJson("Inventory/GetHardwareTreeViews?assetType=Computer")).Select(v => (string)v["name"]));
+                var auditId = (int)Data(admin.GetJson("Inventory/GetAuditDates?guid=" + guid))[0]["auditId"];
+                var tree = Data(admin.GetJson("Inventory/GetHardwareTree?guid=" + guid + "&auditId=" + auditId));
+                Assert.Equal("Standard", (string)tree["hardwareTreeViewName"]);
+                var drives = tree["tree"][0]["data"].Single(n => (string)n["name"] == "Drives");
+                Assert.Equal(new[] { "C:", "D:" }, drives["data"].Select(n => (string)n["name"]));
+                Assert.Equal("Added", (string)drives["data"][1]["status"]);
+                Assert.Equal("476.94 GB", (string)drives["data"][0]["data"].Single(p => (string)p["name"] == "Capacity")["value"]);
+                Assert.False((bool)admin.GetJson("Inventory/GetHardwareTree?guid=" + guid + "&auditId=99")["success"]);
+
+                var mobile = admin.GetJson("Inventory/GetMobileHardwareTreeById?assetId=1");
+                Assert.Equal("Computer Properties", (string)mobile["root"][0]["data"][0]["name"]);
+                Assert.True((bool)admin.GetJson("Inventory/GetMobileHardwareTree?guid=" + guid)["success"]);
+
+                Assert.Equal("1 days 2 hours 3 minutes 4 seconds", (string)Data(admin.GetJson("Inventory/GetHardwareAttributeEditValue?guid=" + guid + "&pvId=15"))["value"]);
+                Data(admin.GetJson("Inventory/EditHardwareAttribute?guid=" + guid + "&pvId=14&stickyValue=11.0"));
+                Assert.Equal("11.0", (string)Data(admin.GetJson("Inventory/GetHardwareAttributeEditValue?guid=" + guid + "&pvId=14"))["value"]);
+                Data(admin.GetJson("Inventory/ResumeHardwareUpdates?guid=" + guid + "&pvId=14"));
+                Assert.Equal("10.2", (string)Data(admin.GetJson("Inventory/GetHardwareAttributeEditValue?guid=" + guid + "&pvId=14"))["value"]);
+
+                var captures = Data(admin.GetJson("Inventory/GetCapturedFileNamesLookup?guid=" + guid));
+                Assert.Equal(new[] { "hosts", "startup.ini" }, captures["fileCaptures"].Select(c => (string)c["Text"]));
+                Assert.Equal("[startup]<br />update=weekly<br />backup=nightly<br />", admin.GetText("Inventory/GetCapturedFileContent?guid=" + guid + "&id=2"));
+
+                var item = Data(admin.GetJson("Inventory/CreateTrackedItemFromHardware?guid=" + guid + "&pvId=16"))["item"];
+                Assert.Equal("Contoso View 24", (string)item["Product"]);
+                Data(admin.PostJson("Inventory/DeleteTrackedItems?guid=" + guid, "ids", "[" + item["Id"] + "]"));
+                Data(admin.PostJson("Inventory/RestoreTrackedItems?guid=" + guid, "ids", "[" + item["Id"] + "]"));
+                Assert.True((bool)admin.GetJson("Inventory/OpenTrackedItem?guid=" + guid + "&id=" + item["Id"])["success"]);
+
+                var promoted = (int)Data(admin.GetJson("Inventory/PromoteHardwareToAsset?guid=" + guid + "&pvId=16&typeId=4"))["assetId"];
+                Assert.Equal(1, (int)Data(admin.PostJson("Inventory/GetTrackedItemsCount", "assetIds", "[" + promoted + "]"))["countItems"]);
+                Assert.Equal("Head Office", (string)Data(admin.GetJson("Inventory/OpenAsset/" + promoted))["Location"]);
+            }
+            finally
+            {
+                admin.GetJson("Inventory/UnlockAsset?id=1&guid=" + guid);
+            }
+        }
+
+        [Fact]
+        public void InstalledProgramsAndFilesAreShownEditedClassedAndReconciledToTitles()
+        {
+            var admin = _server.SignedIn();
+            var program = Data(admin.GetJson("Inventory/GetInstalledProgramProperties/1"))["Properties"].ToDictionary(p => (string)p["Name"], p => (string)p["Value"]);
+            Assert.Equal("Office Suite", program["softwareTitle"]);
+            Assert.Equal("1", program["installationCount"]);
+            Assert.Equal("officesuite.exe", (string)Data(admin.GetJson("Inventory/GetInstalledFileProperties/1"))["Properties"][0]["Value"]);
+            Assert.Equal("Contoso Software", (string)Data(admin.GetJson("Inventory/GetSoftwareTitleProperties/501"))["Properties"].Single(p => (string)p["Name"] == "publisher")["Value"]);
+
+            Data(admin.PostJson("Inventory/SaveInstalledFile?fileId=2", "FileDescription", "Viewer", "FileVendor", "Fabrikam Inc", "FileVersion", "4.3", "ProductDescription", "PDF Viewer Pro", "ProductVersion", "4.3"));
+            Data(admin.GetJson("Inventory/AssociateFileWithTitle?fileId=2&titleId=502"));
+            var file = Data(admin.GetJson("Inventory/GetInstalledFile/2"));
+            Assert.Equal("PDF Viewer Pro", (string)file["ProductDescription"]);
+            Assert.Equal("Fabrikam Inc", (string)file["Vendor"]);
+            Assert.Equal("Document Tools", (string)file["ReconciledSoftwareTitle"]);
+
+            Data(admin.GetJson("Inventory/AssociateProgramWithTitle?programId=2&titleId=502"));
+            Assert.Equal("Document Tools", (string)Data(admin.GetJson("Inventory/GetInstalledProgram/2"))["ReconciledSoftwareTitle"]);
+            Assert.False((bool)admin.GetJson("Inventory/AssociateProgramWithTitle?programId=999&titleId=502")["success"]);
+
+            Data(admin.PostJson("Inventory/ChangeFileState?state=Unauthorized", "ids", "[1,2]"));
+            Data(admin.PostJson("Inventory/ChangeProgramState?state=Ignored", "ids", "[2]"));
+            Assert.Equal("Web.Inventory.036", (string)admin.PostJson("Inventory/ChangeProgramState?state=Ignored", "ids", "[2,999]")["errorCode"]);
+        }
+
+        [Fact]
+        public void AuditAndMergeRequestsAreTrackedCancelledAndAuditHistoryIsQueuedForPurge()
+        {
+            var admin = _server.SignedIn();
+            Assert.Equal(-1, (int)Data(admin.PostJson("Inventory/AuditWorkstations", "assetIds", "[]"))["id"]);
+            var audit = (int)Data(admin.PostJson("Inventory/AuditWorkstations", "assetIds", "[1,2]"))["id"];
+            var progress = Data(admin.GetJson("Inventory/GetMergeRequestProgress?mergeRequestId=" + audit));
+            Assert.Equal("Queued", (string)progress["requestState"]);
+            Assert.Equal(2, (int)progress["numberOfFilesLeftToMerge"]);
+            Assert.Contains("Audit of asset(s) 1, 2 requested by Administrator.", admin.GetText("Inventory/GetMergeLogFileContent?mergeRequestId=" + audit));
+
+            var merge = (int)Data(admin.GetJson("Inventory/MergeAuditData"))["id"];
+            Data(admin.GetJson("Inventory/StopMergeProgressTracking?mergeRequestId=" + merge));
+            Data(admin.GetJson("Inventory/CancelMergeRequest?mergeRequestId=" + merge));
+            Assert.Equal("Cancelled", (string)Data(admin.GetJson("Inventory/GetMergeRequestProgress?mergeRequestId=" + audit))["requestState"]);
+            Assert.Contains("Progress tracking stopped.<br />", admin.GetText("Inventory/GetMergeLogFileContent?mergeRequestId=" + merge));
+            Assert.False((bool)admin.GetJson("Inventory/GetMergeRequestProgress?mergeRequestId=999999")["success"]);
+
+            Assert.Equal("Audit agent reported: 2 drives, 1 monitor, &lt;2&gt; files captured.", admin.GetText("Inventory/GetAuditQueueExtendedInformation?auditQueId=1"));
+            Assert.Equal(1, (int)Data(admin.PostJson("Inventory/PurgeAuditHistory?purgeScope=RowsSelected", "ids", "[1,999999]"))["AssetsRequestedForPurge"]);
+            Assert.True((int)Data(admin.GetJson("Inventory/PurgeAuditHistory?purgeScope=AllMatchingCriteria"))["AssetsRequestedForPurge"] >= 2);
         }
 
         internal static string UniqueIdentifier(string prefix)

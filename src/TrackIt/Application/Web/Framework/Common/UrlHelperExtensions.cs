@@ -26,11 +26,11 @@ namespace TrackIt.Application.Web.Framework.Common
         }
 
         /// <summary>
-        /// Gets the path on disk of a file under the content folder.
+        /// Gets the virtual path of a file under the content folder.
         /// </summary>
         public static string VersionedContent(this UrlHelper url, string contentPath)
         {
-            return url.RequestContext.HttpContext.Server.MapPath(GetContentFolderVirtualPath() + contentPath);
+            return GetContentFolderVirtualPath() + contentPath;
         }
     }
 }
