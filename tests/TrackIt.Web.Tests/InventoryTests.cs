@@ -322,6 +322,7 @@ namespace TrackIt.Web.Tests
             Assert.Equal("Audit agent reported: 2 drives, 1 monitor, &lt;2&gt; files captured.", admin.GetText("Inventory/GetAuditQueueExtendedInformation?auditQueId=1"));
             Assert.Equal(1, (int)Data(admin.PostJson("Inventory/PurgeAuditHistory?purgeScope=RowsSelected", "ids", "[1,999999]"))["AssetsRequestedForPurge"]);
             Assert.True((int)Data(admin.GetJson("Inventory/PurgeAuditHistory?purgeScope=AllMatchingCriteria"))["AssetsRequestedForPurge"] >= 2);
+            Assert.True((int)Data(admin.GetJson("Inventory/PurgeAuditHistory?purgeScope=AllOnGridView&gridViewName=WebGrid.11"))["AssetsRequestedForPurge"] >= 2);
         }
 
         internal static string UniqueIdentifier(string prefix)

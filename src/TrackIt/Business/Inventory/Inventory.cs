@@ -60,17 +60,22 @@ namespace TrackIt.Business.Inventory
         /// </summary>
         public Asset GetAsset(DBSession session, int id, bool lockAsset)
         {
-            var asset = session.Get<Asset>(id);
-            if (asset == null)
-            {
-                throw new ObjectNotFoundException("Asset", id);
-            }
+            var asset = GetStored<Asset>(session, id);
             LoadItems(session, asset);
             if (lockAsset)
             {
                 LockAsset(session, asset);
             }
             return asset;
+        }
+
+        /// <summary>
+        /// Gets the short form of the asset; throws when it is not stored.
+        /// </summary>
+        public AssetInfo GetAssetInfo(DBSession session, int id)
+        {
+            var asset = GetStored<Asset>(session, id);
+            return new AssetInfo { Id = asset.Id, Identifier = asset.Identifier, Name = asset.Name };
         }
 
         public bool LockAsset(DBSession session, Asset asset)
@@ -85,11 +90,7 @@ namespace TrackIt.Business.Inventory
 
         public AssetTypeInfo GetAssetTypeInfo(DBSession session, int assetTypeId)
         {
-            var type = session.Get<AssetType>(assetTypeId);
-            if (type == null)
-            {
-                throw new ObjectNotFoundException("AssetType", assetTypeId);
-            }
+            var type = GetStored<AssetType>(session, assetTypeId);
             return type.ToAssetTypeInfo();
         }
 
@@ -498,12 +499,7 @@ namespace TrackIt.Business.Inventory
 
         public Item GetItem(DBSession session, int id)
         {
-            var item = session.Get<Item>(id);
-            if (item == null)
-            {
-                throw new ObjectNotFoundException("Item", id);
-            }
-            return item;
+            return GetStored<Item>(session, id);
         }
 
         /// <summary>
@@ -594,12 +590,7 @@ namespace TrackIt.Business.Inventory
 
         public Product GetProduct(DBSession session, int id)
         {
-            var product = session.Get<Product>(id);
-            if (product == null)
-            {
-                throw new ObjectNotFoundException("Product", id);
-            }
-            return product;
+            return GetStored<Product>(session, id);
         }
 
         /// <summary>
@@ -732,12 +723,7 @@ namespace TrackIt.Business.Inventory
 
         public InstalledSoftware GetInstalledSoftware(DBSession session, int id)
         {
-            var program = session.Get<InstalledSoftware>(id);
-            if (program == null)
-            {
-                throw new ObjectNotFoundException("InstalledSoftware", id);
-            }
-            return program;
+            return GetStored<InstalledSoftware>(session, id);
         }
 
         public InstalledSoftwareCollection GetInstalledSoftwares(DBSession session, IdCollection ids)
@@ -747,12 +733,7 @@ namespace TrackIt.Business.Inventory
 
         public File GetFile(DBSession session, int id)
         {
-            var file = session.Get<File>(id);
-            if (file == null)
-            {
-                throw new ObjectNotFoundException("File", id);
-            }
-            return file;
+            return GetStored<File>(session, id);
         }
 
         public FileCollection GetFiles(DBSession session, IdCollection ids)
@@ -822,12 +803,7 @@ namespace TrackIt.Business.Inventory
 
         public AuditQueue GetAuditQueue(DBSession session, int id)
         {
-            var auditQueue = session.Get<AuditQueue>(id);
-            if (auditQueue == null)
-            {
-                throw new ObjectNotFoundException("AuditQueue", id);
-            }
-            return auditQueue;
+            return GetStored<AuditQueue>(session, id);
         }
 
         /// <summary>
@@ -865,6 +841,19 @@ namespace TrackIt.Business.Inventory
         }
 
         #region Private
+
+        /// <summary>
+        /// Gets the stored object of the type with the id; throws when there is none.
+        /// </summary>
+        private static T GetStored<T>(DBSession session, int id) where T : class, IBOMObject
+        {
+            var entity = session.Get<T>(id);
+            if (entity == null)
+            {
+                throw new ObjectNotFoundException(typeof(T).Name, id);
+            }
+            return entity;
+        }
 
         private void LoadItems(DBSession session, Asset asset)
         {
