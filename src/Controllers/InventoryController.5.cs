@@ -484,7 +484,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			{
 				var serializer = new JavaScriptSerializer();
 				// The ids arrive as a JSON array in the "ids" request parameter.
-				var itemIds = new IdCollection(serializer.Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids", null)));
+				var itemIds = serializer.Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids", null));
 				var connectedAsset = Service.GetConnectedAsset(guid);
 				var asset = connectedAsset.Object;
 				var dbSession = connectedAsset.DBSession;
@@ -526,7 +526,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			try
 			{
 				var serializer = new JavaScriptSerializer();
-				var itemIds = new IdCollection(serializer.Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids", null)));
+				var itemIds = serializer.Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids", null));
 				// Only items the asset reports as deleted can be restored; ids not among them are
 				// ignored.
 				ItemCollection deletedItems = Service.GetAsset(guid).GetDeletedItems();

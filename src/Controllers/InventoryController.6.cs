@@ -143,7 +143,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             try
             {
                 JavaScriptSerializer jsonSerializer = new JavaScriptSerializer();
-                IdCollection ids = new IdCollection(jsonSerializer.Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids", null)));
+                IdCollection ids = jsonSerializer.Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids", null));
                 Asset asset = Service.GetAsset(guid);
                 using (DBSession db = DatabaseSession.Connect())
                 using (Inventory inventoryService = InventoryFactory.GetInstance(ClientCredentials))
@@ -175,7 +175,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             try
             {
                 JavaScriptSerializer jsonSerializer = new JavaScriptSerializer();
-                IdCollection ids = new IdCollection(jsonSerializer.Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids", null)));
+                IdCollection ids = jsonSerializer.Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids", null));
                 Asset asset = Service.GetAsset(guid);
                 using (DBSession db = DatabaseSession.Connect())
                 using (Inventory inventoryService = InventoryFactory.GetInstance(ClientCredentials))

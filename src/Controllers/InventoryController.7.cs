@@ -243,7 +243,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             {
                 // Overwrites the bound argument. The ids are taken only from the JSON text in the
                 // "ids" field.
-                ids = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids")));
+                ids = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids"));
                 using (Inventory inventory = InventoryFactory.GetInstance(ClientCredentials))
                 {
                     using (DatabaseSession.Connect())
@@ -280,7 +280,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             try
             {
-                ids = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids")));
+                ids = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids"));
                 using (Inventory inventory = InventoryFactory.GetInstance(ClientCredentials))
                 {
                     using (DatabaseSession.Connect())
@@ -465,7 +465,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
             try
             {
-                IdCollection trackedAssetIds = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "assetIds")));
+                IdCollection trackedAssetIds = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "assetIds"));
 
                 using (DatabaseSession.Connect())
                 {

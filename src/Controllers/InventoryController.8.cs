@@ -52,7 +52,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             // Parsing happens before the try, so a malformed ids string escapes without the
             // DeleteAsset error code.
-            IdCollection assetIds = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "assetIds")));
+            IdCollection assetIds = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "assetIds"));
             bool transferItemsToUnassignedEquipment = GetRequestParam<bool>(Request, "transferItemsToUnassignedEquipment", false);
 
             try
@@ -77,7 +77,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         [RequiresDBSession]
         public JsonResult RetireAssets()
         {
-            IdCollection assetIds = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "assetIds")));
+            IdCollection assetIds = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "assetIds"));
             var transferItemsToUnassignedEquipment = GetRequestParam<bool>(Request, "transferItemsToUnassignedEquipment", false);
             var retireDateTimeString = GetRequestParam<string>(Request, "retireDateTime");
             // The date arrives as a JSON-serialized string; a malformed value throws before the
@@ -335,7 +335,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             switch (purgeScope)
             {
                 case PurgeAuditHistoryScope.RowsSelected:
-                    assetIds = new IdCollection(new JavaScriptSerializer().Deserialize<System.Collections.Generic.List<int>>(GetRequestParam<string>(Request, "ids")));
+                    assetIds = new JavaScriptSerializer().Deserialize<IdCollection>(GetRequestParam<string>(Request, "ids"));
                     break;
                 case PurgeAuditHistoryScope.AllOnGridView:
                     var service = new GridControllerBaseService(this);

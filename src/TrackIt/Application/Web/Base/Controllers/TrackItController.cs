@@ -186,6 +186,19 @@ namespace TrackIt.Application.Web.Base.Controllers
         }
 
         /// <summary>
+        /// Reads the JSON values the client posts, as actions name it: a JavaScriptSerializer.
+        /// Being a type of the controllers, it is what the name means in them; it reads lists
+        /// of a type of their own, such as IdCollection, which the one of this platform cannot.
+        /// </summary>
+        protected class JavaScriptSerializer
+        {
+            public T Deserialize<T>(string input)
+            {
+                return Json.Decode<T>(input);
+            }
+        }
+
+        /// <summary>
         /// Gets, of the fields named, those among the modified values, keyed by field name, for
         /// the client to refresh.
         /// </summary>
