@@ -40,7 +40,9 @@ namespace AuditMergeService
                     AssetIds = assetIds == null ? new List<int>() : assetIds.ToList(),
                     TrackProgress = trackProgress,
                     State = StateQueued,
-                    LogFile = Path.Combine(Directory.CreateDirectory(Path.Combine(DataFolder, "MergeLogs")).FullName, string.Format("merge-{0}.log", _lastRequestId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8))),
+                    // Request ids start again with the process, so the log's name is made unique.
+                    LogFile = Path.Combine(Directory.CreateDirectory(Path.Combine(DataFolder, "MergeLogs")).FullName,
+                                           string.Format("merge-{0}-{1:N}.log", _lastRequestId, Guid.NewGuid())),
                 };
                 Requests[request.Id] = request;
                 WriteLog(request, request.AssetIds.Count == 0
