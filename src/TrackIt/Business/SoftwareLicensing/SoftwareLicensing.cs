@@ -1,8 +1,11 @@
 using System;
+using System.Linq;
 using TrackIt.Core.BOM;
 using TrackIt.Core.BOM.SoftwareLicensing;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
+using TrackIt.Core.Security;
+using TrackIt.Framework.ErrorHandling;
 
 namespace TrackIt.Business.SoftwareLicensing
 {
@@ -32,7 +35,96 @@ namespace TrackIt.Business.SoftwareLicensing
             {
                 session.Lock(title);
             }
+            LoadLicensesAndAssets(session, title);
             return title;
+        }
+
+        /// <summary>
+        /// Gets the licence; throws when it is not stored.
+        /// </summary>
+        public SoftwareLicense GetSoftwareLicense(DBSession session, int id)
+        {
+            var license = session.Get<SoftwareLicense>(id);
+            if (license == null)
+            {
+                throw new ObjectNotFoundException("SoftwareLicense", id);
+            }
+            return license;
+        }
+
+        /// <summary>
+        /// Gives the assets the licence, one seat each; an asset that had another licence of the
+        /// title gives that seat back. The licence must be the title's and have a seat for each
+        /// asset that does not hold it yet. Stored at the session's SaveChanges.
+        /// </summary>
+        public void AssignLicense(DBSession session, SoftwareTitle title, AssetRepresentationCollection representations, SoftwareLicense license)
+        {
+            try
+            {
+                Assign(title, representations, license);
+            }
+            catch
+            {
+                // A refused assignment changes nothing, so the lock taken for it goes too.
+                session.Unlock(title);
+                throw;
+            }
+        }
+
+        private void Assign(SoftwareTitle title, AssetRepresentationCollection representations, SoftwareLicense license)
+        {
+            Authorize();
+            if (license.Title == null || license.Title.Id != title.Id)
+            {
+                throw new TrackItException(SoftwareLicensingErrorCode.LicenseNotOfTitle, license.Id, title.Name);
+            }
+            foreach (var representation in representations)
+            {
+                if (license.AssignedAssetIds.Contains(representation.AssetId))
+                {
+                    continue;
+                }
+                if (license.AvailableCount < 1)
+                {
+                    throw new TrackItException(SoftwareLicensingErrorCode.NoLicenseAvailable, license.Id, representation.AssetId);
+                }
+                RemoveAssignment(title, representation.AssetId);
+                license.AssignedAssetIds.Add(representation.AssetId);
+                license.LastModifiedDate = DateTime.Now;
+                representation.LicenseId = license.Id;
+            }
+            UpdateCounts(title);
+        }
+
+        /// <summary>
+        /// Takes back the title's licence from the assets; an asset without one is left as it is.
+        /// Stored at the session's SaveChanges.
+        /// </summary>
+        public void RevokeLicense(DBSession session, SoftwareTitle title, AssetRepresentationCollection representations)
+        {
+            try
+            {
+                Authorize();
+            }
+            catch
+            {
+                session.Unlock(title);
+                throw;
+            }
+            foreach (var representation in representations)
+            {
+                RemoveAssignment(title, representation.AssetId);
+                representation.LicenseId = 0;
+            }
+            UpdateCounts(title);
+        }
+
+        /// <summary>
+        /// Releases the technician's lock on the title.
+        /// </summary>
+        public bool UnlockSoftwareTitle(DBSession session, SoftwareTitle title)
+        {
+            return session.Unlock(title);
         }
 
         /// <summary>
@@ -75,6 +167,55 @@ namespace TrackIt.Business.SoftwareLicensing
 
         public void Dispose()
         {
+        }
+
+        /// <summary>
+        /// Fills the title's licences and the assets its programs and files are installed on.
+        /// </summary>
+        private static void LoadLicensesAndAssets(DBSession session, SoftwareTitle title)
+        {
+            title.Licenses = new SoftwareLicenseCollection(session.Query<SoftwareLicense>().Where(l => l.Title != null && l.Title.Id == title.Id));
+            var assetIds = session.Query<Core.BOM.Inventory.InstalledSoftware>().Where(p => title.ProgramIds.Contains(p.Id)).SelectMany(p => p.AssetIds ?? new IdCollection())
+                .Concat(session.Query<Core.BOM.Inventory.File>().Where(f => title.FileIds.Contains(f.Id)).SelectMany(f => f.AssetIds ?? new IdCollection()))
+                .Distinct().OrderBy(id => id);
+            title.AssociatedAssets = new AssetRepresentationCollection();
+            foreach (var assetId in assetIds)
+            {
+                var asset = session.Get<Core.BOM.Inventory.Asset>(assetId);
+                if (asset == null)
+                {
+                    continue;
+                }
+                var license = title.Licenses.FirstOrDefault(l => l.AssignedAssetIds.Contains(assetId));
+                title.AssociatedAssets.Add(new AssetRepresentation { AssetId = assetId, AssetName = asset.Name, LicenseId = license == null ? 0 : license.Id });
+            }
+        }
+
+        private static void RemoveAssignment(SoftwareTitle title, int assetId)
+        {
+            foreach (var license in title.Licenses.Where(l => l.AssignedAssetIds.Contains(assetId)))
+            {
+                license.AssignedAssetIds.Remove(assetId);
+                license.LastModifiedDate = DateTime.Now;
+            }
+        }
+
+        private static void UpdateCounts(SoftwareTitle title)
+        {
+            title.LicenseOwned = title.Licenses.Sum(l => l.LicenseCount);
+            title.LicenseUsed = title.Licenses.Sum(l => l.AssociatedAssetsCount);
+            title.AssetsWithoutLicenseCount = title.AssociatedAssets.Count(a => !title.Licenses.Any(l => l.AssignedAssetIds.Contains(a.AssetId)));
+        }
+
+        private void Authorize()
+        {
+            using (var security = SecurityFactory.GetInstance())
+            {
+                if (!security.IsAuthorized(Credentials, SoftwareLicensingSecurableOperations.ModifyTitle, SecurableOperationPermission.Execute))
+                {
+                    throw new AuthorizationException();
+                }
+            }
         }
     }
 }

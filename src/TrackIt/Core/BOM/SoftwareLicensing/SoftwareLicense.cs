@@ -14,6 +14,7 @@ namespace TrackIt.Core.BOM.SoftwareLicensing
         public SoftwareLicense()
         {
             PurchaseInformation = new LicensePurchaseInformation();
+            AssignedAssetIds = new IdCollection();
         }
 
         public int Id { get; set; }
@@ -34,9 +35,18 @@ namespace TrackIt.Core.BOM.SoftwareLicensing
         public int LicenseCount { get; set; }
 
         /// <summary>
-        /// Gets or sets how many assets the licence is assigned to.
+        /// Gets or sets the ids of the assets the licence is assigned to.
         /// </summary>
-        public int AssociatedAssetsCount { get; set; }
+        public IdCollection AssignedAssetIds { get; set; }
+
+        /// <summary>
+        /// Gets how many assets the licence is assigned to.
+        /// </summary>
+        [JsonIgnore]
+        public int AssociatedAssetsCount
+        {
+            get { return AssignedAssetIds == null ? 0 : AssignedAssetIds.Count; }
+        }
 
         public int AttachmentsCount { get; set; }
 

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace TrackIt.Core.BOM.SoftwareLicensing
 {
@@ -13,7 +14,22 @@ namespace TrackIt.Core.BOM.SoftwareLicensing
         {
             ProgramIds = new IdCollection();
             FileIds = new IdCollection();
+            Licenses = new SoftwareLicenseCollection();
+            AssociatedAssets = new AssetRepresentationCollection();
         }
+
+        /// <summary>
+        /// Gets or sets the title's licences, as the business layer loaded them with the title.
+        /// </summary>
+        [JsonIgnore]
+        public SoftwareLicenseCollection Licenses { get; set; }
+
+        /// <summary>
+        /// Gets or sets the assets the title is installed on, each with the licence it has, as
+        /// the business layer loaded them with the title.
+        /// </summary>
+        [JsonIgnore]
+        public AssetRepresentationCollection AssociatedAssets { get; set; }
 
         public string Name { get; set; }
 
