@@ -17,12 +17,6 @@ namespace TrackIt.Business.Library
     {
         private const string EntityName = "LibraryItem";
 
-        /// <summary>
-        /// The stored items this service checked out or in; they are written when it releases
-        /// their lock.
-        /// </summary>
-        private readonly HashSet<ResourceAllocation> _movedItems = new HashSet<ResourceAllocation>();
-
         public Library(SecurityCredentials credentials)
         {
             Credentials = credentials;
@@ -88,15 +82,9 @@ namespace TrackIt.Business.Library
 
         /// <summary>
         /// Releases the technician's lock on the item; false when another technician holds it.
-        /// A stored item that this service checked out or in under the lock is written first, so
-        /// a check-in of items by id is kept.
         /// </summary>
         public bool UnlockResourceAllocation(DBSession db, ResourceAllocation item)
         {
-            if (item.Id > 0 && item.WasLocked && _movedItems.Remove(item))
-            {
-                db.Save(item);
-            }
             return db.Unlock(item);
         }
 
@@ -190,7 +178,6 @@ namespace TrackIt.Business.Library
             };
             item.History.Add(entry);
             item.SetPendingHistoryEntry(entry);
-            _movedItems.Add(item);
         }
 
         /// <summary>
@@ -222,7 +209,6 @@ namespace TrackIt.Business.Library
             item.CheckOutDate = null;
             item.DueDate = null;
             item.User = null;
-            _movedItems.Add(item);
         }
 
         #endregion

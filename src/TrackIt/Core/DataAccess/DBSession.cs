@@ -104,7 +104,20 @@ namespace TrackIt.Core.DataAccess
             _transaction = Connection.BeginTransaction();
         }
 
+        /// <summary>
+        /// Writes back the loaded objects that changed, as SaveChanges does, and commits the
+        /// transaction with them.
+        /// </summary>
         public void CommitTransaction()
+        {
+            if (_transaction != null)
+            {
+                SaveChanges();
+                CommitWithoutChanges();
+            }
+        }
+
+        private void CommitWithoutChanges()
         {
             if (_transaction != null)
             {
@@ -294,7 +307,7 @@ namespace TrackIt.Core.DataAccess
                     }
                     if (ownTransaction)
                     {
-                        CommitTransaction();
+                        CommitWithoutChanges();
                     }
                 }
                 finally
