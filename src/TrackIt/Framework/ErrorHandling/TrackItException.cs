@@ -23,5 +23,13 @@ namespace TrackIt.Framework.ErrorHandling
         public ErrorCode ErrorCode { get; private set; }
 
         public object[] Arguments { get; private set; }
+
+        /// <summary>
+        /// Gets the message argument at the index, such as the holder of a lock.
+        /// </summary>
+        public T GetParameter<T>(int index)
+        {
+            return (T)Arguments[index];
+        }
     }
 }

@@ -40,5 +40,25 @@ namespace TrackIt.Utility.Common
         {
             return text.NormalizeLineBreaks();
         }
+
+        /// <summary>
+        /// Gives a file size in bytes, KB, MB or GB, such as "1.5 MB".
+        /// </summary>
+        public static string FormatFileSize(long size)
+        {
+            string[] units = { "KB", "MB", "GB" };
+            if (size < 1024)
+            {
+                return size.ToString(System.Globalization.CultureInfo.InvariantCulture) + " bytes";
+            }
+            double value = size;
+            int unit = -1;
+            while (value >= 1024 && unit < units.Length - 1)
+            {
+                value /= 1024;
+                unit++;
+            }
+            return value.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + " " + units[unit];
+        }
     }
 }

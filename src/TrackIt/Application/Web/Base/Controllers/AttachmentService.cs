@@ -130,6 +130,16 @@ namespace TrackIt.Application.Web.Base.Controllers
         /// <summary>
         /// After the record with the id was saved: moves the files added under the Guid into the
         /// record's folder, deletes the stored files of the names deleted, and drops what was
+        /// pending.
+        /// </summary>
+        public void SynchronizeAttachments(AttachmentCollection attachments, BaseAttachmentType type, int id, Guid guid)
+        {
+            SynchronizeAttachments(attachments, null, type, id, guid);
+        }
+
+        /// <summary>
+        /// After the record with the id was saved: moves the files added under the Guid into the
+        /// record's folder, deletes the stored files of the names deleted, and drops what was
         /// pending. The record's own files (such as an asset's graphic) are left alone.
         /// </summary>
         public void SynchronizeAttachments(AttachmentCollection attachments, FileAttachmentCollection fileAttachments, BaseAttachmentType type, int id, Guid guid)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -196,6 +197,25 @@ namespace TrackIt.Application.Web.Base.Controllers
             {
                 return Json.Decode<T>(input);
             }
+        }
+
+        /// <summary>
+        /// Gets the label of a field by its label id.
+        /// </summary>
+        protected string FormatFieldLabel(int metadataId)
+        {
+            return Localizer.GetLabelLocalized(metadataId);
+        }
+
+        /// <summary>
+        /// Gets the address of an action of this site, such as "Attachment/Open", with the
+        /// parameters as its query.
+        /// </summary>
+        protected string BuildUrl(string path, NameValueCollection parameters)
+        {
+            var query = string.Join("&", parameters.AllKeys.Select(k => HttpUtility.UrlEncode(k) + "=" + HttpUtility.UrlEncode(parameters[k])));
+            var url = Url.Content("~/" + path);
+            return query.Length == 0 ? url : url + "?" + query;
         }
 
         /// <summary>
