@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using TrackIt.Business.Cache.Inventory;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DAO.Administration;
+using TrackIt.Core.DAO.HelpDesk;
 using TrackIt.Core.DataAccess;
 
 namespace TrackIt.Business.Cache
@@ -81,6 +82,10 @@ namespace TrackIt.Business.Cache
                     return AssetTypeCache.LoadAssetTypeInfos(session);
                 case CachedEntityType.ProductTypeInfoEntityType:
                     return AssetTypeCache.LoadProductTypes(session);
+                case CachedEntityType.KnowledgeBaseTypeEntityType:
+                    return KnowledgeBaseTypeDAO.Instance().GetAll(session);
+                case CachedEntityType.SolutionInfoEntityType:
+                    return SolutionDAO.Instance().GetAllInfos(session);
                 default:
                     throw new NotSupportedException(string.Format("The entity cache cannot read {0}.", entityType));
             }
