@@ -156,9 +156,9 @@ namespace TrackIt.Web.Tests
         {
             var files = Path.Combine(_server.WebRoot, "App_Data", "Files");
             Directory.CreateDirectory(Path.Combine(files, "EmailRepository", "Temp", guid.ToString()));
-            File.WriteAllText(Path.Combine(files, "EmailRepository", "Temp", guid.ToString(), name), content);
+            File.WriteAllText(Path.Combine(files, "EmailRepository", "Temp", guid.ToString(), name + ".file"), content);
             Directory.CreateDirectory(Path.Combine(files, "Pending"));
-            File.WriteAllText(Path.Combine(files, "Pending", guid + ".json"),
+            File.WriteAllText(Path.Combine(files, "Pending", guid + ".json.file"),
                 new JObject { ["Added"] = new JArray(new JObject { ["Type"] = 7, ["Name"] = name, ["Size"] = content.Length }) }.ToString());
         }
     }

@@ -17,7 +17,7 @@ namespace TrackIt.Core.FileStorage
         /// </summary>
         public void Create(FileContent content, string repository, string key)
         {
-            var path = GetPath(repository, key);
+            var path = GetFilePath(repository, key);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, content.RawBytes);
         }
@@ -27,12 +27,12 @@ namespace TrackIt.Core.FileStorage
         /// </summary>
         public FileContent Get(string repository, string key)
         {
-            return new FileContent(File.ReadAllBytes(GetPath(repository, key)));
+            return new FileContent(File.ReadAllBytes(GetFilePath(repository, key)));
         }
 
         public bool Exists(string repository, string key)
         {
-            return File.Exists(GetPath(repository, key));
+            return File.Exists(GetFilePath(repository, key));
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace TrackIt.Core.FileStorage
         /// </summary>
         public void Delete(string repository, string key)
         {
-            var path = GetPath(repository, key);
+            var path = GetFilePath(repository, key);
             if (File.Exists(path))
             {
                 File.Delete(path);
@@ -53,9 +53,9 @@ namespace TrackIt.Core.FileStorage
         /// </summary>
         public void Copy(string repository, string sourceKey, string key)
         {
-            var path = GetPath(repository, key);
+            var path = GetFilePath(repository, key);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.Copy(GetPath(repository, sourceKey), path, true);
+            File.Copy(GetFilePath(repository, sourceKey), path, true);
         }
 
         /// <summary>
@@ -68,6 +68,16 @@ namespace TrackIt.Core.FileStorage
             {
                 Directory.Delete(path, true);
             }
+        }
+
+        /// <summary>
+        /// Gets the path of the file stored under the key. Files take an ending of their own, so
+        /// a record's file (key "5") and the folder of its attachments (keys "5/...") can both
+        /// exist.
+        /// </summary>
+        private static string GetFilePath(string repository, string key)
+        {
+            return GetPath(repository, key) + ".file";
         }
 
         /// <summary>
