@@ -6,7 +6,6 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
     using TrackIt.Application.Web.Base.Controllers;
     using TrackIt.Application.Web.Base.Models;
-    using TrackIt.Application.Web.TrackItWeb.Helpers;
     using TrackIt.Application.Web.TrackItWeb.Models;
     using TrackIt.Business.ChangeManagement;
     using TrackIt.Business.HelpDesk;

@@ -17,5 +17,11 @@ namespace TrackIt.Application.Web.TrackItWeb.Models
         AppendId = 16,
         IgnoreOld = 32,
         Boolean = 64,
+        IssueDescription = 128,
+        Resolution = 256,
+        TechnicianNote = 512,
+        AssignedTechnicianChanged = 1024,
+        AssignedTechnicianActivity = 2048,
+        AutoLog = 4096,
     }
 }

@@ -1,4 +1,3 @@
-using Resources.Metadata.ChangeManagement;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -11,8 +10,6 @@ using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Localization;
 using TrackIt.Core.Security;
-using TrackIt.Utility.Common.Multilingual;
-using TrackIt.Utility.Common.Collections;
 using TrackIt.Core.BOM;
 
 namespace TrackIt.Application.Web.TrackItWeb.Models

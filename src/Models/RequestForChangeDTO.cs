@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Web;
-using Resources.Metadata.ChangeManagement;
 using TrackIt.Business.ChangeManagement;
 using TrackIt.Business.HelpDesk;
 using TrackIt.Core.BOM;
@@ -11,7 +10,6 @@ using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Localization;
 using TrackIt.Core.Security;
-using TrackIt.Utility.Common.Multilingual;
 using TrackIt.Application.Web.TrackItWeb.Models.Common;
 
 namespace TrackIt.Application.Web.TrackItWeb.Models

@@ -15,7 +15,6 @@ using TrackIt.Business.Cache;
 using TrackIt.Business.ChangeManagement;
 using TrackIt.Business.HelpDesk;
 using TrackIt.Business.Inventory;
-using TrackIt.Application.Web.TrackItWeb.Helpers;
 using TrackIt.Application.Web.TrackItWeb.Models.Common;
 using TrackIt.Utility.Common;
 using TrackIt.Utility.Common.Logging;
@@ -588,7 +587,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
             {
                 try
                 {
-                    using (Inventory inventory = InventoryFactory.GetInstance(dbSession.Credentials))
+                    using (TrackIt.Business.Inventory.Inventory inventory = InventoryFactory.GetInstance(dbSession.Credentials))
                     {
                         AssetInfo asset = inventory.GetAssetInfo(dbSession, assetId.Value);
                         assetName = asset.Name;

@@ -7,8 +7,6 @@ using TrackIt.Core.BOM.Common;
 using TrackIt.Core.BOM.ChangeManagement;
 using TrackIt.Core.BOM.HelpDesk;
 using TrackIt.Core.BOM.Notification;
-using TrackIt.Core.BOM.Security;
-using TrackIt.Core.BOM.Watchdog;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Localization;
 using TrackIt.Utility.Common;

@@ -164,13 +164,20 @@ namespace TrackIt.Business.Administration
         }
 
         /// <summary>
-        /// Reads a file kept for a record in a file repository, such as a user's picture.
+        /// Reads a file kept for a record in a file repository, such as a user's picture or an
+        /// asset's graphic.
         /// </summary>
         public byte[] GetFileAttachment(string repositoryName, int id, string fileName)
         {
             using (var storage = FileStorageFactory.GetInstance())
             {
-                return storage.Get(repositoryName, FileStoragePath.GetFileStoragePath(id, fileName)).RawBytes;
+                var key = FileStoragePath.GetFileStoragePath(id, fileName);
+                if (!storage.Exists(repositoryName, key))
+                {
+                    // A repository that keeps one file a record (asset graphics) keys it by the id.
+                    key = id.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                }
+                return storage.Get(repositoryName, key).RawBytes;
             }
         }
 

@@ -1,7 +1,10 @@
 using System;
+using System.Linq;
 using System.Collections.Concurrent;
 using TrackIt.Business.Cache.Inventory;
 using TrackIt.Core.Credential;
+using TrackIt.Core.BOM;
+using TrackIt.Core.BOM.HelpDesk;
 using TrackIt.Core.DAO.Administration;
 using TrackIt.Core.DAO.HelpDesk;
 using TrackIt.Core.DataAccess;
@@ -14,7 +17,7 @@ namespace TrackIt.Business.Cache
     /// </summary>
     public class Cache : IDisposable
     {
-        private static readonly ConcurrentDictionary<CachedEntityType, object> Entities = new ConcurrentDictionary<CachedEntityType, object>();
+        private static readonly ConcurrentDictionary<CachedEntityType, IBOMCollection> Entities = new ConcurrentDictionary<CachedEntityType, IBOMCollection>();
         private static readonly ConcurrentDictionary<CachedEntityType, bool> RefreshFlags = new ConcurrentDictionary<CachedEntityType, bool>();
 
         public Cache(SecurityCredentials credentials)
@@ -32,7 +35,7 @@ namespace TrackIt.Business.Cache
             RefreshFlags[entityType] = refresh;
         }
 
-        public object GetEntities(CachedEntityType entityType)
+        public IBOMCollection GetEntities(CachedEntityType entityType)
         {
             return GetEntities(entityType, Credentials);
         }
@@ -40,9 +43,9 @@ namespace TrackIt.Business.Cache
         /// <summary>
         /// Gets the cached list, reading it when it was never read or is marked for refresh.
         /// </summary>
-        public object GetEntities(CachedEntityType entityType, SecurityCredentials credentials)
+        public IBOMCollection GetEntities(CachedEntityType entityType, SecurityCredentials credentials)
         {
-            object entities;
+            IBOMCollection entities;
             bool refresh;
             if (RefreshFlags.TryRemove(entityType, out refresh) && refresh || !Entities.TryGetValue(entityType, out entities))
             {
@@ -66,10 +69,12 @@ namespace TrackIt.Business.Cache
         /// <summary>
         /// Reads a list from the database.
         /// </summary>
-        private static object Load(DBSession session, CachedEntityType entityType)
+        private static IBOMCollection Load(DBSession session, CachedEntityType entityType)
         {
             switch (entityType)
             {
+                case CachedEntityType.WorkOrderStatusInfoEntityType:
+                    return new WorkOrderStatusInfoCollection(session.Query<WorkOrderStatus>().Select(s => s.ToWorkOrderStatusInfo()));
                 case CachedEntityType.DepartmentInfoEntityType:
                     return DepartmentDAO.Instance().GetAllInfos(session);
                 case CachedEntityType.DepartmentNumberInfoEntityType:

@@ -14,5 +14,6 @@ namespace TrackIt.Business.Cache
         LocationInfoEntityType,
         ProductTypeInfoEntityType,
         SolutionInfoEntityType,
+        WorkOrderStatusInfoEntityType,
     }
 }

@@ -1,13 +1,38 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Web;
+using TrackIt.Business.Administration;
+using TrackIt.Core.BOM;
+using TrackIt.Core.BOM.Administration;
+using TrackIt.Core.BOM.ChangeManagement;
+using TrackIt.Core.BOM.HelpDesk;
+using TrackIt.Core.BOM.Notification;
+using TrackIt.Core.Configuration;
 using TrackIt.Core.Credential;
+using TrackIt.Core.DataAccess;
+using TrackIt.Core.Security;
 
 namespace TrackIt.Business.HelpDesk
 {
     /// <summary>
-    /// The help desk business service.
+    /// The help desk business service: work orders (incidents and their assignments) read,
+    /// locked, built, checked and stored, their status changes, the rules that fill fields when
+    /// others change, and what previews and messages show of them.
     /// </summary>
-    public class HelpDesk : IDisposable
+    public partial class HelpDesk : IDisposable
     {
+        /// <summary>
+        /// The table name work order changes are recorded under in the audit trail.
+        /// </summary>
+        public const string WorkOrderTableName = "TASKS";
+
+        /// <summary>
+        /// The table name note changes are recorded under in the audit trail.
+        /// </summary>
+        public const string WorkOrderNoteTableName = "TASKNOTE";
+
         public HelpDesk(SecurityCredentials credentials)
         {
             Credentials = credentials;
@@ -15,16 +40,778 @@ namespace TrackIt.Business.HelpDesk
 
         protected SecurityCredentials Credentials { get; private set; }
 
-        /// <summary>
-        /// Gets the help desk settings.
-        /// </summary>
         public static HelpDeskConfigurationManager ConfigurationManager
         {
             get { return new HelpDeskConfigurationManager(); }
         }
 
-        public void Dispose()
+        #region Reading and locking
+
+        /// <summary>
+        /// Gets the work order; an unknown id throws HelpDeskException (WorkOrderNotFound).
+        /// </summary>
+        public WorkOrder GetWorkOrder(DBSession session, int id)
         {
+            var workOrder = session.Get<WorkOrder>(id);
+            if (workOrder == null)
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.WorkOrderNotFound, id);
+            }
+            return workOrder;
         }
+
+        /// <summary>
+        /// Gets the work order and, when asked, locks it for the technician; another technician's
+        /// lock leaves WasLocked false and names its holder in LockedBy.
+        /// </summary>
+        public WorkOrder GetWorkOrder(DBSession session, int id, bool lockWorkOrder)
+        {
+            var workOrder = GetWorkOrder(session, id);
+            if (lockWorkOrder)
+            {
+                LockWorkOrder(session, workOrder);
+            }
+            return workOrder;
+        }
+
+        public bool LockWorkOrder(DBSession session, WorkOrder workOrder)
+        {
+            return workOrder.Id <= 0 || session.Lock<WorkOrder>(workOrder);
+        }
+
+        /// <summary>
+        /// Releases the technician's lock; false when another technician holds it.
+        /// </summary>
+        public bool UnlockWorkOrder(DBSession session, WorkOrder workOrder)
+        {
+            return workOrder.Id <= 0 || session.Unlock<WorkOrder>(workOrder);
+        }
+
+        public WorkOrderStatus GetWorkOrderStatus(DBSession session, int id)
+        {
+            var status = session.Get<WorkOrderStatus>(id);
+            if (status == null)
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.StatusNotFound, id);
+            }
+            return status;
+        }
+
+        public WorkOrderNoteCategory GetWorkOrderNoteCategory(DBSession session, int? id)
+        {
+            return id.HasValue ? session.Get<WorkOrderNoteCategory>(id.Value) : null;
+        }
+
+        public WorkOrderInfo GetWorkOrderInfo(DBSession session, int id)
+        {
+            var workOrder = session.Get<WorkOrder>(id);
+            return workOrder == null ? null : ToWorkOrderInfo(workOrder);
+        }
+
+        /// <summary>
+        /// Gets the number and summary of each work order that exists, in the order of the ids.
+        /// </summary>
+        public WorkOrderInfoCollection GetWorkOrderInfos(DBSession session, IdCollection ids)
+        {
+            var infos = new WorkOrderInfoCollection();
+            foreach (var id in ids.Distinct())
+            {
+                var info = GetWorkOrderInfo(session, id);
+                if (info != null)
+                {
+                    infos.Add(info);
+                }
+            }
+            return infos;
+        }
+
+        private static WorkOrderInfo ToWorkOrderInfo(WorkOrder workOrder)
+        {
+            var assignment = workOrder as Assignment;
+            return assignment != null
+                ? new AssignmentInfo { Id = assignment.Id, Summary = assignment.Summary, ParentIncidentId = assignment.ParentIncidentId }
+                : new WorkOrderInfo { Id = workOrder.Id, Summary = workOrder.Summary };
+        }
+
+        #endregion
+
+        #region Permissions
+
+        /// <summary>
+        /// Tells what the technician may do with the work order: view, modify and delete by the
+        /// technician's rights, modify and delete only while no other technician holds its lock.
+        /// </summary>
+        public WorkOrderPermission GetWorkOrderPermission(DBSession session, int id)
+        {
+            bool lockedByOther = session.Query<EntityLock>().Any(l => l.EntityName == typeof(WorkOrder).Name && l.EntityId == id && l.TechnicianId != Credentials.TechnicianId);
+            using (var security = SecurityFactory.GetInstance())
+            {
+                return new WorkOrderPermission
+                {
+                    Id = id,
+                    CanBeViewed = security.IsAuthorized(Credentials, HelpDeskSecurableOperations.ViewWorkOrder, SecurableOperationPermission.Execute),
+                    CanBeModified = !lockedByOther && security.IsAuthorized(Credentials, HelpDeskSecurableOperations.ModifyWorkOrder, SecurableOperationPermission.Execute),
+                    CanBeDeleted = !lockedByOther && security.IsAuthorized(Credentials, HelpDeskSecurableOperations.DeleteWorkOrder, SecurableOperationPermission.Execute),
+                };
+            }
+        }
+
+        public WorkOrderPermissionCollection GetWorkOrderPermissions(DBSession session, IdCollection ids)
+        {
+            var permissions = new WorkOrderPermissionCollection();
+            permissions.AddRange(ids.Select(id => GetWorkOrderPermission(session, id)));
+            return permissions;
+        }
+
+        /// <summary>
+        /// Tells whether the work order can be opened; when not, why.
+        /// </summary>
+        public bool VerifyOpenWorkOrderAction(DBSession session, int id, ref OpenWorkOrderFailureReason failureReason)
+        {
+            if (session.Get<WorkOrder>(id) == null)
+            {
+                failureReason = OpenWorkOrderFailureReason.NotFound;
+                return false;
+            }
+            if (!GetWorkOrderPermission(session, id).CanBeViewed)
+            {
+                failureReason = OpenWorkOrderFailureReason.InsufficientRights;
+                return false;
+            }
+            failureReason = OpenWorkOrderFailureReason.None;
+            return true;
+        }
+
+        #endregion
+
+        #region Building, storing, copying and deleting
+
+        /// <summary>
+        /// Fills a new work order: entered and created now by the technician, the requestor and
+        /// assigned technician empty.
+        /// </summary>
+        public WorkOrder BuildWorkOrder(WorkOrder workOrder, TechnicianInfo technicianInfo, bool initialize)
+        {
+            if (initialize)
+            {
+                var now = DateTime.Now;
+                workOrder.CreatedDate = now;
+                workOrder.RequestorEnteredDate = now;
+                workOrder.LastModifiedBy = technicianInfo;
+                workOrder.LastModifiedDate = now;
+            }
+            return workOrder;
+        }
+
+        /// <summary>
+        /// Builds an assignment of the incident, carrying over its summary, requestor, asset,
+        /// priority, type and billing line.
+        /// </summary>
+        public Assignment BuildAssignment(Incident incident)
+        {
+            if (incident == null)
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.NotAnIncident, string.Empty);
+            }
+            var line = incident.Invoice.LineItems[0];
+            var assignment = new Assignment
+            {
+                ParentIncidentId = incident.Id,
+                Summary = incident.Summary,
+                AssetId = incident.AssetId,
+                Priority = incident.Priority,
+                Type = incident.Type,
+                SubType = incident.SubType,
+                Category = incident.Category,
+                ExpectedCompletionDate = incident.ExpectedCompletionDate,
+            };
+            assignment.Requestor.User = incident.Requestor.User;
+            assignment.Requestor.Name = incident.Requestor.Name;
+            assignment.Requestor.Phone.Number = incident.Requestor.Phone.Number;
+            assignment.Invoice.LineItems[0] = new InvoiceLineItem { Location = line.Location, Department = line.Department, DepartmentNumber = line.DepartmentNumber, Rate = line.Rate };
+            return assignment;
+        }
+
+        public void PersistWorkOrder(DBSession session, WorkOrder workOrder)
+        {
+            PersistWorkOrder(session, workOrder, null);
+        }
+
+        /// <summary>
+        /// Checks and stores the work order. Required fields must have values and list fields must
+        /// name entries of their lists; new notes get their numbers; every field change is
+        /// recorded in the audit trail. A change management policy puts a new work order under
+        /// change control.
+        /// </summary>
+        public void PersistWorkOrder(DBSession session, WorkOrder workOrder, ChangeManagementPolicy changeManagementPolicy)
+        {
+            Validate(session, workOrder);
+
+            IDictionary<string, object> before = null;
+            if (workOrder.Id > 0)
+            {
+                var child = session.OpenChild();
+                try
+                {
+                    using (child.Connect())
+                    {
+                        var stored = child.Get<WorkOrder>(workOrder.Id);
+                        before = stored == null ? null : GetAuditValues(stored);
+                    }
+                }
+                finally
+                {
+                    child.Close();
+                }
+            }
+
+            int nextNoteId = workOrder.AllNotes().Select(n => n.Id).DefaultIfEmpty(0).Max();
+            foreach (var note in workOrder.AllNotes().Where(n => n.Id <= 0))
+            {
+                note.Id = ++nextNoteId;
+            }
+
+            session.Save(typeof(WorkOrder), workOrder);
+            AutoLogRecorder.Record(session, WorkOrderTableName, workOrder.Id, before, GetAuditValues(workOrder));
+
+            if (changeManagementPolicy != null)
+            {
+                session.Save(new RequestForChange
+                {
+                    WorkOrderId = workOrder.Id,
+                    PolicyName = changeManagementPolicy.Name,
+                    Status = RequestForChangeStatusType.Pending,
+                    ApprovalWorkflow = ApprovalWorkflowType.Unanimous,
+                });
+            }
+        }
+
+        private void Validate(DBSession session, WorkOrder workOrder)
+        {
+            var settings = new SettingsFile(HelpDeskConfigurationManager.ConfigurationLocatorKey);
+            if (settings.GetBoolean("RequiredFields", "summary", false) && string.IsNullOrWhiteSpace(workOrder.Summary))
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.RequiredFieldMissing, "Summary");
+            }
+            if (settings.GetBoolean("RequiredFields", "requestor", false) && string.IsNullOrWhiteSpace(workOrder.Requestor.FullName))
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.RequiredFieldMissing, "Requestor");
+            }
+            if (workOrder.Status == null)
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.RequiredFieldMissing, "Status");
+            }
+
+            var line = workOrder.Invoice.LineItems[0];
+            if (workOrder.Priority != null)
+            {
+                workOrder.Priority = new PriorityInfo(Resolve(session.Query<Priority>().Select(p => p.Name), workOrder.Priority.Name, "Priority"));
+            }
+            if (workOrder.Type != null)
+            {
+                workOrder.Type = new WorkOrderTypeInfo(Resolve(session.Query<WorkOrderType>().Where(t => t.ParentId == null).Select(t => t.Name), workOrder.Type.Name, "Type"));
+            }
+            if (workOrder.SubType != null)
+            {
+                workOrder.SubType = new WorkOrderTypeInfo(Resolve(GetChildTypeNames(session, workOrder.Type), workOrder.SubType.Name, "SubType"));
+            }
+            if (workOrder.Category != null)
+            {
+                workOrder.Category = new WorkOrderTypeInfo(Resolve(GetChildTypeNames(session, workOrder.SubType), workOrder.Category.Name, "Category"));
+            }
+            if (line.Location != null)
+            {
+                line.Location = new LocationInfo(Resolve(session.Query<Location>().Select(l => l.Name), line.Location.Name, "Location"));
+            }
+            if (line.Department != null)
+            {
+                line.Department = new DepartmentInfo(Resolve(session.Query<Department>().Select(d => d.Name), line.Department.Name, "Department"));
+            }
+            if (line.DepartmentNumber != null)
+            {
+                var number = session.Query<DepartmentNumber>().FirstOrDefault(d => string.Equals(d.Number, line.DepartmentNumber.Number, StringComparison.OrdinalIgnoreCase));
+                if (number == null)
+                {
+                    throw new HelpDeskException(HelpDeskErrorCode.InvalidLookupValue, "DepartmentNumber", line.DepartmentNumber.Number);
+                }
+                line.DepartmentNumber = number.ToDepartmentNumberInfo();
+            }
+            if (workOrder.AssignedTechnician != null)
+            {
+                using (var administration = AdministrationFactory.GetInstance(Credentials))
+                {
+                    try
+                    {
+                        workOrder.AssignedTechnician = administration.GetTechnicianByName(session, workOrder.AssignedTechnician.Name).ToTechnicianInfo();
+                    }
+                    catch (ObjectNotFoundException)
+                    {
+                        throw new HelpDeskException(HelpDeskErrorCode.InvalidLookupValue, "AssignedTechnician", workOrder.AssignedTechnician.Name);
+                    }
+                }
+            }
+        }
+
+        private static string Resolve(IEnumerable<string> names, string name, string fieldName)
+        {
+            var match = names.FirstOrDefault(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
+            if (match == null)
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.InvalidLookupValue, fieldName, name);
+            }
+            return match;
+        }
+
+        private static IEnumerable<string> GetChildTypeNames(DBSession session, WorkOrderTypeInfo parent)
+        {
+            var types = session.Query<WorkOrderType>();
+            var parentNames = parent == null ? new List<string>() : new List<string> { parent.Name };
+            var parentIds = types.Where(t => parentNames.Contains(t.Name, StringComparer.OrdinalIgnoreCase)).Select(t => (int?)t.Id).ToList();
+            return types.Where(t => parentIds.Contains(t.ParentId)).Select(t => t.Name);
+        }
+
+        /// <summary>
+        /// Gets the values of the work order's fields as the audit trail records them.
+        /// </summary>
+        private static IDictionary<string, object> GetAuditValues(WorkOrder workOrder)
+        {
+            var line = workOrder.Invoice.LineItems[0];
+            var values = new Dictionary<string, object>
+            {
+                { "TASKS.SUMMARY", workOrder.Summary },
+                { "TASKS.STATUS", workOrder.Status == null ? null : workOrder.Status.Name },
+                { "TASKS.PRIORITY", workOrder.Priority == null ? null : workOrder.Priority.Name },
+                { "TASKS.TYPE", workOrder.Type == null ? null : workOrder.Type.Name },
+                { "TASKS.SUBTYPE", workOrder.SubType == null ? null : workOrder.SubType.Name },
+                { "TASKS.CATEGORY", workOrder.Category == null ? null : workOrder.Category.Name },
+                { "TASKS.RESPONS", workOrder.AssignedTechnician == null ? null : workOrder.AssignedTechnician.Name },
+                { "TASKS.REQUESTOR", workOrder.Requestor.FullName },
+                { "TASKS.PHONE", workOrder.Requestor.Phone == null ? null : workOrder.Requestor.Phone.Number },
+                { "TASKS.LOCATION", line.Location == null ? null : line.Location.Name },
+                { "TASKS.DEPARTMENT", line.Department == null ? null : line.Department.Name },
+                { "TASKS.DEPTNUM", line.DepartmentNumber == null ? null : line.DepartmentNumber.Number },
+                { "TASKS.HOURS", line.Hours },
+                { "TASKS.CHARGE", line.Charge },
+                { "TASKS.ASSETID", workOrder.AssetId },
+                { "TASKS.DUEDATE", workOrder.ExpectedCompletionDate },
+                { "TASKS.COMPLETED", workOrder.EnteredCompletionDate },
+            };
+            var assignment = workOrder as Assignment;
+            if (assignment != null)
+            {
+                values.Add("TASKS.PARENTWOID", (int?)assignment.ParentIncidentId);
+            }
+            foreach (var note in workOrder.AllNotes())
+            {
+                values.Add("TASKNOTE.NOTETEXT#" + note.Id, note.Text);
+            }
+            return values;
+        }
+
+        /// <summary>
+        /// Copies the work order as many times as asked, each copy a new work order entered now;
+        /// with copyAssignments an incident's assignments are copied under each copy, with
+        /// copyAttachments the attachment list comes along. False, with the reason, when the work
+        /// order (or the incident of an assignment) is locked by another technician or missing.
+        /// </summary>
+        public bool TryCopyWorkOrder(DBSession session, int id, int numberOfCopies, bool copyAssignments, bool copyAttachments, out IdCollection copiedWorkOrders, out CopyWorkOrderResult outcome)
+        {
+            copiedWorkOrders = new IdCollection();
+            var source = session.Get<WorkOrder>(id);
+            if (source == null)
+            {
+                outcome = new CopyWorkOrderResult(CopyWorkOrderResultType.WorkOrderMissing);
+                return false;
+            }
+            var holder = FindLockHolder(session, id);
+            if (holder != null)
+            {
+                source.LockedBy = holder;
+                outcome = new CopyWorkOrderResult(CopyWorkOrderResultType.SourceWorkOrderLocked) { UnlockableSourceWorkOrder = source };
+                return false;
+            }
+            var sourceAssignment = source as Assignment;
+            if (sourceAssignment != null)
+            {
+                var parentHolder = FindLockHolder(session, sourceAssignment.ParentIncidentId);
+                if (parentHolder != null)
+                {
+                    var parent = session.Get<WorkOrder>(sourceAssignment.ParentIncidentId) as Incident;
+                    parent.LockedBy = parentHolder;
+                    outcome = new CopyWorkOrderResult(CopyWorkOrderResultType.IncidentLocked) { UnlockableParentIncident = parent };
+                    return false;
+                }
+            }
+            try
+            {
+                for (int i = 0; i < numberOfCopies; i++)
+                {
+                    var copy = CopyOf(session, source, copyAttachments);
+                    PersistWorkOrder(session, copy, null);
+                    copiedWorkOrders.Add(copy.Id);
+                    if (copyAssignments && source is Incident)
+                    {
+                        foreach (var assignment in FindAllAssignments(session, source.Id))
+                        {
+                            var assignmentCopy = (Assignment)CopyOf(session, assignment, copyAttachments);
+                            assignmentCopy.ParentIncidentId = copy.Id;
+                            PersistWorkOrder(session, assignmentCopy, null);
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                outcome = new CopyWorkOrderResult(CopyWorkOrderResultType.Unexpected);
+                return false;
+            }
+            outcome = new CopyWorkOrderResult(CopyWorkOrderResultType.Success);
+            return true;
+        }
+
+        private WorkOrder CopyOf(DBSession session, WorkOrder source, bool copyAttachments)
+        {
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(source, typeof(WorkOrder), new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
+            var copy = (WorkOrder)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(WorkOrder), new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace });
+            copy.Id = 0;
+            copy.Status = source.Status;
+            copy.Requestor.User = source.Requestor.User;
+            copy.IssueDescriptionAndTechnicianNotes = new WorkOrderNoteCollection(source.IssueDescriptionAndTechnicianNotes.Where(n => n.WorkOrderNoteType == WorkOrderNoteType.IssueDescription));
+            foreach (var note in copy.IssueDescriptionAndTechnicianNotes)
+            {
+                note.Category = null;
+            }
+            copy.ResolutionNotes = new ResolutionWorkOrderNoteCollection();
+            copy.EmailMessageNotes = new EmailMessageWorkOrderNoteCollection();
+            if (!copyAttachments)
+            {
+                copy.Attachments = new Core.BOM.FileAttachment.AttachmentCollection();
+            }
+            var now = DateTime.Now;
+            copy.CreatedDate = now;
+            copy.RequestorEnteredDate = now;
+            copy.LastModifiedBy = new TechnicianInfo(Credentials.TechnicianId, Credentials.Login, Credentials.FullName);
+            copy.LastModifiedDate = now;
+            return copy;
+        }
+
+        private string FindLockHolder(DBSession session, int id)
+        {
+            var held = session.Query<EntityLock>().FirstOrDefault(l => l.EntityName == typeof(WorkOrder).Name && l.EntityId == id && l.TechnicianId != Credentials.TechnicianId);
+            return held == null ? null : held.TechnicianName;
+        }
+
+        /// <summary>
+        /// Deletes the work orders the technician may delete and that no other technician holds;
+        /// an incident goes with its assignments. The outcome tells, for each id, what became of it.
+        /// </summary>
+        public void DeleteWorkOrders(DBSession session, IdCollection ids, out DeleteWorkOrdersOutcome outcome)
+        {
+            outcome = new DeleteWorkOrdersOutcome();
+            foreach (var id in ids.Distinct())
+            {
+                var workOrder = session.Get<WorkOrder>(id);
+                if (workOrder == null)
+                {
+                    outcome[id] = DeleteWorkOrderFailureReason.NotFound;
+                    continue;
+                }
+                var permission = GetWorkOrderPermission(session, id);
+                if (FindLockHolder(session, id) != null)
+                {
+                    outcome[id] = DeleteWorkOrderFailureReason.Locked;
+                    continue;
+                }
+                if (!permission.CanBeDeleted)
+                {
+                    outcome[id] = DeleteWorkOrderFailureReason.InsufficientRights;
+                    continue;
+                }
+                var assignments = workOrder is Incident ? FindAllAssignments(session, id) : new AssignmentCollection();
+                if (assignments.Any(a => FindLockHolder(session, a.Id) != null))
+                {
+                    outcome[id] = DeleteWorkOrderFailureReason.Locked;
+                    continue;
+                }
+                foreach (var assignment in assignments)
+                {
+                    DeleteOne(session, assignment);
+                }
+                DeleteOne(session, workOrder);
+                outcome[id] = DeleteWorkOrderFailureReason.Success;
+            }
+        }
+
+        private void DeleteOne(DBSession session, WorkOrder workOrder)
+        {
+            session.Unlock<WorkOrder>(workOrder);
+            session.Delete<WorkOrder>(workOrder.Id);
+            AutoLogRecorder.Record(session, WorkOrderTableName, workOrder.Id, new Dictionary<string, object> { { "TASKS.SUMMARY", workOrder.Summary } }, new Dictionary<string, object> { { "TASKS.SUMMARY", null } });
+        }
+
+        #endregion
+
+        #region Assignments and incidents
+
+        /// <summary>
+        /// Gets the assignments of the incident, by number.
+        /// </summary>
+        public AssignmentCollection FindAllAssignments(DBSession session, int incidentId)
+        {
+            return new AssignmentCollection(session.Query<WorkOrder>().OfType<Assignment>().Where(a => a.ParentIncidentId == incidentId && incidentId > 0));
+        }
+
+        public AssignmentCollection FindOpenAssignments(DBSession session, int incidentId)
+        {
+            return new AssignmentCollection(FindAllAssignments(session, incidentId).Where(a => !a.IsClosed));
+        }
+
+        public int GetAssignmentsCount(DBSession session, int incidentId)
+        {
+            return FindAllAssignments(session, incidentId).Count;
+        }
+
+        /// <summary>
+        /// Gets the ids of the incident's open assignments, reading them in a session of its own.
+        /// </summary>
+        public IdCollection GetAllOpenAssignmentIds(int incidentId)
+        {
+            var session = DBSession.OpenNew(Credentials);
+            try
+            {
+                using (session.Connect())
+                {
+                    return new IdCollection(FindOpenAssignments(session, incidentId).Select(a => a.Id));
+                }
+            }
+            finally
+            {
+                session.Close();
+            }
+        }
+
+        /// <summary>
+        /// Tells whether the assignment is the only one of its incident still open.
+        /// </summary>
+        public bool IsLastOpenAssignment(DBSession session, Assignment assignment)
+        {
+            return FindOpenAssignments(session, assignment.ParentIncidentId).All(a => a.Id == assignment.Id);
+        }
+
+        /// <summary>
+        /// Makes the assignment an incident of its own, keeping its number and fields; its old
+        /// incident loses it. It must not be held by another technician.
+        /// </summary>
+        public Incident PromoteAssignment(DBSession session, int id)
+        {
+            var assignment = GetWorkOrder(session, id, true) as Assignment;
+            if (assignment == null)
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.NotAnIncident, id);
+            }
+            if (!assignment.WasLocked)
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.WorkOrderLocked, id, assignment.LockedBy);
+            }
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(assignment, new Newtonsoft.Json.JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
+            var incident = Newtonsoft.Json.JsonConvert.DeserializeObject<Incident>(json, new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace });
+            incident.Id = assignment.Id;
+            incident.Status = assignment.Status;
+            incident.Requestor.User = assignment.Requestor.User;
+            incident.IssueDescriptionAndTechnicianNotes = assignment.IssueDescriptionAndTechnicianNotes;
+            incident.ResolutionNotes = assignment.ResolutionNotes;
+            incident.EmailMessageNotes = assignment.EmailMessageNotes;
+            AutoLogRecorder.Record(session, WorkOrderTableName, incident.Id,
+                new Dictionary<string, object> { { "TASKS.PARENTWOID", (int?)assignment.ParentIncidentId } },
+                new Dictionary<string, object> { { "TASKS.PARENTWOID", null } });
+            session.Unlock<WorkOrder>(assignment);
+            session.Delete<WorkOrder>(assignment.Id);
+            session.Save(typeof(WorkOrder), incident);
+            return incident;
+        }
+
+        /// <summary>
+        /// Describes the incident the work orders would be put under: its number and summary.
+        /// </summary>
+        public string GetAssignToIncidentSummary(DBSession session, int id)
+        {
+            var incident = GetWorkOrder(session, id) as Incident;
+            if (incident == null)
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.NotAnIncident, id);
+            }
+            return string.Format("#{0} {1}", incident.Id, incident.Summary);
+        }
+
+        /// <summary>
+        /// Puts the work orders under the incident as its assignments; an incident moved brings
+        /// its own assignments along. Work orders another technician holds, or that this
+        /// technician has open, are skipped and reported.
+        /// </summary>
+        public AssignToIncidentResult AssignToIncident(DBSession session, IdCollection ids, int parentId, TechnicianInfo technicianInfo)
+        {
+            var parent = GetWorkOrder(session, parentId) as Incident;
+            if (parent == null)
+            {
+                throw new HelpDeskException(HelpDeskErrorCode.NotAnIncident, parentId);
+            }
+            var result = new AssignToIncidentResult();
+            foreach (var id in ids.Distinct().Where(i => i != parentId))
+            {
+                var workOrder = GetWorkOrder(session, id);
+                if (FindLockHolder(session, id) != null)
+                {
+                    result.LockedWorkOrders.Add(id);
+                    continue;
+                }
+                if (session.Query<EntityLock>().Any(l => l.EntityName == typeof(WorkOrder).Name && l.EntityId == id))
+                {
+                    result.OpenWorkOrders.Add(id);
+                    continue;
+                }
+                var moved = new List<WorkOrder> { workOrder };
+                if (workOrder is Incident)
+                {
+                    moved.AddRange(FindAllAssignments(session, id).Cast<WorkOrder>());
+                }
+                foreach (var item in moved)
+                {
+                    var assignment = item as Assignment;
+                    int? oldParent = assignment == null ? (int?)null : assignment.ParentIncidentId;
+                    if (assignment == null)
+                    {
+                        var json = Newtonsoft.Json.JsonConvert.SerializeObject(item, new Newtonsoft.Json.JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
+                        assignment = Newtonsoft.Json.JsonConvert.DeserializeObject<Assignment>(json, new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace });
+                        assignment.Id = item.Id;
+                        assignment.Status = item.Status;
+                        assignment.Requestor.User = item.Requestor.User;
+                        assignment.IssueDescriptionAndTechnicianNotes = item.IssueDescriptionAndTechnicianNotes;
+                        assignment.ResolutionNotes = item.ResolutionNotes;
+                        assignment.EmailMessageNotes = item.EmailMessageNotes;
+                        session.Delete<WorkOrder>(item.Id);
+                    }
+                    assignment.ParentIncidentId = parentId;
+                    assignment.LastModifiedBy = technicianInfo;
+                    assignment.LastModifiedDate = DateTime.Now;
+                    session.Save(typeof(WorkOrder), assignment);
+                    AutoLogRecorder.Record(session, WorkOrderTableName, assignment.Id,
+                        new Dictionary<string, object> { { "TASKS.PARENTWOID", oldParent } },
+                        new Dictionary<string, object> { { "TASKS.PARENTWOID", (int?)parentId } });
+                    result.ModifiedWorkOrders.Add(assignment.Id);
+                }
+            }
+            return result;
+        }
+
+        #endregion
+
+        #region Status changes
+
+        /// <summary>
+        /// Changes the status of a work order that is not being closed; an assignment cannot be
+        /// reopened while its incident is closed.
+        /// </summary>
+        public void ChangeWorkOrderStatus(DBSession session, WorkOrder workOrder, TechnicianInfo technicianInfo, WorkOrderStatus newStatus, WorkOrderNote note, DateTime? completionDate)
+        {
+            var assignment = workOrder as Assignment;
+            if (assignment != null && newStatus.SystemStatus == WorkOrderSystemStatus.Open && workOrder.IsClosed)
+            {
+                var parent = session.Get<WorkOrder>(assignment.ParentIncidentId);
+                if (parent != null && parent.IsClosed)
+                {
+                    throw new WorkOrderStatusChangeException(HelpDeskErrorCode.AssignmentCouldNotBeReopenedError);
+                }
+            }
+            workOrder.Status = newStatus;
+            workOrder.EnteredCompletionDate = completionDate;
+            AddStatusNote(workOrder, note);
+        }
+
+        /// <summary>
+        /// Closes the incident and its open assignments; every assignment must be lockable.
+        /// </summary>
+        public void CloseIncident(DBSession session, Incident incident, WorkOrderStatus newStatus, DateTime dateCompleted, TechnicianInfo technicianInfo, WorkOrderNote note)
+        {
+            if (newStatus.SystemStatus != WorkOrderSystemStatus.Closed)
+            {
+                throw new WorkOrderStatusChangeException(HelpDeskErrorCode.InvalidClosedWorkOrderStatusError);
+            }
+            var assignments = FindOpenAssignments(session, incident.Id);
+            foreach (var assignment in assignments)
+            {
+                if (!session.Lock<WorkOrder>(assignment))
+                {
+                    throw new WorkOrderStatusChangeException(HelpDeskErrorCode.AssignmentCouldNotBeLockedError);
+                }
+            }
+            foreach (var assignment in assignments)
+            {
+                assignment.Status = newStatus;
+                assignment.EnteredCompletionDate = dateCompleted;
+                assignment.LastModifiedBy = technicianInfo;
+                assignment.LastModifiedDate = DateTime.Now;
+                PersistWorkOrder(session, assignment, null);
+                if (!assignment.WasAlreadyLockedBySelf)
+                {
+                    session.Unlock<WorkOrder>(assignment);
+                }
+            }
+            incident.Status = newStatus;
+            incident.EnteredCompletionDate = dateCompleted;
+            AddStatusNote(incident, note);
+        }
+
+        /// <summary>
+        /// Closes the assignment, and its incident too when asked and it was the last one open.
+        /// </summary>
+        public void CloseAssignment(DBSession session, Assignment assignment, WorkOrderStatus newStatus, DateTime dateCompleted, TechnicianInfo technicianInfo, WorkOrderNote note, bool closeParentIncident)
+        {
+            if (newStatus.SystemStatus != WorkOrderSystemStatus.Closed)
+            {
+                throw new WorkOrderStatusChangeException(HelpDeskErrorCode.InvalidClosedWorkOrderStatusError);
+            }
+            if (closeParentIncident && IsLastOpenAssignment(session, assignment))
+            {
+                var parent = session.Get<WorkOrder>(assignment.ParentIncidentId);
+                if (parent != null && !parent.IsClosed)
+                {
+                    if (!session.Lock<WorkOrder>(parent))
+                    {
+                        throw new WorkOrderStatusChangeException(HelpDeskErrorCode.IncidentCouldNotBeLockedError);
+                    }
+                    parent.Status = newStatus;
+                    parent.EnteredCompletionDate = dateCompleted;
+                    parent.LastModifiedBy = technicianInfo;
+                    parent.LastModifiedDate = DateTime.Now;
+                    PersistWorkOrder(session, parent, null);
+                    if (!parent.WasAlreadyLockedBySelf)
+                    {
+                        session.Unlock<WorkOrder>(parent);
+                    }
+                }
+            }
+            assignment.Status = newStatus;
+            assignment.EnteredCompletionDate = dateCompleted;
+            AddStatusNote(assignment, note);
+        }
+
+        private static void AddStatusNote(WorkOrder workOrder, WorkOrderNote note)
+        {
+            if (note == null)
+            {
+                return;
+            }
+            var resolution = note as ResolutionWorkOrderNote;
+            if (resolution != null)
+            {
+                workOrder.ResolutionNotes.Add(resolution);
+            }
+            else
+            {
+                workOrder.IssueDescriptionAndTechnicianNotes.Add(note);
+            }
+        }
+
+        #endregion
     }
 }

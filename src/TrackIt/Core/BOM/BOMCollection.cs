@@ -7,7 +7,7 @@ namespace TrackIt.Core.BOM
     /// A list of objects of the object model, stored inline with the object that owns it.
     /// </summary>
     [Serializable]
-    public class BOMCollection<T> : List<T>
+    public class BOMCollection<T> : List<T>, IBOMCollection
     {
         public BOMCollection()
         {

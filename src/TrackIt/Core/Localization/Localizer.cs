@@ -71,6 +71,11 @@ namespace TrackIt.Core.Localization
             return defaultText;
         }
 
+        /// <summary>
+        /// The settings file of field metadata (default values).
+        /// </summary>
+        public const string MetadataConfigurationLocatorKey = "TrackIt.Core.Localization";
+
         public LocalizedMetadata GetLocalizedMetadata(int id)
         {
             return new LocalizedMetadata(id, GetLabelLocalized(id));

@@ -6,5 +6,10 @@ namespace TrackIt.Core.Security
     public enum SecurableOperationPermission
     {
         Execute,
+
+        /// <summary>
+        /// Another name for <see cref="Execute"/>: whether the operation may be carried out.
+        /// </summary>
+        IsExecuteEnabled = Execute,
     }
 }

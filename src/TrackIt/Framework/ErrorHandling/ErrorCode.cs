@@ -18,6 +18,14 @@ namespace TrackIt.Framework.ErrorHandling
         public string Code { get; private set; }
 
         /// <summary>
+        /// Gets the code of an error nothing more is known of.
+        /// </summary>
+        public static ErrorCode UnknownError
+        {
+            get { return GeneralErrorCode.UnknownError; }
+        }
+
+        /// <summary>
         /// Gets the message of the code's field, or the code itself when it has none.
         /// </summary>
         public string DefaultMessage

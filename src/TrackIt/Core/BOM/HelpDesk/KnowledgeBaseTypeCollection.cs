@@ -8,7 +8,7 @@ namespace TrackIt.Core.BOM.HelpDesk
     /// A list of topics: all topics, or the children of one topic, whose parent it keeps in step.
     /// </summary>
     [Serializable]
-    public class KnowledgeBaseTypeCollection : Collection<KnowledgeBaseType>
+    public class KnowledgeBaseTypeCollection : Collection<KnowledgeBaseType>, IBOMCollection
     {
         private readonly KnowledgeBaseType _owner;
 

@@ -11,6 +11,7 @@ using TrackIt.Application.Web.Base.Mvc;
 using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Application.Web.Framework.Mvc;
 using TrackIt.Core.BOM.Administration;
+using TrackIt.Core.BOM.Notification;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Licensing;
@@ -230,6 +231,17 @@ namespace TrackIt.Application.Web.Base.Controllers
         }
 
         /// <summary>
+        /// Gets the values that changed since the edit began, except the fields named, keyed by
+        /// field name, for the client to refresh.
+        /// </summary>
+        protected Dictionary<string, object> GetJsonUpdatedFields(IModifiedValuesSource editable, string[] excludedFieldNames)
+        {
+            return editable.GetModifiedValues()
+                .Where(v => !excludedFieldNames.Contains(v.Key))
+                .ToDictionary(v => v.Key, v => v.Value);
+        }
+
+        /// <summary>
         /// Gets the pending and stored attachments of the records being edited.
         /// </summary>
         protected AttachmentService AttachmentService
@@ -340,6 +352,56 @@ namespace TrackIt.Application.Web.Base.Controllers
                 stream.CopyTo(buffer);
                 return buffer.ToArray();
             }
+        }
+
+        /// <summary>
+        /// The longest mailto: address that mail programs are sure to take.
+        /// </summary>
+        private const int MaxMailToLength = 2000;
+
+        /// <summary>
+        /// Builds an HTML link, with the label as its text, that opens the message in the mail
+        /// program: its recipients, copies, subject and body. False when the message is too long
+        /// for a mailto: address; the link then carries it without its body.
+        /// </summary>
+        protected bool BuildMailToLink(string label, Message message, out string link)
+        {
+            var url = BuildMessageMailToUrl(message, true);
+            bool success = url.Length <= MaxMailToLength;
+            if (!success)
+            {
+                url = BuildMessageMailToUrl(message, false);
+            }
+            link = string.Format("<a href=\"{0}\">{1}</a>", HttpUtility.HtmlAttributeEncode(url), HttpUtility.HtmlEncode(label));
+            return success;
+        }
+
+        private static string BuildMessageMailToUrl(Message message, bool includeBody)
+        {
+            var url = new System.Text.StringBuilder("mailto:");
+            url.Append(string.Join(";", message.ToAddresses.Select(a => Uri.EscapeDataString(a).Replace("%40", "@"))));
+            var fields = new List<string>();
+            if (message.CcAddresses.Count > 0)
+            {
+                fields.Add("cc=" + Uri.EscapeDataString(string.Join(";", message.CcAddresses)));
+            }
+            if (message.BccAddresses.Count > 0)
+            {
+                fields.Add("bcc=" + Uri.EscapeDataString(string.Join(";", message.BccAddresses)));
+            }
+            if (!string.IsNullOrEmpty(message.Subject))
+            {
+                fields.Add("subject=" + Uri.EscapeDataString(message.Subject));
+            }
+            if (includeBody && !string.IsNullOrEmpty(message.Body))
+            {
+                fields.Add("body=" + Uri.EscapeDataString(message.Body));
+            }
+            if (fields.Count > 0)
+            {
+                url.Append("?").Append(string.Join("&", fields));
+            }
+            return url.ToString();
         }
 
         /// <summary>
