@@ -96,6 +96,158 @@ namespace TrackIt.Web.Tests
             Assert.False((bool)criteria["IsReopeningClosedWorkOrder"]);
         }
 
+        [Fact]
+        public void FieldChangesOnAnOpenWorkOrderAnswerTheFieldsTheRulesFilled()
+        {
+            var admin = _server.SignedIn();
+            var guid = (string)Data(admin.PostJson("HelpDesk/NewWorkOrder", "summary", "Network is slow"))["Guid"];
+
+            var requestor = Data(admin.PostJson("HelpDesk/HandleWorkOrderRequestorChanged", "guid", guid, "userId", "1"));
+            Assert.Equal("Head Office", (string)requestor["Location"]);
+            Assert.Equal("Accounting", (string)requestor["Department"]);
+            Assert.Equal(40.0, (double)requestor["Rate"]);
+            Assert.Equal(100.0, (double)Data(admin.PostJson("HelpDesk/HandleHoursChanged", "guid", guid, "hours", "2.5"))["Charge"]);
+
+            var priority = Data(admin.PostJson("HelpDesk/HandlePriorityChanged", "guid", guid, "priority", "high"));
+            Assert.Equal("High", (string)priority["Priority"]);
+            Assert.Equal("Gold", (string)priority["SLAName"]);
+            Assert.NotEqual(JTokenType.Null, priority["PolicyDueDate"].Type);
+
+            var type = Data(admin.PostJson("HelpDesk/HandleTypeChanged", "guid", guid, "type", "network", "subtype", "Printer", "category", ""));
+            Assert.Equal("Network", (string)type["Type"]);
+            Assert.Equal(JTokenType.Null, type["SubType"].Type);
+            Assert.Equal("Terry Tech", (string)type["SkillRoutingTechnician"]);
+            Assert.Equal("Terry Tech", (string)Data(admin.PostJson("HelpDesk/ApplySkillRoutingTechnician", "guid", guid))["AssignedTechnician"]);
+
+            var number = Data(admin.PostJson("HelpDesk/HandleWorkOrderDepartmentNumberChanged", "guid", guid, "departmentNumber", "300"));
+            Assert.Equal("Shipping", (string)number["Department"]);
+            var department = Data(admin.PostJson("HelpDesk/HandleWorkOrderDepartmentChanged", "guid", guid, "department", "sales"));
+            Assert.Equal("Sales", (string)department["Department"]);
+            Assert.Equal("200", (string)department["DepartmentNumber"]);
+            Assert.Equal("Warehouse", (string)Data(admin.PostJson("HelpDesk/HandleLocationChanged", "guid", guid, "location", "warehouse"))["Location"]);
+            Assert.Equal("tech@helpdesk.test", (string)Data(admin.PostJson("HelpDesk/HandleAssignedTechnicianChanged", "guid", guid, "assignedTechnician", "terry tech"))["TechnicianEmailAddress"]);
+            Assert.False((bool)Data(admin.GetJson("HelpDesk/CheckAccessToTechnician?technician=Nobody"))["Result"]);
+        }
+
+        [Fact]
+        public void AssignmentsAreAddedPromotedAndMovedUnderAnIncidentAndClosingTheIncidentClosesThem()
+        {
+            var admin = _server.SignedIn();
+            var incident = NewSavedWorkOrder(admin, "Office move", w => { w["Location"] = "Head Office"; });
+            int incidentId = (int)incident["Id"];
+            Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)incident["Guid"]));
+
+            var assignment = Data(admin.PostJson("HelpDesk/NewAssignment", "parentWorkOrderId", incidentId.ToString()));
+            Assert.True((bool)assignment["IsAssignment"]);
+            Assert.Equal("Head Office", (string)assignment["Location"]);
+            assignment["Summary"] = "Move the printers";
+            var savedAssignment = Data(SaveWorkOrder(admin, assignment, "[]"))["WorkOrderDTO"];
+            Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)savedAssignment["Guid"]));
+            Assert.True((bool)Data(admin.GetJson("HelpDesk/HasAssignments?incidentId=" + incidentId))["Result"]);
+
+            var other = NewSavedWorkOrder(admin, "Desk phone dead", w => { });
+            Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)other["Guid"]));
+            Assert.Equal("#" + incidentId + " Office move", (string)Data(admin.GetJson("HelpDesk/GetAssignToIncidentSummary/" + incidentId))["Summary"]);
+            var moved = Data(admin.PostJson("HelpDesk/AssignToIncident", "ids", (string)other["Id"], "parentId", incidentId.ToString()));
+            Assert.Equal(new[] { (int)other["Id"] }, moved["ModifiedWorkOrderIds"].Select(i => (int)i));
+
+            Data(admin.PostJson("HelpDesk/PromoteAssignment", "id", (string)savedAssignment["Id"]));
+            var promoted = Data(admin.GetJson("HelpDesk/GetWorkOrder/" + savedAssignment["Id"]))["Work_Order_DTO"];
+            Assert.True((bool)promoted["IsIncident"]);
+
+            var open = Data(admin.PostJson("HelpDesk/OpenWorkOrder", "id", incidentId.ToString()));
+            Assert.Equal(1, (int)open["AssignmentCount"]);
+            open["StatusId"] = ClosedStatusId;
+            var closed = Data(SaveWorkOrder(admin, open, "[]"));
+            Assert.Equal(new[] { incidentId, (int)other["Id"] }, closed["ModifiedWorkOrderIds"].Select(i => (int)i));
+            Assert.True((bool)Data(admin.GetJson("HelpDesk/GetWorkOrder/" + other["Id"]))["Work_Order_DTO"]["IsClosed"]);
+        }
+
+        [Fact]
+        public void PreviewPropertiesAuditTrailAndPrintShowTheSavedWorkOrder()
+        {
+            var admin = _server.SignedIn();
+            var saved = NewSavedWorkOrder(admin, "Monitor dark", w => { w["Priority"] = "Medium"; w["RequestorUserId"] = 2; },
+                "[{\"WorkOrderNoteTypeId\":1,\"FullText\":\"Screen stays black\",\"CreatedBy\":\"Administrator\",\"CreatedDate\":\"2026-12-14T10:00:00\"}]");
+            int id = (int)saved["Id"];
+            saved["Summary"] = "Monitor dark on desk 4";
+            saved["Priority"] = "High";
+            Data(SaveWorkOrder(admin, saved, "[]"));
+
+            var preview = admin.GetText("HelpDesk/GetWorkOrderPreview/" + id);
+            Assert.Contains("Monitor dark on desk 4", preview);
+            Assert.Contains("Screen stays black", preview);
+            var note = Data(admin.GetJson("HelpDesk/GetWorkOrderPreviewNote/" + id));
+            Assert.Equal("Screen stays black", (string)note["Note"]);
+            Assert.Equal("Issue description", (string)note["NoteType"]);
+
+            var properties = Data(admin.GetJson("HelpDesk/GetWorkOrderProperties/" + id))["Properties"];
+            Assert.Equal("Bob Baker", (string)properties.Single(p => (string)p["Name"] == "requestor")["Value"]);
+            Assert.DoesNotContain(properties, p => (string)p["Name"] == "assignedTechnician");
+            Assert.Equal("bob@helpdesk.test", (string)Data(admin.GetJson("HelpDesk/GetNotificationProperties?id=" + id + "&messageType=EmailRequestor"))["To"]);
+
+            var trail = Data(admin.GetJson("HelpDesk/GetWorkOrderAuditTrail/" + id));
+            Assert.Equal(2, trail.Count());
+            Assert.Contains(trail[0]["data"], i => (string)i["First"] == "Note set to \"Screen stays black\"");
+            Assert.Equal(new[] { "Summary changed from \"Monitor dark\" to \"Monitor dark on desk 4\"", "Priority changed from \"Medium\" to \"High\"" },
+                trail[1]["data"].Select(i => (string)i["First"]));
+
+            Assert.Contains("application/pdf", admin.Post("HelpDesk/PrintWorkOrder", "ids", "[" + id + "]").Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void ASentMessageLandsInThePickupFolderAndAsANoteAndTemplatesBuildTheOthers()
+        {
+            var admin = _server.SignedIn();
+            var saved = NewSavedWorkOrder(admin, "VPN drops", w => { w["RequestorUserId"] = 1; w["AssignedTechnician"] = "Terry Tech"; w["Priority"] = "High"; });
+            int id = (int)saved["Id"];
+            Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)saved["Guid"]));
+            var note = "{\"CreatedBy\":\"Administrator\",\"CreatedDate\":\"2026-12-14T11:00:00\",\"FullText\":\"We are on it.\",\"ToAddress\":\"alice@helpdesk.test\",\"CcAddress\":\"boss@helpdesk.test\",\"RecipientType\":0,\"WorkOrderNoteTypeId\":4}";
+
+            var preview = Data(admin.PostJson("HelpDesk/BuildTemplateText", "workOrderId", id.ToString(), "workOrderNoteDTO", note));
+            Assert.StartsWith("We are on it.", (string)preview["Notes"]);
+
+            var mail = System.IO.Path.Combine(_server.WebRoot, "App_Data", "Mail");
+            var before = System.IO.Directory.Exists(mail) ? System.IO.Directory.GetFiles(mail, "*.eml") : new string[0];
+            Data(admin.PostJson("HelpDesk/SendMessage", "workOrderId", id.ToString(), "saveAsDefault", "true", "workOrderNoteDTO", note));
+            var sent = System.IO.Directory.GetFiles(mail, "*.eml").Except(before).Select(System.IO.File.ReadAllText).Single(m => m.Contains("Subject: Work order #" + id + ": VPN drops"));
+            Assert.Contains("To: alice@helpdesk.test", sent);
+
+            var opened = Data(admin.PostJson("HelpDesk/OpenWorkOrder", "id", id.ToString(), "includeNotes", "true"));
+            var message = opened["Notes"].Single();
+            Assert.Equal(4, (int)message["WorkOrderNoteTypeId"]);
+            Assert.Contains("To \"alice@helpdesk.test\"", (string)message["HeaderText"]);
+            Assert.Equal("boss@helpdesk.test", (string)opened["NotificationCcAddress"]);
+            Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)opened["Guid"]));
+
+            Assert.StartsWith("<a href=\"mailto:tech@helpdesk.test?subject=", (string)Data(admin.GetJson("HelpDesk/BuildTechnicianEmailMessage?workOrderId=" + id))["Link"]);
+            Assert.Contains("body=WO%20%23" + id, (string)Data(admin.GetJson("HelpDesk/BuildTechnicianTextMessage?workOrderId=" + id))["Link"]);
+            Assert.StartsWith("<a href=\"mailto:alice@helpdesk.test?cc=boss%40helpdesk.test", (string)Data(admin.GetJson("HelpDesk/BuildRequestorEmailMessage?workOrderId=" + id))["Link"]);
+            Assert.True((bool)Data(admin.GetJson("HelpDesk/GetIncludeAttachmentsFlagFromTemplate?recipientType=Responder"))["ShouldIncludeAttachments"]);
+        }
+
+        [Fact]
+        public void UsersAndAssetsAreLookedUpAndImagesFallBackToTheDefaults()
+        {
+            var admin = _server.SignedIn();
+            var user = Data(admin.GetJson("HelpDesk/GetUser/1")).Single();
+            Assert.Equal("Alice Archer", (string)user["FullName"]);
+            Assert.Equal("Head Office", (string)user["Location"]);
+            Assert.False((bool)admin.GetJson("HelpDesk/GetUser/999")["success"]);
+
+            var asset = Data(admin.GetJson("HelpDesk/GetAssetInfo/1"));
+            Assert.Equal("PC-0001", (string)asset["AssetTag"]);
+            Assert.Equal(9999, (int)Data(admin.GetJson("HelpDesk/GetAssetInfo/9999"))["Id"]);
+            Assert.Equal("Office printer", (string)Data(admin.PostJson("HelpDesk/GetAssetName", "assetId", "2")));
+
+            foreach (var path in new[] { "HelpDesk/GetUserImage?userId=1", "HelpDesk/GetAssetImage?assetId=1" })
+            {
+                var image = admin.Get(path);
+                Assert.Equal("image/jpeg", image.Content.Headers.ContentType.MediaType);
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, image.Content.ReadAsByteArrayAsync().Result.Take(2));
+            }
+        }
+
         internal static JToken NewSavedWorkOrder(TrackItClient client, string summary, Action<JToken> edit, string addedNotes = "[]")
         {
             var dto = Data(client.PostJson("HelpDesk/NewWorkOrder", "summary", summary));

@@ -12,6 +12,7 @@ using TrackIt.Core.BOM.Notification;
 using TrackIt.Core.Configuration;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
+using TrackIt.Core.FileStorage;
 using TrackIt.Core.Security;
 
 namespace TrackIt.Business.HelpDesk
@@ -271,6 +272,7 @@ namespace TrackIt.Business.HelpDesk
                 note.Id = ++nextNoteId;
             }
 
+            SendNewMessages(workOrder);
             session.Save(typeof(WorkOrder), workOrder);
             AutoLogRecorder.Record(session, WorkOrderTableName, workOrder.Id, before, GetAuditValues(workOrder));
 
@@ -283,6 +285,40 @@ namespace TrackIt.Business.HelpDesk
                     Status = RequestForChangeStatusType.Pending,
                     ApprovalWorkflow = ApprovalWorkflowType.Unanimous,
                 });
+            }
+        }
+
+        /// <summary>
+        /// Sends the messages of the message notes added for sending and not sent yet, from the
+        /// subject and text the template built, with the work order's attachments when the note
+        /// asks; each note is then marked sent, with the time.
+        /// </summary>
+        private static void SendNewMessages(WorkOrder workOrder)
+        {
+            foreach (var note in workOrder.EmailMessageNotes.Where(n => n.MessageNoteState == MessageNoteState.ManualSent))
+            {
+                var message = new Message { Subject = note.MessageSubject, Body = note.MessageTemplateText };
+                AddAddresses(message.ToAddresses, note.ToAddress);
+                AddAddresses(message.CcAddresses, note.CcAddress);
+                AddAddresses(message.BccAddresses, note.BccAddress);
+                if (note.IncludeAttachments && workOrder.Id > 0)
+                {
+                    using (var storage = FileStorageFactory.GetInstance())
+                    {
+                        var repository = BaseAttachmentFactory.GetBaseAttachment(TrackIt.Application.Web.BaseAttachmentType.WorkOrder).Repository;
+                        foreach (var attachment in workOrder.Attachments)
+                        {
+                            var key = FileStoragePath.GetFileStoragePath(workOrder.Id, attachment.Name);
+                            if (storage.Exists(repository, key))
+                            {
+                                message.Attachments.Add(new Attachment(attachment.Name, storage.Get(repository, key).RawBytes));
+                            }
+                        }
+                    }
+                }
+                Email.Send(message);
+                note.MessageNoteState = MessageNoteState.MessageSent;
+                note.MessageSentDate = DateTime.Now;
             }
         }
 
