@@ -164,6 +164,29 @@ namespace TrackIt.Web.Tests
         }
 
         [Fact]
+        public void AnAssignmentOfAClosedIncidentIsNotReopenedAndTheSaveTellsWhy()
+        {
+            var admin = _server.SignedIn();
+            var incident = NewSavedWorkOrder(admin, "Lab setup", w => { });
+            Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)incident["Guid"]));
+            var assignment = Data(admin.PostJson("HelpDesk/NewAssignment", "parentWorkOrderId", (string)incident["Id"]));
+            assignment["Summary"] = "Cables";
+            var savedAssignment = Data(SaveWorkOrder(admin, assignment, "[]"))["WorkOrderDTO"];
+            Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)savedAssignment["Guid"]));
+
+            var open = Data(admin.PostJson("HelpDesk/OpenWorkOrder", "id", (string)incident["Id"]));
+            open["StatusId"] = ClosedStatusId;
+            Data(SaveWorkOrder(admin, open, "[]"));
+            Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)open["Guid"]));
+            Assert.True((bool)Data(admin.GetJson("HelpDesk/GetWorkOrderStatusChangeCriteria?workOrderId=" + savedAssignment["Id"] + "&newStatusId=" + OpenStatusId))["ParentWorkOrderIsClosed"]);
+
+            var reopened = Data(admin.PostJson("HelpDesk/OpenWorkOrder", "id", (string)savedAssignment["Id"]));
+            reopened["StatusId"] = OpenStatusId;
+            var answer = Data(SaveWorkOrder(admin, reopened, "[]"));
+            Assert.Equal("Assignment #" + savedAssignment["Id"] + " Cables could not be reopened because its incident #" + incident["Id"] + " is closed.", (string)answer["StatusErrors"].Single());
+        }
+
+        [Fact]
         public void PreviewPropertiesAuditTrailAndPrintShowTheSavedWorkOrder()
         {
             var admin = _server.SignedIn();
