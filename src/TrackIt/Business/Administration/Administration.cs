@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using TrackIt.Application.Web;
 using TrackIt.Core.BOM.Administration;
 using TrackIt.Core.BOM.Common;
+using TrackIt.Core.BOM.FileAttachment;
+using TrackIt.Core.BOM.HelpDesk;
 using TrackIt.Core.DAO.Administration;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
@@ -236,6 +240,32 @@ namespace TrackIt.Business.Administration
                        string.Equals(v.GridKey, gridKey, StringComparison.OrdinalIgnoreCase)
                        && v.TechnicianId == 0 && v.LinkedViewId == -1)
                    ?? new GridView { Name = "Default", GridKey = gridKey, Type = "Default", Layout = "<XtraTreeListView />" };
+        }
+
+        /// <summary>
+        /// Gets the stored attachments of a record, one row each: name, size, created by, created
+        /// on, last changed by, last changed on. The kind is a BaseAttachmentType value; a record
+        /// that does not exist has none.
+        /// </summary>
+        public List<object[]> FindAttachments(DBSession session, int attachmentType, int id)
+        {
+            AttachmentCollection attachments;
+            switch ((BaseAttachmentType)attachmentType)
+            {
+                case BaseAttachmentType.WorkOrderAttachment:
+                    var workOrder = session.Get<WorkOrder>(id);
+                    attachments = workOrder == null ? null : workOrder.Attachments;
+                    break;
+                case BaseAttachmentType.SolutionAttachment:
+                    var solution = session.Get<Solution>(id);
+                    attachments = solution == null ? null : solution.Attachments;
+                    break;
+                default:
+                    throw new NotSupportedException(string.Format("Attachments of kind {0} are not listed.", attachmentType));
+            }
+            return (attachments ?? new AttachmentCollection())
+                .Select(a => new object[] { a.Name, a.Size, a.CreatedBy, a.CreationDate, a.LastModifiedBy, a.LastModifiedDate })
+                .ToList();
         }
 
         public void Dispose()

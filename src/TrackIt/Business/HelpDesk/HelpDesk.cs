@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using TrackIt.Business.Administration;
+using TrackIt.Business.Cache;
 using TrackIt.Core.BOM;
 using TrackIt.Core.BOM.Administration;
 using TrackIt.Core.BOM.ChangeManagement;
@@ -11,6 +12,7 @@ using TrackIt.Core.BOM.HelpDesk;
 using TrackIt.Core.BOM.Notification;
 using TrackIt.Core.Configuration;
 using TrackIt.Core.Credential;
+using TrackIt.Core.DAO.HelpDesk;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.FileStorage;
 using TrackIt.Core.Security;
@@ -845,6 +847,267 @@ namespace TrackIt.Business.HelpDesk
             else
             {
                 workOrder.IssueDescriptionAndTechnicianNotes.Add(note);
+            }
+        }
+
+        #endregion
+
+        #region Knowledge base
+
+        /// <summary>
+        /// Gets the stored solution; throws <see cref="ObjectNotFoundException"/> when none.
+        /// </summary>
+        public Solution GetSolution(DBSession db, int id)
+        {
+            return GetSolution(db, id, false);
+        }
+
+        /// <summary>
+        /// Gets the stored solution, locking it for the technician when asked; whether the lock
+        /// was had is told by WasLocked and LockedBy.
+        /// </summary>
+        public Solution GetSolution(DBSession db, int id, bool lockSolution)
+        {
+            var solution = db.Get<Solution>(id);
+            if (solution == null)
+            {
+                throw new ObjectNotFoundException("Solution", id);
+            }
+            if (lockSolution)
+            {
+                db.Lock(solution);
+            }
+            return solution;
+        }
+
+        public bool LockSolution(DBSession db, Solution solution)
+        {
+            return db.Lock(solution);
+        }
+
+        public bool UnlockSolution(DBSession db, Solution solution)
+        {
+            return db.Unlock(solution);
+        }
+
+        /// <summary>
+        /// Stores the solution; the technician needs the right to change work orders.
+        /// </summary>
+        public void PersistSolution(DBSession db, Solution solution)
+        {
+            DemandKnowledgeBaseRight();
+            db.Save(solution);
+            RefreshKnowledgeBaseCache();
+        }
+
+        /// <summary>
+        /// Deletes the solution with its stored attachments and its lock.
+        /// </summary>
+        public void DeleteSolution(DBSession db, Solution solution)
+        {
+            DemandKnowledgeBaseRight();
+            db.Delete<Solution>(solution.Id);
+            db.Unlock(solution);
+            DeleteStoredAttachments(solution.Id);
+            RefreshKnowledgeBaseCache();
+        }
+
+        /// <summary>
+        /// Gets the HTML of the solution's preview: its summary, topic and description. The
+        /// description is written as HTML with anything unsafe taken out.
+        /// </summary>
+        public string GetSolutionPreview(DBSession db, int id)
+        {
+            var solution = GetSolution(db, id);
+            var topic = new List<string>();
+            for (var t = solution.KnowledgeBaseType; t != null; t = t.Parent)
+            {
+                topic.Insert(0, t.Name);
+            }
+            var html = new StringBuilder();
+            html.Append("<div class='solution-preview'>");
+            html.AppendFormat("<h3 class='solution-summary'>{0}</h3>", HttpUtility.HtmlEncode(solution.Summary));
+            if (topic.Count > 0)
+            {
+                html.AppendFormat("<div class='solution-topic'>{0}</div>", HttpUtility.HtmlEncode(string.Join(" > ", topic)));
+            }
+            html.AppendFormat("<div class='solution-description'>{0}</div>", Microsoft.Security.Application.AntiXss.GetSafeHtmlFragment(solution.Description ?? string.Empty));
+            html.Append("</div>");
+            return html.ToString();
+        }
+
+        /// <summary>
+        /// Makes the solution public or private. A solution another technician holds is left
+        /// as it is: the lock error names the holder.
+        /// </summary>
+        public void SetSolutionState(DBSession db, int id, SolutionStateType state)
+        {
+            DemandKnowledgeBaseRight();
+            var solution = GetSolution(db, id, true);
+            if (!SetState(db, solution, state))
+            {
+                throw new HelpDeskException(DataAccessErrorCode.EntityLockError, "Solution", id, solution.LockedBy);
+            }
+            RefreshKnowledgeBaseCache();
+        }
+
+        /// <summary>
+        /// Makes public or private every solution filed under the topic or its subtopics (every
+        /// solution for the root, 0). Solutions other technicians hold are left as they are.
+        /// </summary>
+        /// <returns>Whether every solution was changed.</returns>
+        public bool SetSolutionStateForTopic(DBSession db, int topicId, SolutionStateType state)
+        {
+            DemandKnowledgeBaseRight();
+            var topics = KnowledgeBaseTypeDAO.Instance().GetAll(db);
+            var topicIds = topicId == 0 ? null : new HashSet<int>(Subtree(topics.Single(t => t.Id == topicId)).Select(t => t.Id));
+            bool allSucceeded = true;
+            foreach (var solution in db.Query<Solution>().Where(s => topicIds == null || (s.KnowledgeBaseType != null && topicIds.Contains(s.KnowledgeBaseType.Id))))
+            {
+                db.Lock(solution);
+                allSucceeded &= SetState(db, solution, state);
+            }
+            RefreshKnowledgeBaseCache();
+            return allSucceeded;
+        }
+
+        /// <summary>
+        /// Gets the topic, or null for 0 or a topic that does not exist; its parents and children
+        /// are loaded with it. A topic to lock must exist.
+        /// </summary>
+        public KnowledgeBaseType GetKnowledgeBaseType(DBSession db, int id)
+        {
+            return GetKnowledgeBaseType(db, id, false);
+        }
+
+        public KnowledgeBaseType GetKnowledgeBaseType(DBSession db, int id, bool lockTopic)
+        {
+            var topic = id == 0 ? null : KnowledgeBaseTypeDAO.Instance().GetAll(db).FirstOrDefault(t => t.Id == id);
+            if (lockTopic)
+            {
+                if (topic == null)
+                {
+                    throw new ObjectNotFoundException("Topic", id);
+                }
+                db.Lock(topic);
+            }
+            return topic;
+        }
+
+        /// <summary>
+        /// Stores a new topic; the technician needs the right to change work orders.
+        /// </summary>
+        public void PersistKnowledgeBaseType(DBSession db, KnowledgeBaseType topic)
+        {
+            DemandKnowledgeBaseRight();
+            db.Save(topic);
+            RefreshKnowledgeBaseCache();
+        }
+
+        public bool UnlockKnowledgeBaseType(DBSession db, KnowledgeBaseType topic)
+        {
+            return db.Unlock(topic);
+        }
+
+        /// <summary>
+        /// Lists the topic and the topics under it, all to be deleted with it, and those of them
+        /// another technician holds.
+        /// </summary>
+        public void EnumerateTopicsChildren(DBSession db, KnowledgeBaseType topic, out IdCollection noRightsTopicIds, out IdCollection markedTopicIds)
+        {
+            markedTopicIds = new IdCollection(Subtree(topic).Select(t => t.Id));
+            var marked = new HashSet<int>(markedTopicIds);
+            noRightsTopicIds = new IdCollection(db.Query<EntityLock>()
+                .Where(l => l.EntityName == typeof(KnowledgeBaseType).Name && marked.Contains(l.EntityId) && l.TechnicianId != db.Credentials.TechnicianId)
+                .Select(l => l.EntityId));
+        }
+
+        /// <summary>
+        /// Deletes the topic, the topics under it and the solutions filed under them. Nothing is
+        /// deleted, and false given, when another technician holds one of them.
+        /// </summary>
+        public bool DeleteTopicsInBatch(DBSession db, KnowledgeBaseType topic)
+        {
+            DemandKnowledgeBaseRight();
+            var topics = Subtree(topic).ToList();
+            var ids = new HashSet<int>(topics.Select(t => t.Id));
+            var solutions = db.Query<Solution>().Where(s => s.KnowledgeBaseType != null && ids.Contains(s.KnowledgeBaseType.Id)).ToList();
+            if (!topics.All(t => db.Lock(t)) || !solutions.All(s => db.Lock(s)))
+            {
+                return false;
+            }
+            foreach (var solution in solutions)
+            {
+                db.Delete<Solution>(solution.Id);
+                db.Unlock(solution);
+                DeleteStoredAttachments(solution.Id);
+            }
+            foreach (var t in topics)
+            {
+                db.Delete<KnowledgeBaseType>(t.Id);
+                db.Unlock(t);
+            }
+            if (topic.Parent != null)
+            {
+                topic.Parent.KnowledgeBaseTypes.Remove(topic);
+            }
+            RefreshKnowledgeBaseCache();
+            return true;
+        }
+
+        private static IEnumerable<KnowledgeBaseType> Subtree(KnowledgeBaseType topic)
+        {
+            yield return topic;
+            foreach (var child in topic.KnowledgeBaseTypes.ToList())
+            {
+                foreach (var t in Subtree(child))
+                {
+                    yield return t;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sets the state of a solution the technician holds, saves it, and lets go of a lock
+        /// taken only for this; false when another technician holds it.
+        /// </summary>
+        private static bool SetState(DBSession db, Solution solution, SolutionStateType state)
+        {
+            if (!solution.WasLocked)
+            {
+                return false;
+            }
+            solution.IsPrivate = state == SolutionStateType.Private;
+            db.Save(solution);
+            if (!solution.WasAlreadyLockedBySelf)
+            {
+                db.Unlock(solution);
+            }
+            return true;
+        }
+
+        private void DemandKnowledgeBaseRight()
+        {
+            if (!UserSecurity.IsAuthorized(Credentials, HelpDeskSecurableOperations.ModifyWorkOrder, SecurableOperationPermission.Execute))
+            {
+                throw new AuthorizationException();
+            }
+        }
+
+        private static void DeleteStoredAttachments(int solutionId)
+        {
+            using (var storage = FileStorageFactory.GetInstance())
+            {
+                storage.DeleteFolder(BaseAttachmentFactory.GetBaseAttachment(Application.Web.BaseAttachmentType.SolutionAttachment).Repository, solutionId.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            }
+        }
+
+        private static void RefreshKnowledgeBaseCache()
+        {
+            using (var cache = CacheFactory.GetInstance())
+            {
+                cache.SetRefreshCacheFlag(CachedEntityType.KnowledgeBaseTypeEntityType, true);
+                cache.SetRefreshCacheFlag(CachedEntityType.SolutionInfoEntityType, true);
             }
         }
 
