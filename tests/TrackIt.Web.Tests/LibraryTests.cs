@@ -165,11 +165,14 @@ namespace TrackIt.Web.Tests
         public void PreviewShortensCommentsAndReportsEmbedAPdfOfTheChosenItems()
         {
             var admin = _server.SignedIn();
-            var item = NewSaved(admin, "Speaker", "", string.Concat(Enumerable.Repeat("word ", 150)));
-            admin.GetJson("Library/UnlockLibraryItem?guid=" + item["Guid"]);
+            var item = NewSaved(admin, "Speaker", "Bob Baker", string.Concat(Enumerable.Repeat("word ", 150)));
             var comments = (string)admin.GetJson("Library/GetLibraryItemPreviewComments?id=" + item["Id"])["data"]["Comments"];
             Assert.True(comments.Length <= 503);
             Assert.EndsWith("word...", comments);
+            admin.GetJson("Library/CheckOutLibraryItem?guid=" + item["Guid"]);
+            Save(admin, item, "Bob Baker");
+            admin.GetJson("Library/CheckInLibraryItem?guid=" + item["Guid"]);
+            admin.GetJson("Library/UnlockLibraryItem?guid=" + item["Guid"]);
 
             var ids = "[" + item["Id"] + "]";
             foreach (var report in new[] { "PrintLibraryItemStatus", "PrintLibraryItemHistory" })
@@ -178,7 +181,10 @@ namespace TrackIt.Web.Tests
                 var pdf = Encoding.ASCII.GetString(Convert.FromBase64String(Regex.Match(page, "base64,([^\"]*)").Groups[1].Value));
                 Assert.StartsWith("%PDF", pdf);
                 Assert.Contains("in [" + item["Id"] + "]", pdf);
+                Assert.Contains("Speaker", pdf);
             }
+            var history = admin.Post("Library/PrintLibraryItemHistory", "ids", ids).Content.ReadAsStringAsync().Result;
+            Assert.Contains("Bob Baker", Encoding.ASCII.GetString(Convert.FromBase64String(Regex.Match(history, "base64,([^\"]*)").Groups[1].Value)));
             Assert.Contains("not authorized", _server.SignedIn("tech").Post("Library/PrintLibraryItemHistory", "ids", ids).Content.ReadAsStringAsync().Result);
         }
     }
