@@ -5,7 +5,6 @@ using TrackIt.Core.BOM.ChangeManagement;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Security;
 using TrackIt.Core.SessionManagement;
-using TrackIt.Application.Web.Framework.Data;
 using TrackIt.Application.Web.Framework.Mvc.Attribute;
 using TrackIt.Application.Web.TrackItWeb.Models;
 using TrackIt.Application.Web.Framework.Common;
@@ -74,7 +73,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             {
                 // The ids arrive as a JSON string in the "ids" request parameter, and null is the
                 // default when it is absent.
-                requestsForChange = global::System.Web.Helpers.Json.Decode<TrackIt.Core.BOM.IdCollection>(TrackIt.Application.Web.Framework.Mvc.TrackItBaseController.GetRequestParam<string>(Request, "ids", (string)null));
+                requestsForChange = Json.Decode<TrackIt.Core.BOM.IdCollection>(TrackIt.Application.Web.Framework.Mvc.TrackItBaseController.GetRequestParam<string>(Request, "ids", (string)null));
 
                 TrackIt.Application.Web.Base.Controllers.ReportControllerService reportService = new TrackIt.Application.Web.Base.Controllers.ReportControllerService(this);
 
