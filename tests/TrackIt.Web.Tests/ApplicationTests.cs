@@ -109,7 +109,7 @@ namespace TrackIt.Web.Tests
 
             var unknown = client.GetJson("Administration/GetVendor?name=Nobody");
             Assert.Equal("Web.Administration.001", (string)unknown["errorCode"]);
-            Assert.Contains("Vendor Nobody", (string)unknown["errorMessage"]);
+            Assert.EndsWith("Vendor Nobody does not exist.", (string)unknown["errorMessage"]);
         }
 
         [Fact]

@@ -4,7 +4,7 @@ using TrackIt.Framework.ErrorHandling;
 namespace TrackIt.Core.DataAccess
 {
     /// <summary>
-    /// Thrown when a record asked for by id is not stored.
+    /// Thrown when a record asked for by id, or by name, is not stored.
     /// </summary>
     [Serializable]
     public class ObjectNotFoundException : TrackItException
@@ -17,6 +17,15 @@ namespace TrackIt.Core.DataAccess
         {
             EntityName = entityName;
             EntityId = id;
+        }
+
+        /// <summary>
+        /// Initializes a new instance for the entity name and the name that was not found.
+        /// </summary>
+        public ObjectNotFoundException(string entityName, string name)
+            : base(DataAccessErrorCode.EntityNotFound, entityName, name)
+        {
+            EntityName = entityName;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace TrackIt.Core.DAO.Administration
             var vendor = session.Query<Vendor>().FirstOrDefault(v => string.Equals((v.Name ?? string.Empty).Trim(), key, StringComparison.OrdinalIgnoreCase));
             if (vendor == null)
             {
-                throw new ObjectNotFoundException("Vendor", 0);
+                throw new ObjectNotFoundException("Vendor", key);
             }
             return vendor;
         }
