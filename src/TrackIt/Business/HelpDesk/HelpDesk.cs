@@ -784,15 +784,7 @@ namespace TrackIt.Business.HelpDesk
             }
             foreach (var assignment in assignments)
             {
-                assignment.Status = newStatus;
-                assignment.EnteredCompletionDate = dateCompleted;
-                assignment.LastModifiedBy = technicianInfo;
-                assignment.LastModifiedDate = DateTime.Now;
-                PersistWorkOrder(session, assignment, null);
-                if (!assignment.WasAlreadyLockedBySelf)
-                {
-                    session.Unlock<WorkOrder>(assignment);
-                }
+                PersistStatusOfLockedWorkOrder(session, assignment, newStatus, dateCompleted, technicianInfo);
             }
             incident.Status = newStatus;
             incident.EnteredCompletionDate = dateCompleted;
@@ -817,20 +809,29 @@ namespace TrackIt.Business.HelpDesk
                     {
                         throw new WorkOrderStatusChangeException(HelpDeskErrorCode.IncidentCouldNotBeLockedError);
                     }
-                    parent.Status = newStatus;
-                    parent.EnteredCompletionDate = dateCompleted;
-                    parent.LastModifiedBy = technicianInfo;
-                    parent.LastModifiedDate = DateTime.Now;
-                    PersistWorkOrder(session, parent, null);
-                    if (!parent.WasAlreadyLockedBySelf)
-                    {
-                        session.Unlock<WorkOrder>(parent);
-                    }
+                    PersistStatusOfLockedWorkOrder(session, parent, newStatus, dateCompleted, technicianInfo);
                 }
             }
             assignment.Status = newStatus;
             assignment.EnteredCompletionDate = dateCompleted;
             AddStatusNote(assignment, note);
+        }
+
+        /// <summary>
+        /// Stores the new status of a related work order this call locked, then releases the
+        /// lock unless the technician held it already.
+        /// </summary>
+        private void PersistStatusOfLockedWorkOrder(DBSession session, WorkOrder workOrder, WorkOrderStatus newStatus, DateTime? dateCompleted, TechnicianInfo technicianInfo)
+        {
+            workOrder.Status = newStatus;
+            workOrder.EnteredCompletionDate = dateCompleted;
+            workOrder.LastModifiedBy = technicianInfo;
+            workOrder.LastModifiedDate = DateTime.Now;
+            PersistWorkOrder(session, workOrder, null);
+            if (!workOrder.WasAlreadyLockedBySelf)
+            {
+                session.Unlock<WorkOrder>(workOrder);
+            }
         }
 
         private static void AddStatusNote(WorkOrder workOrder, WorkOrderNote note)
