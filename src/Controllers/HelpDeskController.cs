@@ -592,7 +592,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                 string addedNotes = this.Request["addedNotes"];
                 string modifiedNotes = this.Request["modifiedNotes"];
 
-                IdCollection deletedNoteIds = Json.Decode<IdCollection>(deleteNoteIds);
+                IdCollection deletedNoteIds = serializer.Deserialize<IdCollection>(deleteNoteIds);
 
                 IList<WorkOrderNoteDTO> addedWorkOrderNotes = serializer.Deserialize<IList<WorkOrderNoteDTO>>(addedNotes);
                 IList<WorkOrderNoteDTO> modifiedWorkOrderNotes = serializer.Deserialize<IList<WorkOrderNoteDTO>>(modifiedNotes);
