@@ -3,6 +3,7 @@ using System.Web.Mvc;
 using System.Collections;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.BOM.Inventory;
+using TrackIt.Business.Purchasing;
 using TrackIt.Business.Inventory;
 using TrackIt.Framework.ErrorHandling;
 using TrackIt.Application.Web.Framework.Mvc;

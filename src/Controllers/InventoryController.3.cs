@@ -8,6 +8,7 @@ using TrackIt.Business.Library;
 using TrackIt.Business.Administration;
 
 using TrackIt.Core.BOM;
+using TrackIt.Core.DAO;
 using TrackIt.Core.Configuration;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.ClientSession;

@@ -21,6 +21,7 @@ using TrackIt.Framework.ErrorHandling;
 using TrackIt.Utility.Common;
 using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Business.Cache.Inventory;
+using TrackIt.Business.Purchasing;
 
 namespace TrackIt.Application.Web.TrackItWeb.Controllers
 {

@@ -21,6 +21,7 @@ using TrackIt.Core.DataAccess;
 using TrackIt.Core.Credential;
 using TrackIt.Core.Security;
 using TrackIt.Core.Localization;
+using TrackIt.Core.SystemNotification;
 using TrackIt.Core.SessionManagement;
 using TrackIt.Core.ClientSession;
 using TrackIt.Core.ServiceManagement;
@@ -31,6 +32,7 @@ using TrackIt.Framework.ErrorHandling;
 
 using TrackIt.Business.Inventory;
 using TrackIt.Business.Administration;
+using TrackIt.Business.ChangeManagement; 
 using TrackIt.Business.Cache;
 using TrackIt.Business.Library;
 

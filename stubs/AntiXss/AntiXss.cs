@@ -21,10 +21,7 @@ namespace Microsoft.Security.Application
             {
                 return string.Empty;
             }
-            lock (Sanitizer)
-            {
-                return Sanitizer.Sanitize(input);
-            }
+            return Sanitizer.Sanitize(input);
         }
     }
 }

@@ -12,8 +12,6 @@ namespace AuditMergeService
 
         public List<int> AssetIds { get; set; }
 
-        public bool TrackProgress { get; set; }
-
         public string State { get; set; }
 
         public string LogFile { get; set; }

@@ -30,7 +30,7 @@ namespace AuditMergeService
         /// <summary>
         /// Takes a request to audit the assets (none for a merge of the inbox) and gives its id.
         /// </summary>
-        public static int Submit(IEnumerable<int> assetIds, bool trackProgress, string requestedBy)
+        public static int Submit(IEnumerable<int> assetIds, string requestedBy)
         {
             lock (SyncRoot)
             {
@@ -38,7 +38,6 @@ namespace AuditMergeService
                 {
                     Id = ++_lastRequestId,
                     AssetIds = assetIds == null ? new List<int>() : assetIds.ToList(),
-                    TrackProgress = trackProgress,
                     State = StateQueued,
                     // Request ids start again with the process, so the log's name is made unique.
                     LogFile = Path.Combine(Directory.CreateDirectory(Path.Combine(DataFolder, "MergeLogs")).FullName,
@@ -81,9 +80,7 @@ namespace AuditMergeService
         {
             lock (SyncRoot)
             {
-                var request = Get(requestId);
-                request.TrackProgress = false;
-                WriteLog(request, "Progress tracking stopped.");
+                WriteLog(Get(requestId), "Progress tracking stopped.");
             }
         }
 

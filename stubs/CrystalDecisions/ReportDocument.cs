@@ -56,10 +56,6 @@ namespace CrystalDecisions.CrystalReports.Engine
             return new MemoryStream(Encoding.ASCII.GetBytes(WritePdf(lines)));
         }
 
-        public void Close()
-        {
-        }
-
         public void Dispose()
         {
         }

@@ -7,7 +7,6 @@ namespace System.DirectoryServices.AccountManagement
     /// </summary>
     public enum ContextType
     {
-        Machine,
         Domain,
     }
 }

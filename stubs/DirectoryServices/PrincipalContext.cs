@@ -12,18 +12,12 @@ namespace System.DirectoryServices.AccountManagement
     {
         public PrincipalContext(ContextType contextType, string name)
         {
-            ContextType = contextType;
-            Name = name;
         }
 
         public PrincipalContext(ContextType contextType, string name, string userName, string password)
             : this(contextType, name)
         {
         }
-
-        public ContextType ContextType { get; private set; }
-
-        public string Name { get; private set; }
 
         /// <summary>
         /// Always false: no domain can confirm the account.

@@ -79,24 +79,30 @@ namespace TrackIt.Web.Tests
         public void SendEmailDeliversToEveryRecipientWithItsAttachmentsAndRefusesNone()
         {
             var client = _server.SignedIn();
-            var guid = Guid.NewGuid();
-            AddPendingAttachment(guid, "note.txt", "hello attachment");
+            var order = (string)client.PostJson("Purchasing/OpenPurchaseOrder", "id", "401")["data"]["Guid"];
+            var email = (JObject)client.PostJson("Purchasing/NewVendorEmail", "id", "401", "vendorName", "", "guid", order)["data"];
+            client.PostJson("Purchasing/UnlockPurchaseOrder", "guid", order);
+            var guid = (string)email["Guid"];
             var subject = "Printer " + guid;
+            email["ToAddress"] = "one@example.test; two@example.test";
+            email["Subject"] = subject;
+            email["BodyText"] = "The printer is fixed.";
 
-            var sent = client.PostJson("Application/SendEmail", "emailDTO", EmailDto(guid, "one@example.test; two@example.test", subject));
+            var sent = client.PostJson("Application/SendEmail", "emailDTO", email.ToString());
             Assert.True((bool)sent["success"], sent.ToString());
             var mail = File.ReadAllText(Directory.GetFiles(Path.Combine(_server.WebRoot, "App_Data", "Mail"), "*.eml")
                 .Single(f => File.ReadAllText(f).Contains(subject)));
             Assert.Contains("To: one@example.test, two@example.test", mail);
-            Assert.Contains("filename=note.txt", mail);
+            Assert.Contains("filename=PO.pdf", mail);
             Assert.Contains(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("The printer is fixed.")), mail);
 
-            var refused = client.PostJson("Application/SendEmail", "emailDTO", EmailDto(guid, "", subject));
+            email["ToAddress"] = "";
+            var refused = client.PostJson("Application/SendEmail", "emailDTO", email.ToString());
             Assert.Equal("Web.Application.004", (string)refused["errorCode"]);
             Assert.Contains("no recipient", (string)refused["errorMessage"]);
 
-            Assert.True((bool)client.PostJson("Application/UnlockEmail", "guid", guid.ToString())["success"]);
-            Assert.False(Directory.Exists(Path.Combine(_server.WebRoot, "App_Data", "Files", "EmailRepository", "Temp", guid.ToString())));
+            Assert.True((bool)client.PostJson("Application/UnlockEmail", "guid", guid)["success"]);
+            Assert.False(Directory.Exists(Path.Combine(_server.WebRoot, "App_Data", "Files", "EmailRepository", "Temp", guid)));
         }
 
         [Fact]
@@ -138,28 +144,6 @@ namespace TrackIt.Web.Tests
 
             var page = _server.SignedIn("tech").GetText("Application/Main");
             Assert.Contains("\"UserPreferences\":{\"defaultModuleId\":\"" + module + "\",\"newWorkOrderNotePanelCollapsed\":false,\"stretchImage\":true}", page);
-        }
-
-        private static string EmailDto(Guid guid, string to, string subject)
-        {
-            return new JObject
-            {
-                ["Id"] = 0, ["Guid"] = guid.ToString(), ["FromAddress"] = "admin@helpdesk.test", ["ToAddress"] = to,
-                ["CcAddress"] = "", ["BccAddress"] = null, ["Subject"] = subject, ["BodyText"] = "The printer is fixed.",
-            }.ToString();
-        }
-
-        /// <summary>
-        /// Leaves a file pending under the message's Guid, as the client's upload does.
-        /// </summary>
-        private void AddPendingAttachment(Guid guid, string name, string content)
-        {
-            var files = Path.Combine(_server.WebRoot, "App_Data", "Files");
-            Directory.CreateDirectory(Path.Combine(files, "EmailRepository", "Temp", guid.ToString()));
-            File.WriteAllText(Path.Combine(files, "EmailRepository", "Temp", guid.ToString(), name + ".file"), content);
-            Directory.CreateDirectory(Path.Combine(files, "Pending"));
-            File.WriteAllText(Path.Combine(files, "Pending", guid + ".json.file"),
-                new JObject { ["Added"] = new JArray(new JObject { ["Type"] = 7, ["Name"] = name, ["Size"] = content.Length }) }.ToString());
         }
     }
 }

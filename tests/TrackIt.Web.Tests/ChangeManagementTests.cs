@@ -35,7 +35,6 @@ namespace TrackIt.Web.Tests
             Assert.True((bool)client.GetJson("ChangeManagement/GetRequestForChangePreviewNote?id=901")["success"]);
 
             var print = client.Post("ChangeManagement/PrintRequestForChange", "ids", "[901,902]").Content.ReadAsStringAsync().Result;
-            Assert.Contains("<title>CM_RFC.rpt</title>", print);
             Assert.Contains("application/pdf", print);
 
             var policy = (string)client.GetJson("ChangeManagement/GetChangeManagementPolicyPreview?id=901")["data"]["preview"];

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static TrackIt.Web.Tests.TrackItClient;
 
 namespace TrackIt.Web.Tests
 {
@@ -281,12 +282,6 @@ namespace TrackIt.Web.Tests
         internal static JObject SaveWorkOrder(TrackItClient client, JToken dto, string addedNotes)
         {
             return client.PostJson("HelpDesk/SaveWorkOrder", "workOrderDTO", dto.ToString(), "deletedNoteIds", "[]", "addedNotes", addedNotes, "modifiedNotes", "[]", "includeNotes", "true");
-        }
-
-        internal static JToken Data(JObject answer)
-        {
-            Assert.True((bool)answer["success"], (string)answer["errorMessage"]);
-            return answer["data"];
         }
     }
 }

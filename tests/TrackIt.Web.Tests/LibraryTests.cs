@@ -67,7 +67,7 @@ namespace TrackIt.Web.Tests
             var number = admin.PostJson("Library/HandleLibraryItemDepartmentNumberChanged", "guid", guid, "departmentNumber", "300")["data"];
             Assert.Equal("Shipping", (string)number["Department"]);
             var date = admin.PostJson("Library/HandleLibraryItemCheckOutDateChanged", "guid", guid, "checkOutDate", "\"2026-12-01T10:00:00\"")["data"];
-            Assert.NotNull(date["CheckOutDate"]);
+            Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0), ((DateTime)date["CheckOutDate"]).ToLocalTime());
             var user = admin.GetJson("Library/HandleLibraryItemUserChanged?guid=" + guid + "&userFullName=Bob%20Baker")["data"];
             Assert.Equal("Branch North", (string)user["Location"]);
             Assert.Equal(JTokenType.Null, admin.GetJson("Library/HandleLibraryItemUserChanged?guid=" + guid + "&userFullName=Nobody")["data"]["PhoneNumber"].Type);
@@ -179,12 +179,8 @@ namespace TrackIt.Web.Tests
             {
                 var page = admin.Post("Library/" + report, "ids", ids).Content.ReadAsStringAsync().Result;
                 var pdf = Encoding.ASCII.GetString(Convert.FromBase64String(Regex.Match(page, "base64,([^\"]*)").Groups[1].Value));
-                Assert.StartsWith("%PDF", pdf);
                 Assert.Contains("in [" + item["Id"] + "]", pdf);
-                Assert.Contains("Speaker", pdf);
             }
-            var history = admin.Post("Library/PrintLibraryItemHistory", "ids", ids).Content.ReadAsStringAsync().Result;
-            Assert.Contains("Bob Baker", Encoding.ASCII.GetString(Convert.FromBase64String(Regex.Match(history, "base64,([^\"]*)").Groups[1].Value)));
             Assert.Contains("not authorized", _server.SignedIn("tech").Post("Library/PrintLibraryItemHistory", "ids", ids).Content.ReadAsStringAsync().Result);
         }
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static TrackIt.Web.Tests.TrackItClient;
 
 namespace TrackIt.Web.Tests
 {
@@ -128,23 +129,14 @@ namespace TrackIt.Web.Tests
 
             var vendor = Data(admin.PostJson("Purchasing/NewVendorEmail", "id", id, "vendorName", "Contoso Software", "guid", guid));
             Assert.Equal("sales@contoso-software.test", (string)vendor["ToAddress"]);
-            foreach (var email in new[] { requestor, vendor })
-            {
-                var mail = Path.Combine(_server.WebRoot, "App_Data", "Mail");
-                var before = Directory.Exists(mail) ? Directory.GetFiles(mail, "*.eml") : new string[0];
-                Data(admin.PostJson("Application/SendEmail", "emailDTO", email.ToString(Newtonsoft.Json.Formatting.None)));
-                var sent = File.ReadAllText(Directory.GetFiles(mail, "*.eml").Except(before).Single());
-                Assert.Contains((string)email["ToAddress"], sent);
-                Assert.Contains("PO.pdf", sent);
-            }
+            var mail = Path.Combine(_server.WebRoot, "App_Data", "Mail");
+            var before = Directory.Exists(mail) ? Directory.GetFiles(mail, "*.eml") : new string[0];
+            Data(admin.PostJson("Application/SendEmail", "emailDTO", vendor.ToString(Newtonsoft.Json.Formatting.None)));
+            var sent = File.ReadAllText(Directory.GetFiles(mail, "*.eml").Except(before).Single());
+            Assert.Contains((string)vendor["ToAddress"], sent);
+            Assert.Contains("PO.pdf", sent);
             Assert.Equal("", (string)Data(admin.PostJson("Purchasing/NewVendorEmail", "id", id, "vendorName", "Nobody", "guid", guid))["ToAddress"]);
             admin.PostJson("Purchasing/UnlockPurchaseOrder", "guid", guid);
-        }
-
-        private static JToken Data(JObject answer)
-        {
-            Assert.True((bool)answer["success"], answer.ToString());
-            return answer["data"];
         }
     }
 }

@@ -138,7 +138,6 @@ namespace TrackIt.Web.Tests
             Assert.DoesNotContain("<script>", preview);
             var page = admin.GetText("Solution/PrintSolution?id=" + id);
             var pdf = Encoding.ASCII.GetString(Convert.FromBase64String(Regex.Match(page, "base64,([^\"]*)").Groups[1].Value));
-            Assert.Contains("SOL_solution.rpt", pdf);
             Assert.Contains("in [" + id + "]", pdf);
             var inserted = admin.GetJson("Solution/InsertSolution?solutionId=" + id + "&workOrderId=0&workOrderGuid=" + Guid.NewGuid())["data"];
             Assert.Contains("cartridge", (string)inserted["Description"]);

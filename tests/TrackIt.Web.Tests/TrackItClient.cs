@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
+using Xunit;
 
 namespace TrackIt.Web.Tests
 {
@@ -53,6 +54,15 @@ namespace TrackIt.Web.Tests
         public JObject PostJson(string path, params string[] nameValues)
         {
             return JObject.Parse(Post(path, nameValues).Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>
+        /// Gives the data of a successful answer; fails the test on an error answer.
+        /// </summary>
+        internal static JToken Data(JObject answer)
+        {
+            Assert.True((bool)answer["success"], (string)answer["errorMessage"]);
+            return answer["data"];
         }
 
         public HttpResponseMessage Post(string path, params string[] nameValues)

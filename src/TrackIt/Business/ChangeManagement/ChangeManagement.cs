@@ -166,7 +166,7 @@ namespace TrackIt.Business.ChangeManagement
 
         /// <summary>
         /// Gives a pending decision to another reviewer. Only technicians granted the operation
-        /// may; a decision already made, or no reviewer, is refused.
+        /// may; a decision already made is refused.
         /// </summary>
         public void ReassignDecisionReviewer(DBSession session, int decisionId, User reviewer)
         {
@@ -176,10 +176,6 @@ namespace TrackIt.Business.ChangeManagement
                 {
                     throw new AuthorizationException();
                 }
-            }
-            if (reviewer == null)
-            {
-                throw new ArgumentNullException("reviewer");
             }
             var decision = GetDecision(session, decisionId);
             if (decision.IsDecided)

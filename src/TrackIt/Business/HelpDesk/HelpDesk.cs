@@ -31,11 +31,6 @@ namespace TrackIt.Business.HelpDesk
         /// </summary>
         public const string WorkOrderTableName = "TASKS";
 
-        /// <summary>
-        /// The table name note changes are recorded under in the audit trail.
-        /// </summary>
-        public const string WorkOrderNoteTableName = "TASKNOTE";
-
         public HelpDesk(SecurityCredentials credentials)
         {
             Credentials = credentials;

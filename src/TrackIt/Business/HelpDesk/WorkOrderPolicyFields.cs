@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TrackIt.Application.Web.Framework.Common;
-using TrackIt.Core.BOM.Administration;
 using TrackIt.Core.BOM.HelpDesk;
 
 namespace TrackIt.Business.HelpDesk
@@ -70,16 +69,6 @@ namespace TrackIt.Business.HelpDesk
 
         public int StatusId { get; private set; }
 
-        /// <summary>
-        /// Gets the requestor's user with its billing rate, for the policies that read it.
-        /// </summary>
-        public UserWithInvoiceInfo RequestorUserWithInvoiceInfo { get; private set; }
-
-        /// <summary>
-        /// Gets what kind of work order the fields are of.
-        /// </summary>
-        public WorkOrderClassification WorkOrderType { get; private set; }
-
         public string EventPolicyAndSlaName { get; set; }
 
         public void BeginEdit()
@@ -128,8 +117,6 @@ namespace TrackIt.Business.HelpDesk
             CanSkillRoutingAutoApply = workOrder.CanSkillRoutingAutoApply;
             WorkOrderLifecyclePolicyName = workOrder.WorkOrderLifecyclePolicyName;
             StatusId = workOrder.Status == null ? 0 : workOrder.Status.Id;
-            RequestorUserWithInvoiceInfo = workOrder.Requestor.User == null ? null : new UserWithInvoiceInfo(workOrder.Requestor.User);
-            WorkOrderType = workOrder.WorkOrderClassification;
         }
     }
 }

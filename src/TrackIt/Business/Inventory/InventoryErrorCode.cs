@@ -13,12 +13,6 @@ namespace TrackIt.Business.Inventory
         [DefaultErrorMessage("Asset {0} cannot be copied.")]
         public static readonly InventoryErrorCode AssetCannotBeCopied = new InventoryErrorCode("Inventory.001");
 
-        /// <summary>
-        /// {0} - asset identifier
-        /// </summary>
-        [DefaultErrorMessage("Asset {0} is locked by {1}.")]
-        public static readonly InventoryErrorCode AssetLocked = new InventoryErrorCode("Inventory.002");
-
         private InventoryErrorCode(string code)
             : base(code)
         {

@@ -32,8 +32,6 @@ namespace TrackIt.Core.ClientSession
 
         public string UserCultureName { get; set; }
 
-        public DateTime OpenedDate { get; set; }
-
         /// <summary>
         /// Gets or sets when the session was closed; null while it is open.
         /// </summary>
@@ -64,7 +62,7 @@ namespace TrackIt.Core.ClientSession
         /// </summary>
         public SecurityCredentials Credentials
         {
-            get { return new SecurityCredentials(TechnicianId, PrincipalName, FullName, Id); }
+            get { return new SecurityCredentials(TechnicianId, PrincipalName, FullName); }
         }
     }
 }

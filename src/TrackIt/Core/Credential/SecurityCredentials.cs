@@ -8,12 +8,11 @@ namespace TrackIt.Core.Credential
     [Serializable]
     public class SecurityCredentials
     {
-        public SecurityCredentials(int technicianId, string login, string fullName, int sessionId)
+        public SecurityCredentials(int technicianId, string login, string fullName)
         {
             TechnicianId = technicianId;
             Login = login;
             FullName = fullName;
-            SessionId = sessionId;
         }
 
         public int TechnicianId { get; private set; }
@@ -29,10 +28,5 @@ namespace TrackIt.Core.Credential
         }
 
         public string FullName { get; private set; }
-
-        /// <summary>
-        /// Gets the id of the client session the credentials belong to.
-        /// </summary>
-        public int SessionId { get; private set; }
     }
 }

@@ -302,7 +302,6 @@ namespace TrackIt.Core.DataAccess
                             EntityId = entity.Id,
                             TechnicianId = Credentials.TechnicianId,
                             TechnicianName = Credentials.FullName,
-                            LockedDate = DateTime.Now,
                         });
                     }
                     if (ownTransaction)

@@ -21,7 +21,5 @@ namespace TrackIt.Core.DataAccess
         public int TechnicianId { get; set; }
 
         public string TechnicianName { get; set; }
-
-        public DateTime LockedDate { get; set; }
     }
 }

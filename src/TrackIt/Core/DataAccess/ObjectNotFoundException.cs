@@ -15,8 +15,6 @@ namespace TrackIt.Core.DataAccess
         public ObjectNotFoundException(string entityName, int id)
             : base(DataAccessErrorCode.EntityNotFound, entityName, id)
         {
-            EntityName = entityName;
-            EntityId = id;
         }
 
         /// <summary>
@@ -25,17 +23,6 @@ namespace TrackIt.Core.DataAccess
         public ObjectNotFoundException(string entityName, string name)
             : base(DataAccessErrorCode.EntityNotFound, entityName, name)
         {
-            EntityName = entityName;
         }
-
-        /// <summary>
-        /// Gets the name of the entity that was not found.
-        /// </summary>
-        public string EntityName { get; private set; }
-
-        /// <summary>
-        /// Gets the id that was not found.
-        /// </summary>
-        public int EntityId { get; private set; }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace TrackIt.Core.Licensing
 {
@@ -8,8 +7,6 @@ namespace TrackIt.Core.Licensing
     /// </summary>
     public class License
     {
-        private readonly Dictionary<LicenseItemName, LicenseItem> _items = new Dictionary<LicenseItemName, LicenseItem>();
-
         public string SerialNumber { get; private set; }
 
         public string CompanyName { get; private set; }
@@ -23,16 +20,15 @@ namespace TrackIt.Core.Licensing
 
         public LicenseItem GetLicenseItem(LicenseItemName name)
         {
-            LicenseItem item;
-            return _items.TryGetValue(name, out item) ? item : new LicenseItem(name, 0);
+            return new LicenseItem(0);
         }
 
         /// <summary>
-        /// Tells whether the item is granted and the licence has not expired.
+        /// Tells whether the item is granted.
         /// </summary>
         public bool IsItemLicensed(LicenseItemName name)
         {
-            return GetLicenseItem(name).Quantity > 0 && (!ValidToDate.HasValue || ValidToDate.Value >= DateTime.Today);
+            return GetLicenseItem(name).Quantity > 0;
         }
     }
 }

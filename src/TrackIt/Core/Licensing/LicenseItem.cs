@@ -5,13 +5,10 @@ namespace TrackIt.Core.Licensing
     /// </summary>
     public class LicenseItem
     {
-        public LicenseItem(LicenseItemName name, int quantity)
+        public LicenseItem(int quantity)
         {
-            Name = name;
             Quantity = quantity;
         }
-
-        public LicenseItemName Name { get; private set; }
 
         public int Quantity { get; private set; }
     }

@@ -36,10 +36,5 @@ namespace TrackIt.Core.Licensing
         /// Gets the item's name, as the client knows it.
         /// </summary>
         public string Name { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

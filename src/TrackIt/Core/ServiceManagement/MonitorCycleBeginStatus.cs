@@ -6,7 +6,6 @@ namespace TrackIt.Core.ServiceManagement
     public enum MonitorCycleBeginStatus
     {
         Success = 0,
-        AlreadyRunning = 1,
         UnknownService = 2,
     }
 }

@@ -33,7 +33,7 @@ namespace TrackIt.Core.ServiceManagement
         /// </summary>
         public int RequestAuditMergeAssets(List<int> assetIds, bool trackProgress)
         {
-            return AuditMergeServer.Submit(assetIds, trackProgress, RequestedBy);
+            return AuditMergeServer.Submit(assetIds, RequestedBy);
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace TrackIt.Core.ServiceManagement
         /// </summary>
         public int RequestMerge(bool trackProgress)
         {
-            return AuditMergeServer.Submit(null, trackProgress, RequestedBy);
+            return AuditMergeServer.Submit(null, RequestedBy);
         }
 
         public MergeRequestProgress RequestMergeProgress(int mergeRequestId)
@@ -78,7 +78,7 @@ namespace TrackIt.Core.ServiceManagement
         /// </summary>
         public MonitorCycleBeginStatus BeginMonitoringCycle(string serviceName)
         {
-            return serviceName == ServicesNames.AssetMonitor ? MonitorCycleBeginStatus.Success : MonitorCycleBeginStatus.UnknownService;
+            return MonitorServer.BeginCycle(serviceName, RequestedBy) ? MonitorCycleBeginStatus.Success : MonitorCycleBeginStatus.UnknownService;
         }
 
         public void Dispose()

@@ -88,7 +88,6 @@ namespace TrackIt.Core.SessionManagement
                         ApplicationName = loginInfo.ApplicationName,
                         ComputerName = loginInfo.ComputerName,
                         UserCultureName = technician.CultureName ?? Localizer.DefaultCultureName,
-                        OpenedDate = DateTime.Now,
                     };
                     db.Save(clientSession);
                     db.CommitTransaction();

@@ -10,21 +10,13 @@ namespace TrackIt.Utility.Common
     public static class ApplicationFolders
     {
         /// <summary>
-        /// Environment variable that points at the web root when the code runs outside the web
-        /// host, as the tests do.
-        /// </summary>
-        public const string WebRootVariable = "TRACKIT_WEB_ROOT";
-
-        /// <summary>
         /// Gets the physical path of the web root.
         /// </summary>
         public static string WebRoot
         {
             get
             {
-                return HostingEnvironment.ApplicationPhysicalPath
-                    ?? Environment.GetEnvironmentVariable(WebRootVariable)
-                    ?? AppDomain.CurrentDomain.BaseDirectory;
+                return HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory;
             }
         }
 

@@ -8,21 +8,6 @@ namespace TrackIt.Core.BOM.Administration
     [Serializable]
     public class UserWithInvoiceInfo
     {
-        public UserWithInvoiceInfo()
-        {
-        }
-
-        public UserWithInvoiceInfo(User user)
-        {
-            Id = user.Id;
-            FullName = user.FullName;
-            Rate = user.Rate;
-        }
-
         public int Id { get; set; }
-
-        public string FullName { get; set; }
-
-        public double? Rate { get; set; }
     }
 }

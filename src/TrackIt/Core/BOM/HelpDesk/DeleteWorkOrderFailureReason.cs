@@ -9,6 +9,5 @@ namespace TrackIt.Core.BOM.HelpDesk
         NotFound,
         Locked,
         InsufficientRights,
-        HasOpenAssignments,
     }
 }

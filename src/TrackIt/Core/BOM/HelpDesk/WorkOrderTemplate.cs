@@ -8,6 +8,5 @@ namespace TrackIt.Core.BOM.HelpDesk
     [Serializable]
     public abstract class WorkOrderTemplate : WorkOrder
     {
-        public string TemplateName { get; set; }
     }
 }

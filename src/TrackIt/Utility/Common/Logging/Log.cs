@@ -19,11 +19,6 @@ namespace TrackIt.Utility.Common.Logging
             get { return Path.Combine(Directory.CreateDirectory(Path.Combine(ApplicationFolders.AppData, "Logs")).FullName, "TrackIt.log"); }
         }
 
-        public static void Info(string format, params object[] args)
-        {
-            Write("INFO", null, format, args);
-        }
-
         /// <summary>
         /// Writes an information line that is always kept.
         /// </summary>

@@ -24,10 +24,7 @@ namespace TrackIt.Application.Web.Base.Controllers
 
         public AttachmentService(TrackItController controller)
         {
-            Controller = controller;
         }
-
-        protected TrackItController Controller { get; private set; }
 
         /// <summary>
         /// Gets the key of the folder, in a repository, that holds the files added under the Guid.

@@ -93,11 +93,6 @@ namespace TrackIt.Application.Web.Base.Controllers
             get { return new Localizer(ClientSession == null ? null : ClientSession.UserCultureName); }
         }
 
-        protected TechnicianInfo TechnicianInfo
-        {
-            get { return SessionHelper.TechnicianInfo; }
-        }
-
         /// <summary>
         /// Answers {success: true} as JSON.
         /// </summary>
