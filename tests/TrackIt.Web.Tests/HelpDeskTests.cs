@@ -41,14 +41,16 @@ namespace TrackIt.Web.Tests
             Assert.Equal("Alice Archer", (string)read["RequestorName"]);
             Assert.Equal("Open", (string)read["StatusName"]);
 
-            var tech = _server.SignedIn("tech");
-            var seen = Data(tech.PostJson("HelpDesk/OpenWorkOrder", "id", id.ToString()));
+            var desk = _server.SignedIn("desk");
+            var seen = Data(desk.PostJson("HelpDesk/OpenWorkOrder", "id", id.ToString()));
             Assert.False((bool)seen["WasLocked"]);
             Assert.Equal("Administrator", (string)seen["LockedBy"]);
             Assert.True((bool)seen["IsReadOnly"]);
 
             Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)saved["Guid"]));
             Assert.Equal(JTokenType.Null, admin.PostJson("HelpDesk/VerifyOpenWorkOrderAction", "id", id.ToString())["data"].Type);
+            Assert.EndsWith("not authorized to perform this operation.", (string)_server.SignedIn("tech").PostJson("HelpDesk/OpenWorkOrder", "id", id.ToString())["errorMessage"]);
+            Assert.True((bool)Data(desk.PostJson("HelpDesk/OpenWorkOrder", "id", id.ToString()))["WasLocked"]);
         }
 
         [Fact]
@@ -64,11 +66,10 @@ namespace TrackIt.Web.Tests
             Assert.Equal("Laptop screen flickers", (string)copy["Summary"]);
             Assert.Equal("Warehouse", (string)copy["Location"]);
 
-            var tech = _server.SignedIn("tech");
-            Data(tech.PostJson("HelpDesk/OpenWorkOrder", "id", copies[1].ToString()));
+            Data(_server.SignedIn("desk").PostJson("HelpDesk/OpenWorkOrder", "id", copies[1].ToString()));
             var refused = admin.PostJson("HelpDesk/CopyWorkOrder", "id", copies[1].ToString(), "numberOfCopies", "1", "copyAttachments", "false", "copyAssignments", "false");
             Assert.False((bool)refused["success"]);
-            Assert.EndsWith("it is locked by Terry Tech.", (string)refused["errorMessage"]);
+            Assert.EndsWith("it is locked by Dana Desk.", (string)refused["errorMessage"]);
 
             var deleted = Data(admin.PostJson("HelpDesk/DeleteWorkOrders", "ids", copies[0].ToString(), "ids", copies[1].ToString(), "ids", "999999"));
             Assert.Equal(new[] { copies[0] }, deleted["DeletedWorkOrderIds"].Select(i => (int)i));
@@ -142,19 +143,27 @@ namespace TrackIt.Web.Tests
             Assert.True((bool)assignment["IsAssignment"]);
             Assert.Equal("Head Office", (string)assignment["Location"]);
             assignment["Summary"] = "Move the printers";
-            var savedAssignment = Data(SaveWorkOrder(admin, assignment, "[]"))["WorkOrderDTO"];
+            var notes = "[{\"WorkOrderNoteTypeId\":1,\"FullText\":\"Two desks\",\"CreatedBy\":\"Administrator\",\"CreatedDate\":\"2026-12-14T10:00:00\"},"
+                + "{\"WorkOrderNoteTypeId\":2,\"FullText\":\"Van booked\",\"CreatedBy\":\"Administrator\",\"CreatedDate\":\"2026-12-14T10:05:00\"}]";
+            var savedAssignment = Data(SaveWorkOrder(admin, assignment, notes))["WorkOrderDTO"];
             Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)savedAssignment["Guid"]));
             Assert.True((bool)Data(admin.GetJson("HelpDesk/HasAssignments?incidentId=" + incidentId))["Result"]);
 
-            var other = NewSavedWorkOrder(admin, "Desk phone dead", w => { });
+            var other = NewSavedWorkOrder(admin, "Desk phone dead", w => { }, notes);
             Data(admin.PostJson("HelpDesk/UnlockWorkOrder", "guid", (string)other["Guid"]));
             Assert.Equal("#" + incidentId + " Office move", (string)Data(admin.GetJson("HelpDesk/GetAssignToIncidentSummary/" + incidentId))["Summary"]);
             var moved = Data(admin.PostJson("HelpDesk/AssignToIncident", "ids", (string)other["Id"], "parentId", incidentId.ToString()));
             Assert.Equal(new[] { (int)other["Id"] }, moved["ModifiedWorkOrderIds"].Select(i => (int)i));
 
             Data(admin.PostJson("HelpDesk/PromoteAssignment", "id", (string)savedAssignment["Id"]));
-            var promoted = Data(admin.GetJson("HelpDesk/GetWorkOrder/" + savedAssignment["Id"]))["Work_Order_DTO"];
+            var desk = _server.SignedIn("desk");
+            var promoted = Data(desk.PostJson("HelpDesk/OpenWorkOrder", "id", (string)savedAssignment["Id"], "includeNotes", "true"));
             Assert.True((bool)promoted["IsIncident"]);
+            Assert.True((bool)promoted["WasLocked"]);
+            Assert.Equal(2, promoted["Notes"].Count());
+            var movedIncident = Data(desk.PostJson("HelpDesk/OpenWorkOrder", "id", (string)other["Id"], "lockWorkOrder", "false", "includeNotes", "true"));
+            Assert.True((bool)movedIncident["IsAssignment"]);
+            Assert.Equal(2, movedIncident["Notes"].Count());
 
             var open = Data(admin.PostJson("HelpDesk/OpenWorkOrder", "id", incidentId.ToString()));
             Assert.Equal(1, (int)open["AssignmentCount"]);
@@ -236,6 +245,9 @@ namespace TrackIt.Web.Tests
             Data(admin.PostJson("HelpDesk/SendMessage", "workOrderId", id.ToString(), "saveAsDefault", "true", "workOrderNoteDTO", note));
             var sent = System.IO.Directory.GetFiles(mail, "*.eml").Except(before).Select(System.IO.File.ReadAllText).Single(m => m.Contains("Subject: Work order #" + id + ": VPN drops"));
             Assert.Contains("To: alice@helpdesk.test", sent);
+            before = System.IO.Directory.GetFiles(mail, "*.eml");
+            var fresh = NewSavedWorkOrder(admin, "Badge reader stuck", w => { }, "[" + note + "]");
+            Assert.Contains("Subject: Work order #" + fresh["Id"] + ": Badge reader stuck", System.IO.File.ReadAllText(System.IO.Directory.GetFiles(mail, "*.eml").Except(before).Single()));
 
             var opened = Data(admin.PostJson("HelpDesk/OpenWorkOrder", "id", id.ToString(), "includeNotes", "true"));
             var message = opened["Notes"].Single();

@@ -59,12 +59,17 @@ namespace TrackIt.Business.HelpDesk
         }
 
         /// <summary>
-        /// Gets the work order and, when asked, locks it for the technician; another technician's
-        /// lock leaves WasLocked false and names its holder in LockedBy.
+        /// Gets the work order the technician may view and, when asked, locks it for the
+        /// technician; another technician's lock leaves WasLocked false and names its holder in
+        /// LockedBy.
         /// </summary>
         public WorkOrder GetWorkOrder(DBSession session, int id, bool lockWorkOrder)
         {
             var workOrder = GetWorkOrder(session, id);
+            if (!GetWorkOrderPermission(session, id).CanBeViewed)
+            {
+                throw new AuthorizationException();
+            }
             if (lockWorkOrder)
             {
                 LockWorkOrder(session, workOrder);
@@ -269,7 +274,7 @@ namespace TrackIt.Business.HelpDesk
                 note.Id = ++nextNoteId;
             }
 
-            SendNewMessages(workOrder);
+            bool isNew = workOrder.Id <= 0;
             session.Save(typeof(WorkOrder), workOrder);
             AutoLogRecorder.Record(session, WorkOrderTableName, workOrder.Id, before, GetAuditValues(workOrder));
 
@@ -283,17 +288,25 @@ namespace TrackIt.Business.HelpDesk
                     ApprovalWorkflow = ApprovalWorkflowType.Unanimous,
                 });
             }
+            SendNewMessages(session, workOrder, isNew);
         }
 
         /// <summary>
         /// Sends the messages of the message notes added for sending and not sent yet, from the
-        /// subject and text the template built, with the work order's attachments when the note
-        /// asks; each note is then marked sent, with the time.
+        /// subject and text the template built (built again for a new work order, now that it has
+        /// its number), with the work order's attachments when the note asks; each note is then
+        /// marked sent, with the time.
         /// </summary>
-        private static void SendNewMessages(WorkOrder workOrder)
+        private void SendNewMessages(DBSession session, WorkOrder workOrder, bool isNew)
         {
             foreach (var note in workOrder.EmailMessageNotes.Where(n => n.MessageNoteState == MessageNoteState.ManualSent))
             {
+                if (isNew)
+                {
+                    var built = BuildManualNotificationMessageFromTemplate(session, workOrder, note);
+                    note.MessageSubject = built.Subject;
+                    note.MessageTemplateText = built.Body;
+                }
                 var message = new Message { Subject = note.MessageSubject, Body = note.MessageTemplateText };
                 AddAddresses(message.ToAddresses, note.ToAddress);
                 AddAddresses(message.CcAddresses, note.CcAddress);
@@ -637,16 +650,16 @@ namespace TrackIt.Business.HelpDesk
         /// </summary>
         public Incident PromoteAssignment(DBSession session, int id)
         {
-            var assignment = GetWorkOrder(session, id, true) as Assignment;
+            var assignment = GetWorkOrder(session, id, false) as Assignment;
             if (assignment == null)
             {
                 throw new HelpDeskException(HelpDeskErrorCode.NotAnIncident, id);
             }
-            if (!assignment.WasLocked)
+            if (!LockWorkOrder(session, assignment))
             {
                 throw new HelpDeskException(HelpDeskErrorCode.WorkOrderLocked, id, assignment.LockedBy);
             }
-            var json = Newtonsoft.Json.JsonConvert.SerializeObject(assignment, new Newtonsoft.Json.JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(assignment, new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
             var incident = Newtonsoft.Json.JsonConvert.DeserializeObject<Incident>(json, new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace });
             incident.Id = assignment.Id;
             incident.Status = assignment.Status;
@@ -713,7 +726,7 @@ namespace TrackIt.Business.HelpDesk
                     int? oldParent = assignment == null ? (int?)null : assignment.ParentIncidentId;
                     if (assignment == null)
                     {
-                        var json = Newtonsoft.Json.JsonConvert.SerializeObject(item, new Newtonsoft.Json.JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
+                        var json = Newtonsoft.Json.JsonConvert.SerializeObject(item, new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
                         assignment = Newtonsoft.Json.JsonConvert.DeserializeObject<Assignment>(json, new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto, ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace });
                         assignment.Id = item.Id;
                         assignment.Status = item.Status;
