@@ -46,6 +46,12 @@ namespace TrackIt.Web.Tests
             Data(admin.GetJson("Inventory/UnlockAsset?id=" + id + "&guid=" + saved["Guid"]));
             var second = Data(tech.GetJson("Inventory/OpenAsset/" + id));
             Assert.True((bool)second["WasLocked"]);
+            var reopened = (JObject)Data(admin.GetJson("Inventory/OpenAsset/" + id));
+            Assert.Equal("Terry Tech", (string)reopened["LockedBy"]);
+            reopened["Description"] = "Changed while held";
+            Assert.EndsWith("is locked by Terry Tech.", (string)admin.PostJson("Inventory/SaveAsset", "asset", reopened.ToString())["errorMessage"]);
+            Assert.Equal("Loaner", (string)Data(admin.GetJson("Inventory/GetAssetPreviewNote/" + id))["description"]);
+            Assert.EndsWith("not authorized to perform this operation.", (string)tech.PostJson("Inventory/SaveAsset", "asset", second.ToString())["errorMessage"]);
             Data(tech.GetJson("Inventory/UnlockAsset?id=" + id + "&guid=" + second["Guid"]));
         }
 
@@ -90,6 +96,11 @@ namespace TrackIt.Web.Tests
             Assert.Equal("Sales", (string)Data(admin.GetJson("Inventory/OpenAsset/" + copyIds[0]))["Department"]);
 
             var tech = _server.SignedIn("tech");
+            foreach (var refusedToTech in new[] { tech.GetJson("Inventory/CopyAsset?id=" + id + "&numberOfCopies=1&copyItems=false"),
+                tech.PostJson("Inventory/DeleteAssets", "assetIds", "[" + copyIds[0] + "]"), tech.PostJson("Inventory/RetireAssets", "assetIds", "[" + copyIds[0] + "]", "retireDateTime", "\"2026-12-01T10:00:00\"") })
+            {
+                Assert.EndsWith("not authorized to perform this operation.", (string)refusedToTech["errorMessage"]);
+            }
             var held = Data(tech.GetJson("Inventory/OpenAsset/" + copyIds[1]));
             Assert.True((bool)held["WasLocked"]);
             var refused = Data(admin.GetJson("Inventory/CopyAsset?id=" + copyIds[1] + "&numberOfCopies=1&copyItems=false"));
@@ -141,6 +152,8 @@ namespace TrackIt.Web.Tests
 
             var missing = admin.GetJson("Inventory/GetAssetPreviewNote/999999");
             Assert.Equal("Web.Inventory.006", (string)missing["errorCode"]);
+            Data(admin.GetJson("Inventory/OpenAsset/" + id));
+            Assert.Contains("<th>Last audit</th><td></td>", admin.GetText("Inventory/GetAssetPreview/" + id + "?isComputer=true"));
         }
 
         [Fact]

@@ -12,6 +12,7 @@ using TrackIt.Core.BOM.SoftwareLicensing;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.FileStorage;
+using TrackIt.Core.Security;
 
 namespace TrackIt.Business.Inventory
 {
@@ -110,7 +111,9 @@ namespace TrackIt.Business.Inventory
 
         /// <summary>
         /// Stores the asset and its tracked items: deleted items are removed, new ones stored.
-        /// The changed fields go to the audit trail.
+        /// The changed fields go to the audit trail. A new asset needs the Add right, a stored one
+        /// the Edit right and no other technician's lock; the empty audit a never audited asset
+        /// gets when it is first opened is stored without them.
         /// </summary>
         public void PersistAsset(DBSession session, Asset asset)
         {
@@ -129,6 +132,15 @@ namespace TrackIt.Business.Inventory
                 finally
                 {
                     child.Close();
+                }
+            }
+            if (stored == null || stored.Audits.Count > 0)
+            {
+                Authorize(isNew ? InventorySecurableOperations.AddAsset : InventorySecurableOperations.EditAsset);
+                var holder = isNew ? null : session.Query<EntityLock>().FirstOrDefault(l => l.EntityName == typeof(Asset).Name && l.EntityId == asset.Id && l.TechnicianId != Credentials.TechnicianId);
+                if (holder != null)
+                {
+                    throw new InventoryException(DataAccessErrorCode.EntityLockError, typeof(Asset).Name, asset.Id, holder.TechnicianName);
                 }
             }
             session.Save(asset);
@@ -161,8 +173,8 @@ namespace TrackIt.Business.Inventory
             return new AssetPermission
             {
                 Id = asset.Id,
-                CanBeDeleted = true,
-                CanBeModified = asset.State != AssetStateType.Retired,
+                CanBeDeleted = IsAuthorized(InventorySecurableOperations.DeleteAsset),
+                CanBeModified = asset.State != AssetStateType.Retired && IsAuthorized(InventorySecurableOperations.EditAsset),
             };
         }
 
@@ -219,6 +231,7 @@ namespace TrackIt.Business.Inventory
         /// </summary>
         public DeleteAssetsResult DeleteAssetsAndHandleAllTrackedItemsInBatch(DBSession session, IdCollection assetIds, bool transferItemsToUnassignedEquipment)
         {
+            Authorize(InventorySecurableOperations.DeleteAsset);
             var result = new DeleteAssetsResult();
             foreach (var id in assetIds)
             {
@@ -262,6 +275,7 @@ namespace TrackIt.Business.Inventory
         /// </summary>
         public RetireAssetsResult RetireAssetsAndHandleAllTrackedItemsInBatch(DBSession session, IdCollection assetIds, DateTime retireDateTime, bool transferItemsToUnassignedEquipment)
         {
+            Authorize(InventorySecurableOperations.EditAsset);
             var result = new RetireAssetsResult();
             foreach (var id in assetIds)
             {
@@ -404,7 +418,7 @@ namespace TrackIt.Business.Inventory
             if (isComputer)
             {
                 AppendPreviewRow(html, "Network", asset.Network == null ? null : asset.Network.Name);
-                AppendPreviewRow(html, "Last audit", asset.Audits.Count == 0 ? null : asset.Audits.Max(a => a.AuditDate).ToString("g"));
+                AppendPreviewRow(html, "Last audit", asset.Audits.Max(a => a.AuditDate)?.ToString("g"));
             }
             AppendPreviewRow(html, "Tracked items", asset.GetViewableItems().Count.ToString());
             AppendPreviewRow(html, "Description", asset.Description);
@@ -791,7 +805,6 @@ namespace TrackIt.Business.Inventory
             asset.Audits.Add(new Audit
             {
                 Id = asset.Audits.Count == 0 ? 1 : asset.Audits.Max(a => a.Id) + 1,
-                AuditDate = DateTime.Now,
                 License = 0,
             });
         }
@@ -841,6 +854,19 @@ namespace TrackIt.Business.Inventory
         }
 
         #region Private
+
+        private bool IsAuthorized(SecurableOperation operation)
+        {
+            return UserSecurity.IsAuthorized(Credentials, operation, SecurableOperationPermission.Execute);
+        }
+
+        private void Authorize(SecurableOperation operation)
+        {
+            if (!IsAuthorized(operation))
+            {
+                throw new AuthorizationException();
+            }
+        }
 
         /// <summary>
         /// Gets the stored object of the type with the id; throws when there is none.

@@ -17,7 +17,7 @@ namespace TrackIt.Core.BOM.Inventory
 
         public int Id { get; set; }
 
-        public DateTime AuditDate { get; set; }
+        public DateTime? AuditDate { get; set; }
 
         /// <summary>
         /// Gets or sets 1 when the audit came from a licensed audit agent, 0 for an empty audit.
