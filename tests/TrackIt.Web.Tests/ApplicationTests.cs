@@ -68,6 +68,7 @@ namespace TrackIt.Web.Tests
             Assert.Equal(0, (int)info["LicensedConcurrentClients"]);
             Assert.Equal("TrackIt.db", (string)info["DatabaseName"]);
             Assert.Contains(DateTime.Now.Year.ToString(), client.GetText("Application/GetCopyrightMessage"));
+            Assert.Equal(HttpStatusCode.NotFound, client.Get("Application/FormatDateFieldLabel?metadataId=7301&encode=false").StatusCode);
 
             var url = client.PostJson("Application/GetSupportWebSiteURL", "errorId", "err-42", "exceptionType", "TypeError",
                 "message", "<b>x</b> is undefined", "stackTrace", "at f()")["data"]["ErrorUrl"];
@@ -102,7 +103,7 @@ namespace TrackIt.Web.Tests
             Assert.Contains("no recipient", (string)refused["errorMessage"]);
 
             Assert.True((bool)client.PostJson("Application/UnlockEmail", "guid", guid)["success"]);
-            Assert.False(Directory.Exists(Path.Combine(_server.WebRoot, "App_Data", "Files", "EmailRepository", "Temp", guid)));
+            Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(_server.WebRoot, "App_Data", "Files"), "*" + guid + "*", SearchOption.AllDirectories));
         }
 
         [Fact]

@@ -74,6 +74,8 @@ namespace TrackIt.Web.Tests
             admin.GetJson("Library/UnlockLibraryItem?guid=" + guid);
 
             var other = NewSaved(admin, "Screen");
+            admin.PostJson("Library/HandleLibraryItemDepartmentChanged", "guid", (string)other["Guid"], "department", "Sales");
+            Assert.Equal(JTokenType.Null, admin.GetJson("Library/HandleLibraryItemUserChanged?guid=" + other["Guid"] + "&userFullName=Nobody")["data"]["Department"].Type);
             admin.GetJson("Library/UnlockLibraryItem?guid=" + other["Guid"]);
             var deleted = admin.GetJson("Library/DeleteLibraryItems?ids=" + id + "&ids=" + other["Id"] + "&ids=999999")["data"];
             Assert.Equal(new[] { id, (int)other["Id"] }, deleted["DeletedResourceAllocationsIds"].Select(i => (int)i));

@@ -1,3 +1,5 @@
+using System.IO;
+using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -57,18 +59,26 @@ namespace TrackIt.Web.Tests
             var admin = _server.SignedIn();
             Done(Revoke(admin, "402"));
             var tech = _server.SignedIn("tech");
-            // The tech's request for an asset the title is not installed on fails after the
-            // title was locked, and the action releases the lock only when it succeeds.
-            Assert.False((bool)tech.PostJson("SoftwareLicensing/AssignLicense", "assetId", "2", "titleId", "401", "licenseId", "402")["success"]);
+            // Failed requests, and the tech's refused one, leave the title to the next technician.
+            Assert.False((bool)Assign(admin, "401", "999")["success"]);
+            Assert.False((bool)Revoke(admin, "999")["success"]);
+            Assert.Contains("You are not authorized", (string)Revoke(tech, "401")["errorMessage"]);
+            Assert.Contains("You are not authorized", (string)Assign(tech, "401", "402")["errorMessage"]);
 
-            Assert.Equal("The software title is open for editing by Terry Tech, so the licence was not assigned.",
-                (string)Assign(admin, "401", "402")["data"]["errorMessage"]);
-            Assert.Equal("The software title is open for editing by Terry Tech, so the licence was not revoked.",
-                (string)Revoke(admin, "401")["data"]["errorMessage"]);
-
-            // The tech may not change licences; the refusal gives the title back.
-            var refused = tech.PostJson("SoftwareLicensing/RevokeLicense", "assetId", "401", "titleId", "401");
-            Assert.Contains("You are not authorized", (string)refused["errorMessage"]);
+            // Terry Tech holds the title through the database, as a row like those of the seed.
+            using (var db = new SqliteConnection("Data Source=" + Path.Combine(_server.WebRoot, "App_Data", "TrackIt.db")))
+            using (var command = db.CreateCommand())
+            {
+                db.Open();
+                command.CommandText = "INSERT INTO [EntityLock] (Id, Data) VALUES (990401, '{\"Id\":990401,\"EntityName\":\"SoftwareTitle\",\"EntityId\":401,\"TechnicianId\":2,\"TechnicianName\":\"Terry Tech\"}')";
+                command.ExecuteNonQuery();
+                Assert.Equal("The software title is open for editing by Terry Tech, so the licence was not assigned.",
+                    (string)Assign(admin, "401", "402")["data"]["errorMessage"]);
+                Assert.Equal("The software title is open for editing by Terry Tech, so the licence was not revoked.",
+                    (string)Revoke(admin, "401")["data"]["errorMessage"]);
+                command.CommandText = "DELETE FROM [EntityLock] WHERE Id = 990401";
+                command.ExecuteNonQuery();
+            }
             Done(Revoke(admin, "401"));
         }
 

@@ -46,7 +46,7 @@ namespace TrackIt.Web.Tests
 
         private static JArray Children(TrackItClient client, int topicId)
         {
-            return (JArray)client.GetJson("Solution/GetChildren?includeSolutions=true&refresh=true&topicId=" + topicId)["data"];
+            return (JArray)client.GetJson("Solution/GetChildren?includeSolutions=true&topicId=" + topicId)["data"];
         }
 
         [Fact]
@@ -98,7 +98,8 @@ namespace TrackIt.Web.Tests
             tech.GetJson("Solution/OpenTopic?id=" + below);
 
             Assert.True((bool)admin.GetJson("Solution/DeleteTopic?id=" + top)["data"]["ClientDataOld"]);
-            admin.GetJson("Solution/UnlockTopic?id=" + top);
+            Assert.EndsWith("not authorized to perform this operation.", (string)tech.GetJson("Solution/DeleteTopic?id=" + top)["errorMessage"]);
+            Assert.True((bool)admin.GetJson("Solution/OpenTopic?id=" + top)["data"]["WasLocked"]);
             Assert.Equal(new[] { below }, Children(admin, top).Select(n => (int)n["id"]));
             var held = admin.GetJson("Solution/DeleteTopic?id=" + below)["data"];
             Assert.True((bool)held["Locked"]);
@@ -142,6 +143,14 @@ namespace TrackIt.Web.Tests
             var inserted = admin.GetJson("Solution/InsertSolution?solutionId=" + id + "&workOrderId=0&workOrderGuid=" + Guid.NewGuid())["data"];
             Assert.Contains("cartridge", (string)inserted["Description"]);
 
+            var nowhere = "Nowhere " + Guid.NewGuid();
+            foreach (var unknownTopic in new[] { "0", "999999" })
+            {
+                var refused = admin.PostJson("Solution/SaveSolution", "guid", Guid.NewGuid().ToString(), "id", "0", "topicId", unknownTopic, "summary", nowhere, "description", "", "isPrivate", "false");
+                Assert.EndsWith("Topic " + unknownTopic + " does not exist.", (string)refused["errorMessage"]);
+            }
+            Assert.DoesNotContain(Children(admin, 0), n => (string)n["name"] == nowhere);
+            Assert.EndsWith("Topic 999999 does not exist.", (string)admin.GetJson("Solution/SetSolutionStateForTopic?state=Public&id=999999")["errorMessage"]);
             Assert.Equal(JTokenType.Null, admin.GetJson("Solution/DeleteSolution?id=" + other)["data"]["lockedBy"].Type);
             Assert.Equal(new[] { id }, Children(admin, topic).Select(n => (int)n["id"]));
         }

@@ -873,7 +873,8 @@ namespace TrackIt.Business.HelpDesk
 
         /// <summary>
         /// Gets the stored solution, locking it for the technician when asked; whether the lock
-        /// was had is told by WasLocked and LockedBy.
+        /// was had is told by WasLocked and LockedBy. A solution locked to be edited marks the
+        /// cached knowledge base for reloading, as edits are written by SaveChanges.
         /// </summary>
         public Solution GetSolution(DBSession db, int id, bool lockSolution)
         {
@@ -885,6 +886,7 @@ namespace TrackIt.Business.HelpDesk
             if (lockSolution)
             {
                 db.Lock(solution);
+                RefreshKnowledgeBaseCache();
             }
             return solution;
         }
@@ -968,8 +970,7 @@ namespace TrackIt.Business.HelpDesk
         public bool SetSolutionStateForTopic(DBSession db, int topicId, SolutionStateType state)
         {
             DemandKnowledgeBaseRight();
-            var topics = KnowledgeBaseTypeDAO.Instance().GetAll(db);
-            var topicIds = topicId == 0 ? null : new HashSet<int>(Subtree(topics.Single(t => t.Id == topicId)).Select(t => t.Id));
+            var topicIds = topicId == 0 ? null : new HashSet<int>(Subtree(GetKnowledgeBaseType(db, topicId)).Select(t => t.Id));
             bool allSucceeded = true;
             foreach (var solution in db.Query<Solution>().Where(s => topicIds == null || (s.KnowledgeBaseType != null && topicIds.Contains(s.KnowledgeBaseType.Id))))
             {
@@ -981,8 +982,9 @@ namespace TrackIt.Business.HelpDesk
         }
 
         /// <summary>
-        /// Gets the topic, or null for 0 or a topic that does not exist; its parents and children
-        /// are loaded with it. A topic to lock must exist.
+        /// Gets the topic with its parents and children; throws for 0 or a topic that does not
+        /// exist. A topic locked to be edited marks the cached knowledge base for reloading, as
+        /// edits are written by SaveChanges.
         /// </summary>
         public KnowledgeBaseType GetKnowledgeBaseType(DBSession db, int id)
         {
@@ -991,14 +993,15 @@ namespace TrackIt.Business.HelpDesk
 
         public KnowledgeBaseType GetKnowledgeBaseType(DBSession db, int id, bool lockTopic)
         {
-            var topic = id == 0 ? null : KnowledgeBaseTypeDAO.Instance().GetAll(db).FirstOrDefault(t => t.Id == id);
+            var topic = KnowledgeBaseTypeDAO.Instance().GetAll(db).FirstOrDefault(t => t.Id == id);
+            if (topic == null)
+            {
+                throw new ObjectNotFoundException("Topic", id);
+            }
             if (lockTopic)
             {
-                if (topic == null)
-                {
-                    throw new ObjectNotFoundException("Topic", id);
-                }
                 db.Lock(topic);
+                RefreshKnowledgeBaseCache();
             }
             return topic;
         }
@@ -1033,16 +1036,28 @@ namespace TrackIt.Business.HelpDesk
 
         /// <summary>
         /// Deletes the topic, the topics under it and the solutions filed under them. Nothing is
-        /// deleted, and false given, when another technician holds one of them.
+        /// deleted, and false given, when another technician holds one of them; a technician
+        /// without the right is refused. A refused delete rolls the transaction back and releases
+        /// the topic's lock unless the technician held it before.
         /// </summary>
         public bool DeleteTopicsInBatch(DBSession db, KnowledgeBaseType topic)
         {
-            DemandKnowledgeBaseRight();
+            bool heldBefore = topic.WasAlreadyLockedBySelf;
+            bool authorized = UserSecurity.IsAuthorized(Credentials, HelpDeskSecurableOperations.ModifyWorkOrder, SecurableOperationPermission.Execute);
             var topics = Subtree(topic).ToList();
             var ids = new HashSet<int>(topics.Select(t => t.Id));
             var solutions = db.Query<Solution>().Where(s => s.KnowledgeBaseType != null && ids.Contains(s.KnowledgeBaseType.Id)).ToList();
-            if (!topics.All(t => db.Lock(t)) || !solutions.All(s => db.Lock(s)))
+            if (!authorized || !topics.All(t => db.Lock(t)) || !solutions.All(s => db.Lock(s)))
             {
+                db.RollbackTransaction();
+                if (!heldBefore)
+                {
+                    db.Unlock(topic);
+                }
+                if (!authorized)
+                {
+                    throw new AuthorizationException();
+                }
                 return false;
             }
             foreach (var solution in solutions)

@@ -23,6 +23,8 @@ namespace TrackIt.Business.SoftwareLicensing
 
         /// <summary>
         /// Gets the title and, when asked, locks it for the technician; throws when it is not stored.
+        /// The lock is taken in a transaction that UnlockSoftwareTitle commits, so a request that
+        /// fails before stores nothing, the lock included.
         /// </summary>
         public SoftwareTitle GetSoftwareTitle(DBSession session, int id, bool lockTitle)
         {
@@ -33,6 +35,7 @@ namespace TrackIt.Business.SoftwareLicensing
             }
             if (lockTitle)
             {
+                session.BeginTransaction();
                 session.Lock(title);
             }
             LoadLicensesAndAssets(session, title);
@@ -58,20 +61,6 @@ namespace TrackIt.Business.SoftwareLicensing
         /// asset that does not hold it yet. Stored at the session's SaveChanges.
         /// </summary>
         public void AssignLicense(DBSession session, SoftwareTitle title, AssetRepresentationCollection representations, SoftwareLicense license)
-        {
-            try
-            {
-                Assign(title, representations, license);
-            }
-            catch
-            {
-                // A refused assignment changes nothing, so the lock taken for it goes too.
-                session.Unlock(title);
-                throw;
-            }
-        }
-
-        private void Assign(SoftwareTitle title, AssetRepresentationCollection representations, SoftwareLicense license)
         {
             Authorize();
             if (license.Title == null || license.Title.Id != title.Id)
@@ -102,15 +91,7 @@ namespace TrackIt.Business.SoftwareLicensing
         /// </summary>
         public void RevokeLicense(DBSession session, SoftwareTitle title, AssetRepresentationCollection representations)
         {
-            try
-            {
-                Authorize();
-            }
-            catch
-            {
-                session.Unlock(title);
-                throw;
-            }
+            Authorize();
             foreach (var representation in representations)
             {
                 RemoveAssignment(title, representation.AssetId);
@@ -120,11 +101,14 @@ namespace TrackIt.Business.SoftwareLicensing
         }
 
         /// <summary>
-        /// Releases the technician's lock on the title.
+        /// Releases the technician's lock on the title and commits the transaction the lock was
+        /// taken in, with the session's changes.
         /// </summary>
         public bool UnlockSoftwareTitle(DBSession session, SoftwareTitle title)
         {
-            return session.Unlock(title);
+            bool unlocked = session.Unlock(title);
+            session.CommitTransaction();
+            return unlocked;
         }
 
         /// <summary>

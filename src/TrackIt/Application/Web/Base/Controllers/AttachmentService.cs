@@ -164,13 +164,15 @@ namespace TrackIt.Application.Web.Base.Controllers
         }
 
         /// <summary>
-        /// Drops what is pending under the Guid: the added files of the kind and both lists.
+        /// Drops what is pending under the Guid: the added files, of the kind and of the kinds
+        /// they were added as, and both lists.
         /// </summary>
         public void ClearPendingAttachments(Guid guid, BaseAttachmentType type)
         {
+            var types = GetAddedAttachments(guid).Select(a => a.Type).Concat(new[] { type }).Distinct().ToList();
             using (var storage = FileStorageFactory.GetInstance())
             {
-                storage.DeleteFolder(BaseAttachmentFactory.GetBaseAttachment(type).Repository, GetTemporaryAttachmentDirectory(guid));
+                types.ForEach(t => storage.DeleteFolder(BaseAttachmentFactory.GetBaseAttachment(t).Repository, GetTemporaryAttachmentDirectory(guid)));
                 storage.Delete(PendingRepository, PendingKey(guid));
             }
         }

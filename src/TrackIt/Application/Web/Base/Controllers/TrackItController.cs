@@ -280,7 +280,7 @@ namespace TrackIt.Application.Web.Base.Controllers
         /// Gets a date field's label followed by the technician's short date pattern, such as
         /// "Due date (M/d/yyyy)", HTML-encoded when asked.
         /// </summary>
-        public string FormatDateFieldLabel(int metadataId, bool encode)
+        internal string FormatDateFieldLabel(int metadataId, bool encode)
         {
             var label = string.Format("{0} ({1})", Localizer.GetLabelLocalized(metadataId), GetUserCulture().DateTimeFormat.ShortDatePattern);
             return encode ? HttpUtility.HtmlEncode(label) : label;
