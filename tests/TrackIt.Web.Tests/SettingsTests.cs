@@ -1,6 +1,8 @@
+using System.IO;
 using System.Linq;
 using TrackIt.Application.Web;
 using TrackIt.Application.Web.Configuration;
+using TrackIt.Utility.Common;
 using Xunit;
 
 namespace TrackIt.Web.Tests
@@ -23,7 +25,7 @@ namespace TrackIt.Web.Tests
         [Fact]
         public void MobileSettingsReadKeywordsAndFallBackToDefaultsOnBadNumbers()
         {
-            TestWebRoot.WriteSettings(MobileConfiguration.ConfigurationLocatorKey, string.Format(MobileSettings, "Continuous", "soon"));
+            WriteSettings(MobileConfiguration.ConfigurationLocatorKey, string.Format(MobileSettings, "Continuous", "soon"));
             var settings = new MobileConfiguration();
             Assert.Equal(99999, settings.AnnouncementNotificationCount);
             Assert.Equal(5, settings.AnnouncementNotificationInterval);
@@ -31,7 +33,7 @@ namespace TrackIt.Web.Tests
             var fields = settings.ViewWorkOrderFields.Cast<Pair<string, bool>>().Select(f => f.First + ":" + f.Second);
             Assert.Equal(new[] { "Summary:False", "Status:True" }, fields);
 
-            TestWebRoot.WriteSettings(MobileConfiguration.ConfigurationLocatorKey, string.Format(MobileSettings, "-2", "7"));
+            WriteSettings(MobileConfiguration.ConfigurationLocatorKey, string.Format(MobileSettings, "-2", "7"));
             settings = new MobileConfiguration();
             Assert.Equal(3, settings.AnnouncementNotificationCount);
             Assert.Equal(7, settings.AnnouncementNotificationInterval);
@@ -40,7 +42,7 @@ namespace TrackIt.Web.Tests
         [Fact]
         public void WebSettingsKeepOnlyVisibleCompleteLinksAndReadSwitchesInAnyCase()
         {
-            TestWebRoot.WriteSettings(TrackItWebConfiguration.ConfigurationLocatorKey, @"<configuration>
+            WriteSettings(TrackItWebConfiguration.ConfigurationLocatorKey, @"<configuration>
   <section name=""TechnicianWindowsAuthentication"">
     <parameter name=""autoLoginEnabled"" value=""TRUE"" />
     <parameter name=""passThroughDomain"" value=""CORP"" />
@@ -57,6 +59,20 @@ namespace TrackIt.Web.Tests
             Assert.False(settings.IsPassThroughEnabled);
             Assert.Equal("CORP", settings.PassThroughDomain);
             Assert.Equal(new[] { "Intranet" }, settings.CustomLinks.Select(l => l.Text));
+        }
+
+        /// <summary>
+        /// Writes a settings file of the web root that the program's classes find when the tests
+        /// run them: the test process's base directory.
+        /// </summary>
+        private static void WriteSettings(string locatorKey, string xml)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(ApplicationFolders.AppData, "Configuration")).FullName;
+            File.WriteAllText(Path.Combine(folder, locatorKey + ".xml"), xml);
+            using (var configuration = Core.Configuration.ConfigurationFactory.GetInstance())
+            {
+                configuration.ResetClientCacheChecksum(Core.Configuration.ConfigurationLocatorFactory.GetRampConfigurationLocator(locatorKey));
+            }
         }
     }
 }

@@ -873,8 +873,7 @@ namespace TrackIt.Business.HelpDesk
 
         /// <summary>
         /// Gets the stored solution, locking it for the technician when asked; whether the lock
-        /// was had is told by WasLocked and LockedBy. A solution locked to be edited marks the
-        /// cached knowledge base for reloading, as edits are written by SaveChanges.
+        /// was had is told by WasLocked and LockedBy. Locking marks the cached tree for reloading.
         /// </summary>
         public Solution GetSolution(DBSession db, int id, bool lockSolution)
         {
@@ -983,8 +982,7 @@ namespace TrackIt.Business.HelpDesk
 
         /// <summary>
         /// Gets the topic with its parents and children; throws for 0 or a topic that does not
-        /// exist. A topic locked to be edited marks the cached knowledge base for reloading, as
-        /// edits are written by SaveChanges.
+        /// exist. Locking marks the cached tree for reloading.
         /// </summary>
         public KnowledgeBaseType GetKnowledgeBaseType(DBSession db, int id)
         {
