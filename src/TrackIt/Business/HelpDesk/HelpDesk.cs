@@ -59,14 +59,13 @@ namespace TrackIt.Business.HelpDesk
         }
 
         /// <summary>
-        /// Gets the work order the technician may view and, when asked, locks it for the
-        /// technician; another technician's lock leaves WasLocked false and names its holder in
-        /// LockedBy.
+        /// Gets the work order the technician may view and, when asked, locks it for them; another
+        /// technician's lock leaves WasLocked false and names its holder in LockedBy.
         /// </summary>
         public WorkOrder GetWorkOrder(DBSession session, int id, bool lockWorkOrder)
         {
             var workOrder = GetWorkOrder(session, id);
-            if (!GetWorkOrderPermission(session, id).CanBeViewed)
+            if (!UserSecurity.IsAuthorized(Credentials, HelpDeskSecurableOperations.ViewWorkOrder, SecurableOperationPermission.Execute))
             {
                 throw new AuthorizationException();
             }
