@@ -73,10 +73,12 @@ namespace TrackIt.Web.Tests
             Assert.Equal(JTokenType.Null, admin.GetJson("Library/HandleLibraryItemUserChanged?guid=" + guid + "&userFullName=Nobody")["data"]["PhoneNumber"].Type);
             admin.GetJson("Library/UnlockLibraryItem?guid=" + guid);
 
-            var other = NewSaved(admin, "Screen");
-            admin.PostJson("Library/HandleLibraryItemDepartmentChanged", "guid", (string)other["Guid"], "department", "Sales");
-            Assert.Equal(JTokenType.Null, admin.GetJson("Library/HandleLibraryItemUserChanged?guid=" + other["Guid"] + "&userFullName=Nobody")["data"]["Department"].Type);
+            var screen = new JObject { ["Guid"] = admin.GetJson("Library/NewLibraryItem")["data"]["Guid"], ["Name"] = "Screen", ["Location"] = "Head Office", ["Department"] = "Sales" };
+            var other = admin.PostJson("Library/SaveLibraryItem", "libraryItemDTO", screen.ToString())["data"]["LibraryItemDTO"];
             admin.GetJson("Library/UnlockLibraryItem?guid=" + other["Guid"]);
+            var reopened = admin.GetJson("Library/OpenLibraryItem?id=" + other["Id"])["data"];
+            Assert.Equal("Head Office/Sales", reopened["Location"] + "/" + reopened["Department"]);
+            admin.GetJson("Library/UnlockLibraryItem?guid=" + reopened["Guid"]);
             var deleted = admin.GetJson("Library/DeleteLibraryItems?ids=" + id + "&ids=" + other["Id"] + "&ids=999999")["data"];
             Assert.Equal(new[] { id, (int)other["Id"] }, deleted["DeletedResourceAllocationsIds"].Select(i => (int)i));
             Assert.Equal(new[] { 999999 }, deleted["NotFoundResourceAllocationsIds"].Select(i => (int)i));

@@ -61,7 +61,7 @@ namespace TrackIt.Core.BOM.Library
             get { return _user; }
             set
             {
-                bool sameUser = value != null && _user != null && _user.Id == value.Id;
+                bool sameUser = value == null ? _user == null : _user != null && _user.Id == value.Id;
                 _user = value;
                 if (sameUser)
                 {
