@@ -23,10 +23,11 @@ namespace TrackIt.Web.Tests
         /// <summary>
         /// Makes and saves an item; gives its connection guid and the saved item.
         /// </summary>
-        private static JToken NewSaved(TrackItClient client, string name, string user = "", string comments = "")
+        private static JToken NewSaved(TrackItClient client, string name, string user = "", string comments = "", JObject fields = null)
         {
             var guid = (string)client.GetJson("Library/NewLibraryItem")["data"]["Guid"];
             var dto = new JObject { ["Guid"] = guid, ["Name"] = name, ["SerialNumber"] = "SN-" + name, ["UserFullName"] = user, ["Comments"] = comments };
+            dto.Merge(fields);
             var saved = client.PostJson("Library/SaveLibraryItem", "libraryItemDTO", dto.ToString());
             Assert.True((bool)saved["success"], saved.ToString());
             return saved["data"]["LibraryItemDTO"];
@@ -73,8 +74,7 @@ namespace TrackIt.Web.Tests
             Assert.Equal(JTokenType.Null, admin.GetJson("Library/HandleLibraryItemUserChanged?guid=" + guid + "&userFullName=Nobody")["data"]["PhoneNumber"].Type);
             admin.GetJson("Library/UnlockLibraryItem?guid=" + guid);
 
-            var screen = new JObject { ["Guid"] = admin.GetJson("Library/NewLibraryItem")["data"]["Guid"], ["Name"] = "Screen", ["Location"] = "Head Office", ["Department"] = "Sales" };
-            var other = admin.PostJson("Library/SaveLibraryItem", "libraryItemDTO", screen.ToString())["data"]["LibraryItemDTO"];
+            var other = NewSaved(admin, "Screen", fields: new JObject { ["Location"] = "Head Office", ["Department"] = "Sales" });
             admin.GetJson("Library/UnlockLibraryItem?guid=" + other["Guid"]);
             var reopened = admin.GetJson("Library/OpenLibraryItem?id=" + other["Id"])["data"];
             Assert.Equal("Head Office/Sales", reopened["Location"] + "/" + reopened["Department"]);
