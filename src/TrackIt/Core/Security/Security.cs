@@ -25,24 +25,9 @@ namespace TrackIt.Core.Security
 
         public bool IsAuthorized(SecurityCredentials credentials, SecurableOperation operation, SecurableOperationPermission permission)
         {
-            if (credentials == null)
-            {
-                return false;
-            }
-            var db = DBSession.OpenNew(credentials);
-            try
-            {
-                using (db.Connect())
-                {
-                    var technician = db.Get<Technician>(credentials.TechnicianId);
-                    return technician != null
-                        && (technician.IsAdministrator || (technician.AuthorizedOperations ?? new List<string>()).Contains(operation.Name));
-                }
-            }
-            finally
-            {
-                db.Close();
-            }
+            var technician = GetTechnician(credentials);
+            return technician != null
+                && (technician.IsAdministrator || (technician.AuthorizedOperations ?? new List<string>()).Contains(operation.Name));
         }
 
         /// <summary>
@@ -50,17 +35,25 @@ namespace TrackIt.Core.Security
         /// </summary>
         public bool IsAdministrator(SecurityCredentials credentials)
         {
+            var technician = GetTechnician(credentials);
+            return technician != null && technician.IsAdministrator;
+        }
+
+        /// <summary>
+        /// Gets the technician of the credentials, or null when there are none or the technician is not stored.
+        /// </summary>
+        private static Technician GetTechnician(SecurityCredentials credentials)
+        {
             if (credentials == null)
             {
-                return false;
+                return null;
             }
             var db = DBSession.OpenNew(credentials);
             try
             {
                 using (db.Connect())
                 {
-                    var technician = db.Get<Technician>(credentials.TechnicianId);
-                    return technician != null && technician.IsAdministrator;
+                    return db.Get<Technician>(credentials.TechnicianId);
                 }
             }
             finally
