@@ -139,8 +139,8 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			string returnUrl,
 			bool isMobile = false)
 		{
-		    this.TryGetWindowsAuthCredentialsFromLoginScreen(ref userName, password, ref domainUser);
-			var returnObj = this.AttemptLogin(userName, password, domainUser, closeExistingSession, rememberMe, false);
+		    bool isWindowsAuthenticated = this.TryGetWindowsAuthCredentialsFromLoginScreen(ref userName, password, ref domainUser);
+			var returnObj = this.AttemptLogin(userName, password, isWindowsAuthenticated ? domainUser : null, closeExistingSession, rememberMe, false);
 			return this.JsonSuccessResult(returnObj);
 		}
 
@@ -220,7 +220,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 				this.TempData["IsAlreadyLoggedIn"] = isAlreadyLoggedIn;
 				this.TempData["ComputerName"] = computerName;
 				this.TempData["TechnicianLogin"] = technicianLogin;
-				this.TempData["DomainUser"] = string.IsNullOrEmpty(domainUser) ? domainUser : !domainUser.Contains("\\") ? domainUser.Replace("\\", "\\\\") : domainUser;
+				this.TempData["DomainUser"] = string.IsNullOrEmpty(domainUser) ? domainUser : domainUser.Contains("\\") ? domainUser.Replace("\\", "\\\\") : domainUser;
 			}
 
 			return loginResult;
@@ -240,7 +240,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			{
 				if (isPassThroughEnabled)
 				{
-					if (defaultPassThroughDomain != null || userName.Contains("\\"))
+					if (!string.IsNullOrEmpty(userName) && (defaultPassThroughDomain != null || userName.Contains("\\")))
 					{
 						string windowsAccountName = null;
 						string domainName = null;

@@ -161,13 +161,14 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
                         // The reload goes through a child session, so the request is read after
                         // the save rather than from the session that made the change.
-                        DBSession childSession = DatabaseSession.OpenChild();
+                        using (DBSession childSession = DatabaseSession.OpenChild().Connect())
+                        {
+                            RequestForChange requestForChange = changeManagementBusiness.GetDecision(childSession, decisionId).RequestForChange;
 
-                        RequestForChange requestForChange = changeManagementBusiness.GetDecision(childSession, decisionId).RequestForChange;
+                            RequestForChangeDTO requestForChangeDTO = new RequestForChangeDTO(ClientCredentials, requestForChange, true);
 
-                        RequestForChangeDTO requestForChangeDTO = new RequestForChangeDTO(ClientCredentials, requestForChange, true);
-
-                        return JsonSuccessResult(requestForChangeDTO);
+                            return JsonSuccessResult(requestForChangeDTO);
+                        }
                     }
                 }
             }
@@ -201,13 +202,14 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                         // session, so the result shows the new reviewer.
                         DatabaseSession.SaveChanges();
 
-                        DBSession childSession = DatabaseSession.OpenChild();
+                        using (DBSession childSession = DatabaseSession.OpenChild().Connect())
+                        {
+                            RequestForChange requestForChange = changeManagementBusiness.GetDecision(childSession, decisionId).RequestForChange;
 
-                        RequestForChange requestForChange = changeManagementBusiness.GetDecision(childSession, decisionId).RequestForChange;
+                            RequestForChangeDTO requestForChangeDTO = new RequestForChangeDTO(ClientCredentials, requestForChange, true);
 
-                        RequestForChangeDTO requestForChangeDTO = new RequestForChangeDTO(ClientCredentials, requestForChange, true);
-
-                        return JsonSuccessResult(requestForChangeDTO);
+                            return JsonSuccessResult(requestForChangeDTO);
+                        }
                     }
                 }
             }

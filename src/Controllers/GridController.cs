@@ -157,9 +157,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         /// <returns></returns>
         protected override string GetActiveGridViewName(string gridKey)
         {
-            // The active view name comes from the preferences kept in the session, which can be
-            // null if they were never set.
-            return new SessionHelper(this).WebUserPreferences.GetActiveGridViewName(gridKey);
+            // The active view name comes from the preferences kept in the session; the default
+            // preferences answer when they were never set.
+            return (new SessionHelper(this).WebUserPreferences ?? Models.WebUserPreferences.GetDefaultInstance()).GetActiveGridViewName(gridKey);
         }
     }
 }

@@ -155,11 +155,11 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                     value = at.Id,
                     text = at.LocalizedName,
                     childs = FormatAssetTypeHierarchy(at.AssetTypes),
-                    leaf = true,
+                    leaf = at.AssetTypes.Count == 0,
                     icon = at.Image != null
                       ? string.Format(AssetTypeImageUrlFormat, Request.ApplicationPath.TrimEnd('/'), at.Id)
                       : DefaultAssetTypeImagePath,
-                    hasChildren = at.AssetTypes.Count == 0
+                    hasChildren = at.AssetTypes.Count > 0
                   }
         );
 

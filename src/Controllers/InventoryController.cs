@@ -83,9 +83,11 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                 {
                     // Builds a 1x1 bitmap once per controller instance and converts it to bytes,
                     // giving a fallback image that needs no file on disk.
-                    Bitmap bitmap = new Bitmap(1, 1);
-                    ImageConverter imageConverter = new ImageConverter();
-                    _defaultAssetTypeImageData = (byte[])imageConverter.ConvertTo(bitmap, typeof(byte[]));
+                    using (Bitmap bitmap = new Bitmap(1, 1))
+                    {
+                        ImageConverter imageConverter = new ImageConverter();
+                        _defaultAssetTypeImageData = (byte[])imageConverter.ConvertTo(bitmap, typeof(byte[]));
+                    }
                 }
                 return _defaultAssetTypeImageData;
             }

@@ -101,7 +101,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			{
                 using (Inventory inventory = InventoryFactory.GetInstance(base.ClientCredentials))
 				{
-                    Asset asset = inventory.GetAsset(this.DatabaseSession, assetId);
+                    Asset asset = inventory.GetAsset(activeDBSession, assetId);
 					ItemCollection trackedItemCollection = asset.GetViewableItems();
 
                     trackedItems = trackedItemCollection.Select(item => new ItemDTO(item)).ToList();

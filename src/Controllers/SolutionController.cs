@@ -286,7 +286,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
                         topic.Name = name;
                         topic.LastUpdated = DateTime.Now.ToFileTimeUtc();
-                        topic.NestingLevel = 1;
+                        if (id == 0 || parentId == 0) topic.NestingLevel = 1;
 
                         // The topic is moved only when the requested parent differs from the
                         // current one. Moving from a parent to 0 detaches the topic to the root.
@@ -817,6 +817,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                         {
                             var sourceStoragePath = FileStoragePath.GetFileStoragePath(solution.Id, attachment.Name);
                             var targetFileName = FileSystemUtility.GetUniqueFileName(attachment.Name, names);
+                            names.Add(targetFileName);
                             var targetTempFileName = Path.Combine(tempDirectory, targetFileName);
                             
                             FileContent content = fileStorage.Get(sRepository, sourceStoragePath);
@@ -824,8 +825,8 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                             fileStorage.Create(content, woRepository, targetTempFileName);
 
                             var now = DateTime.Now;
-                            // The pending record uses the unique target name, not the source name,
-                            // so later copies in this loop see it as taken.
+                            // The pending record uses the unique target name, not the source name;
+                            // names holds it, so later copies in this loop see it as taken.
                             addedAttachments.Add(new AttachmentDTO(BaseAttachmentType.WorkOrderAttachment, targetFileName, attachment.Size, ClientCredentials.PrincipalName, now, ClientCredentials.PrincipalName, now));
                         }
                         catch (Exception exception)

@@ -173,8 +173,8 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 							item = new OneItem<string>(String.Format(format, label, oldValue, newValue));
 						}
 
-						// if we find the parent, add to it, otherwise put it in the root
-						var parent = parents.SingleOrDefault(_ => String.Equals(_.Key, entryKey, StringComparison.OrdinalIgnoreCase));
+						// if we find the parent, add to the latest one with this key, otherwise put it in the root
+						var parent = parents.LastOrDefault(_ => String.Equals(_.Key, entryKey, StringComparison.OrdinalIgnoreCase));
 						if (parent != null)
 							parent.Children.Add(item);
 						else

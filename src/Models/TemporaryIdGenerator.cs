@@ -11,8 +11,8 @@ namespace TrackIt.Application.Web.TrackItWeb.Models
 
         public static int NextId
         {
-            // Returns -1, then -2, and so on. The decrement is not atomic.
-            get { return LastGeneratedId--; }
+            // Returns -1, then -2, and so on. The decrement is atomic.
+            get { return System.Threading.Interlocked.Decrement(ref LastGeneratedId) + 1; }
         }
     }
 }

@@ -49,7 +49,10 @@ namespace TrackIt.Web.Tests
             Assert.Equal("127.0.0.1", (string)refused["computerName"]);
             Assert.Equal(JTokenType.Null, second.LogIn("tech", "trackit", true)["data"].Type);
 
-            foreach (var answer in new[] { second.LogIn("tech", "wrong", true), second.LogIn("", "", true) })
+            // A domain user counts only after a Windows credential check, which every sign-in fails here.
+            var withDomainUser = second.PostJson("Account/LogIn", "userName", "desk", "password", "wrong", "domainUser", @"HELPDESK\desk",
+                "closeExistingSession", "true", "rememberMe", "false");
+            foreach (var answer in new[] { second.LogIn("tech", "wrong", true), second.LogIn("", "", true), withDomainUser })
             {
                 Assert.False((bool)answer["data"]["isAlreadyLoggedIn"]);
                 Assert.StartsWith("The sign-in failed", (string)answer["data"]["errorMessage"]);

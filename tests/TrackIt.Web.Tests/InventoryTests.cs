@@ -75,6 +75,9 @@ namespace TrackIt.Web.Tests
             Assert.Equal(1, (int)user["UserId"]);
             Assert.Equal("Head Office", (string)user["Location"]);
             Assert.Equal("Accounting", (string)user["Department"]);
+            asset["UserId"] = null;
+            Data(admin.PostJson("Inventory/SaveAsset", "asset", asset.ToString()));
+            Assert.Equal(JTokenType.Null, Data(admin.GetJson("Inventory/OpenAsset/" + asset["Id"]))["UserId"].Type);
 
             var unknown = admin.GetJson("Inventory/HandleUserChanged?newUserId=999&newUserName=Nobody&guid=" + guid);
             Assert.False((bool)unknown["success"]);
@@ -163,6 +166,8 @@ namespace TrackIt.Web.Tests
             var roots = Data(admin.GetJson("Inventory/GetAllAssetTypesTree"));
             var computer = roots.Single(t => (string)t["text"] == "Computer");
             Assert.Equal(new[] { "Desktop", "Laptop", "Server" }, computer["childs"].Select(t => (string)t["text"]));
+            Assert.True(!(bool)computer["leaf"] && (bool)computer["hasChildren"]);
+            Assert.True((bool)computer["childs"][0]["leaf"] && !(bool)computer["childs"][0]["hasChildren"]);
             Assert.EndsWith("/Inventory/GetAssetTypeImage/2", (string)computer["icon"]);
             Assert.EndsWith("tree/s.gif", (string)roots.Single(t => (string)t["text"] == "Other")["icon"]);
 

@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -71,6 +73,13 @@ namespace TrackIt.Web.Tests
 
             var renamed = admin.PostJson("Solution/SaveTopic", "id", printers.ToString(), "parentId", hardware.ToString(), "name", "Laser Printers")["data"];
             Assert.Equal("/0/" + hardware, (string)renamed["ParentNodePath"]);
+            using (var db = new SqliteConnection("Data Source=" + Path.Combine(_server.WebRoot, "App_Data", "TrackIt.db")))
+            using (var command = new SqliteCommand("SELECT Data FROM KnowledgeBaseType WHERE Id = @id", db))
+            {
+                db.Open();
+                command.Parameters.AddWithValue("@id", -printers);
+                Assert.Equal(2, (int)JObject.Parse((string)command.ExecuteScalar())["NestingLevel"]);
+            }
             var moved = admin.PostJson("Solution/SaveTopic", "id", software.ToString(), "parentId", hardware.ToString(), "name", "Software")["data"];
             Assert.Equal("Hardware", (string)moved["ParentDisplayName"]);
             var cycle = admin.PostJson("Solution/SaveTopic", "id", hardware.ToString(), "parentId", printers.ToString(), "name", "Hardware");

@@ -54,8 +54,8 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
         public string CreatedBy { get; set; }
 
         /// <summary>
-        /// Reads return local time. Copying this value back into a note, as UpdateWorkOrderNote
-        /// does for LastModifiedDate, passes the local time on.
+        /// Reads return local time. UpdateWorkOrderNote copies the stored LastModifiedDate back
+        /// into a note as it was given, not its local time.
         /// </summary>
         public DateTime CreatedDate
         {
@@ -186,7 +186,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
             // Prepare fields for save
             note.Category = category;
             note.LastModifiedBy = LastModifiedBy;
-            note.LastModifiedDate = LastModifiedDate;
+            note.LastModifiedDate = _lastModifiedDate;
             // The text may arrive HTML-encoded from the page, so it is decoded before it is
             // stored.
             note.Text = HttpUtility.HtmlDecode(FullText);

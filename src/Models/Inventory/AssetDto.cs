@@ -224,8 +224,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Inventory
 
         private void SetUserId(SecurityCredentials credentials, Asset asset)
         {
-            // Nothing changes when the user is the same. A null UserId leaves the current user in
-            // place and never clears it.
+            // Nothing changes when the user is the same. A null UserId clears the current user.
             if (asset.User == null || asset.User.Id != UserId)
             {
                 if (UserId != null)
@@ -244,6 +243,10 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Inventory
                     {
                         dbSession.Close();
                     }
+                }
+                else
+                {
+                    asset.User = null;
                 }
             }
         }

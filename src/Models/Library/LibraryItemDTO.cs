@@ -206,11 +206,11 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Library
             libraryItem.DueDate = this.DueDate;
 
             libraryItem.AllocatedToInformation.Phone.Number = this.PhoneNumber.EmptyStringToNull();
-            // Location, department and department number are rebuilt from names. These test only
-            // for null, not for empty, so an empty string gives an info object with an empty name.
-            libraryItem.AllocatedToInformation.Location = this.Location != null ? new LocationInfo(this.Location) : null;
-            libraryItem.AllocatedToInformation.Department = this.Department != null ? new DepartmentInfo(this.Department) : null;
-            libraryItem.AllocatedToInformation.DepartmentNumber = this.DepartmentNumber != null ? new DepartmentNumberInfo(this.DepartmentNumber) : null;
+            // Location, department and department number are rebuilt from names; an empty name
+            // clears the link, as the other fields map empty to null.
+            libraryItem.AllocatedToInformation.Location = !string.IsNullOrEmpty(this.Location) ? new LocationInfo(this.Location) : null;
+            libraryItem.AllocatedToInformation.Department = !string.IsNullOrEmpty(this.Department) ? new DepartmentInfo(this.Department) : null;
+            libraryItem.AllocatedToInformation.DepartmentNumber = !string.IsNullOrEmpty(this.DepartmentNumber) ? new DepartmentNumberInfo(this.DepartmentNumber) : null;
 
             libraryItem.Comments = this.Comments.EmptyStringToNull().NormalizeLineBreaks();
 

@@ -40,9 +40,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Purchasing
         }
 
         /// <summary>
-        /// The getter returns the stored value converted to local time, but the setter stores
-        /// whatever it is given. Reading the value and then writing it back can therefore shift it
-        /// a second time. The other date properties behave the same way.
+        /// The setter stores the value as universal time and the getter returns it as local time,
+        /// so reading the value and writing it back keeps it. The other date properties behave the
+        /// same way.
         /// </summary>
         public DateTime? CreatedDate
         {
@@ -59,7 +59,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Purchasing
 
             set
             {
-                _createdDate = value;
+                _createdDate = value?.ToUniversalTime();
             }
         }
 
@@ -119,7 +119,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Purchasing
 
             set
             {
-                _receivedDate = value;
+                _receivedDate = value?.ToUniversalTime();
             }
         }
 
@@ -143,7 +143,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Purchasing
 
             set
             {
-                _requiredByDate = value;
+                _requiredByDate = value?.ToUniversalTime();
             }
         }
 
@@ -203,7 +203,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Purchasing
 
             set
             {
-                _udfDate1 = value;
+                _udfDate1 = value?.ToUniversalTime();
             }
         }
 
@@ -221,7 +221,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Purchasing
 
             set
             {
-                _udfDate2 = value;
+                _udfDate2 = value?.ToUniversalTime();
             }
         }
 
