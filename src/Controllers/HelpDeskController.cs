@@ -497,11 +497,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                                 // Only permissions whose CanBeModified is false are added, so the
                                 // locked IDs are a subset of the open assignment IDs.
                                 lockedWorkOrderAssignmentIds.AddRange(
-                                    from p in
-                                        from p in workOrderPermissions
-                                        where p.CanBeModified == false
-                                        select p.Id
-                                    select p);
+                                    from p in workOrderPermissions
+                                    where p.CanBeModified == false
+                                    select p.Id);
 
                                 lockedWorkOrderAssignmentNames = GetWorkOrderNames(DatabaseSession, lockedWorkOrderAssignmentIds);
                                 if (IsItemLicensed(LicenseItemName.ChangeManagement))
@@ -630,7 +628,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                             // status change and the persisted edits are recorded together;
                             // EndAutoLogActivity in the finally block always closes it, even when
                             // the save fails.
-                            dbSession.BeginAutoLogActivity(2);
+                            dbSession.BeginAutoLogActivity((int)AutoLogActivityType.WorkOrderModification);
                             // The status change runs before BeginTransaction, so it is not covered
                             // by the rollback below. Passing false for throwUnhandledExceptions
                             // turns lock failures and status errors into entries in
@@ -712,25 +710,24 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
         }
 
-        private WorkOrderDTO BuildWorkOrderDTO(DBSession DatabaseSession, WorkOrder workOrder, bool includeNotes, bool includeRfc)
+        private WorkOrderDTO BuildWorkOrderDTO(DBSession dbSession, WorkOrder workOrder, bool includeNotes, bool includeRfc)
         {
             // Permission stays null for an unsaved work order with ID 0, and the DTO is built
             // without one.
             WorkOrderPermission permission = null;
             if (workOrder.Id != 0)
             {
-                using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(DatabaseSession.Credentials))
+                using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(dbSession.Credentials))
                 {
-                    permission = helpDesk.GetWorkOrderPermission(DatabaseSession, workOrder.Id);
+                    permission = helpDesk.GetWorkOrderPermission(dbSession, workOrder.Id);
                 }
             }
-            WorkOrderDTO workOrderDTO = new WorkOrderDTO(DatabaseSession.Credentials, workOrder, permission, includeNotes, includeRfc);
+            WorkOrderDTO workOrderDTO = new WorkOrderDTO(dbSession.Credentials, workOrder, permission, includeNotes, includeRfc);
             return workOrderDTO;
         }
 
         private void UpdateWorkOrderNotes(DBSession dbSession, WorkOrder workOrder, IList<WorkOrderNoteDTO> modifiedNotes)
         {
-            WorkOrderNote modifiedWorkOrderNote;
             foreach (WorkOrderNoteDTO noteDto in modifiedNotes)
             {
                 // A note ID is looked up first among the issue-description and technician notes,
@@ -743,11 +740,10 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                     ResolutionWorkOrderNoteCollection resolutionNotes = workOrder.ResolutionNotes;
                     workOrderNote = resolutionNotes.SingleOrDefault(n => n.Id == noteDto.NoteId);
                 }
-                modifiedWorkOrderNote = workOrderNote;
 
-                if (modifiedWorkOrderNote != null)
+                if (workOrderNote != null)
                 {
-                    noteDto.UpdateWorkOrderNote(dbSession, modifiedWorkOrderNote, workOrder);
+                    noteDto.UpdateWorkOrderNote(dbSession, workOrderNote, workOrder);
                 }
                 else
                 {
@@ -766,7 +762,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             {
                 // Any type other than issue description, technician note or resolution falls
                 // through to the e-mail branch and is marked as manually sent now.
-                WorkOrderNoteType noteType = (WorkOrderNoteType)Enum.ToObject(typeof(WorkOrderNoteType), workOrderNoteDTO.WorkOrderNoteTypeId);
+                WorkOrderNoteType noteType = workOrderNoteDTO.WorkOrderNoteTypeId;
                 if (noteType == WorkOrderNoteType.IssueDescription)
                 {
                     newWorkOrderNote = new IssueDescriptionWorkOrderNote(workOrderNoteDTO.CreatedBy, workOrderNoteDTO.CreatedDate);
@@ -1025,7 +1021,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             try
             {
-                using (DBSession DatabaseSession = this.DatabaseSession.Connect())
+                using (DBSession dbSession = DatabaseSession.Connect())
                 using (Administration administration = AdministrationFactory.GetInstance(ClientCredentials))
                 {
                     User user = administration.GetUser(DatabaseSession, userId);
@@ -1047,7 +1043,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             try
             {
-                using (DBSession DatabaseSession = this.DatabaseSession.Connect())
+                using (DBSession dbSession = DatabaseSession.Connect())
                 {
                     WorkOrderAssetInfo assetInfo;
                     using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(ClientCredentials))
@@ -1311,8 +1307,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                     // change set. Groups left with no displayable items are dropped below.
                     var autoEntriesGroupedByDateAndPrincipal = autoLogEntries.GroupBy(entry => new { entry.CreatedTime, entry.PrincipalName });
                     IEnumerable<dynamic> autoLogItems = from g in autoEntriesGroupedByDateAndPrincipal select new { date = g.Key.CreatedTime, principal = g.Key.PrincipalName, data = FormatAuditTrailItems(g.ToList(), workOrderAuditTrailConfiguration) };
-                    IEnumerable<dynamic> items = autoLogItems;
-                    IEnumerable<dynamic> normalizedItems = from branch in items where branch.data.Count > 0 select branch;
+                    IEnumerable<dynamic> normalizedItems = from branch in autoLogItems where branch.data.Count > 0 select branch;
 
                     return JsonSuccessResult(normalizedItems.ToArray());
                 }
@@ -2016,14 +2011,14 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
         #region Helpers
 
-        private WorkOrder BuildNewWorkOrder(DBSession DatabaseSession, TechnicianInfo technicianInfo, int? parentWorkOrderId)
+        private WorkOrder BuildNewWorkOrder(DBSession dbSession, TechnicianInfo technicianInfo, int? parentWorkOrderId)
         {
             WorkOrder workOrder = null;
             using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(ClientCredentials))
             {
                 if (parentWorkOrderId.HasValue && parentWorkOrderId.Value > 0)
                 {
-                    WorkOrder parentWorkOrder = helpDesk.GetWorkOrder(DatabaseSession, (int)parentWorkOrderId, true);
+                    WorkOrder parentWorkOrder = helpDesk.GetWorkOrder(dbSession, (int)parentWorkOrderId, true);
                     // An assignment is built only when this call obtained the parent's lock. The
                     // lock is released afterwards unless this technician already held it before
                     // the call.
@@ -2031,7 +2026,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                     {
                         workOrder = helpDesk.BuildAssignment(parentWorkOrder as Incident);
                         if (!parentWorkOrder.WasAlreadyLockedBySelf)
-                            helpDesk.UnlockWorkOrder(DatabaseSession, parentWorkOrder);
+                            helpDesk.UnlockWorkOrder(dbSession, parentWorkOrder);
                     }
                     else
                         throw new JsonActionException(null, HelpDeskWebErrorCode.AddAssignmentToLockedWorkOrder, parentWorkOrder.Summary, parentWorkOrder.LockedBy);
@@ -2045,10 +2040,10 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
                 // Set the work order status to the default (open)
                 if (workOrder.Status == null)
-                    workOrder.Status = helpDesk.GetWorkOrderStatus(DatabaseSession, (int)WorkOrderStatusIdOpen);
+                    workOrder.Status = helpDesk.GetWorkOrderStatus(dbSession, WorkOrderStatusIdOpen);
 
                 // Set the work order enterted status meta data field
-                helpDesk.ExecuteWorkOrderLifecyclePolicy(DatabaseSession, workOrder);
+                helpDesk.ExecuteWorkOrderLifecyclePolicy(dbSession, workOrder);
 
                 // Default requirement date if applicable
                 if (HasDefaultValue(1252))
@@ -2057,7 +2052,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                         workOrder.ExpectedCompletionDate = DateTime.Now;
                 }
 
-                helpDesk.ExecuteSkillRoutingPolicy(DatabaseSession, workOrder);
+                helpDesk.ExecuteSkillRoutingPolicy(dbSession, workOrder);
             }
             return workOrder;
         }
@@ -2225,8 +2220,8 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                 WorkOrderInfoCollection workOrderInfos = helpDesk.GetWorkOrderInfos(dbSession, workOrderIds);
                 foreach (WorkOrderInfo workOrderInfo in workOrderInfos)
                 {
-                    string workOrderNameAndErrorMessage = GetWorkOrderNameFromWorkOrderInfo(workOrderInfo);
-                    workOrderNames.Add(workOrderNameAndErrorMessage);
+                    string workOrderName = GetWorkOrderNameFromWorkOrderInfo(workOrderInfo);
+                    workOrderNames.Add(workOrderName);
                 }
             }
 
