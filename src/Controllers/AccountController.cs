@@ -35,8 +35,8 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
 		private bool IsWindowsAuthenticationEnabled()
 		{
-			ConfigurationSection c = TrackIt.Core.Security.Security.Configuration.GetSubsection("TechnicianWindowsAuthentication");
-			StringConfigurationParameter technicianWindowsAuthenticationEnabledParameter = c.GetStringParameter("windowsAuthenticationEnabled");
+			ConfigurationSection windowsAuthenticationSection = TrackIt.Core.Security.Security.Configuration.GetSubsection(TechnicianWindowsAuthenticationConfigSectionName);
+			StringConfigurationParameter technicianWindowsAuthenticationEnabledParameter = windowsAuthenticationSection.GetStringParameter(WindowsAuthenticationEnabledConfigParam);
 			return technicianWindowsAuthenticationEnabledParameter != null && string.Compare(technicianWindowsAuthenticationEnabledParameter.Value, "true", true) == 0;
 		}
 
@@ -69,7 +69,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 				bool isAutoLoginEnabled = trackItWebConfiguration.IsAutoLoginEnabled;
 				if (!isMobile)
 				{
-					string startPath = this.Request.QueryString["startPath"];
+					string startPath = this.Request.QueryString[StartPathQueryStringParameterName];
 					var bypassWindowsAuth = TrackItBaseController.GetRequestParam<bool>(this.Request, BypassWindowsAuthenticationQueryStringParameter, false);
 					bool windowsAuthAttempted = false;
 
@@ -86,8 +86,8 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 							}
 							else
 							{
-								var ex = this.AttemptWindowsAuthentication(windowsAuthCookie);
-								if (ex == null)
+								var loginError = this.AttemptWindowsAuthentication(windowsAuthCookie);
+								if (loginError == null)
 								{
 									return this.RedirectToAction("Main", "Application", new { startPath });
 								}
