@@ -348,19 +348,19 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             foreach (CustomLink customLink in customLinks)
             {
-                string text = customLink.Text;
+                string linkText = customLink.Text;
                 string url = customLink.Url;
                 
                 // Translate messages with ids
                 Regex regex = new Regex("{(\\d+)}");
-                Match match = regex.Match(text);
+                Match match = regex.Match(linkText);
                 if (match.Success)
                 {
                     string textIdString = match.Groups[1].Value;
                     int textId;
                     if (int.TryParse(textIdString, out textId))
                     {
-                        customLink.Text = Localizer.GetLabelLocalized(textId, text);
+                        customLink.Text = Localizer.GetLabelLocalized(textId, linkText);
                     }
                 }
 
@@ -437,16 +437,16 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         /// </summary>
         private WebUserPreferences ReadUserPreferences()
         {
-            WebUserPreferences value = UserPreferencesManager.Get<WebUserPreferences>(TechnicianInfo.Id);
-            if (value == null)
+            WebUserPreferences userPreferences = UserPreferencesManager.Get<WebUserPreferences>(TechnicianInfo.Id);
+            if (userPreferences == null)
             {
-                value = WebUserPreferences.GetDefaultInstance();
+                userPreferences = WebUserPreferences.GetDefaultInstance();
             }
             else
             {
-                value.Validate();
+                userPreferences.Validate();
             }
-            return value;
+            return userPreferences;
         }
 
         /// <summary>
@@ -455,7 +455,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         /// </summary>
         private string[] GetAuthorizedOperationNames()
         {
-            List<SecurableOperation> list = new List<SecurableOperation>
+            List<SecurableOperation> requestedOperations = new List<SecurableOperation>
                                                 {
                                                     HelpDeskSecurableOperations.ViewWorkOrder,
                                                     HelpDeskSecurableOperations.AddWorkOrder,
@@ -484,7 +484,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                 // The query is materialized with ToArray inside the using block, so IsAuthorized
                 // is called while the security service is still open.
                 IEnumerable<string> authorizedOperationNames = from SecurableOperation operation
-                                                                   in list
+                                                                   in requestedOperations
                                                                where service.IsAuthorized(ClientCredentials,
                                                                                           operation,
                                                                                           SecurableOperationPermission.Execute)
