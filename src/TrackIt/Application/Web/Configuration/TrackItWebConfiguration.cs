@@ -25,16 +25,16 @@ namespace TrackIt.Application.Web.Configuration
 		public TrackItWebConfiguration()
 			: base(ConfigurationLocatorKey)
 		{
-			var database = ComponentRootSection.GetSubsection(TechnicianWindowsAuthenticationSectionName);
-			var autoLoginEnabledParameter = database.GetStringParameter(AutoLoginEnabledNodeName);
+			var windowsAuthenticationSection = ComponentRootSection.GetSubsection(TechnicianWindowsAuthenticationSectionName);
+			var autoLoginEnabledParameter = windowsAuthenticationSection.GetStringParameter(AutoLoginEnabledNodeName);
 			// A missing parameter means false. Any casing of "True" is accepted, so "true" and
 			// "TRUE" both enable it.
 			IsAutoLoginEnabled = (autoLoginEnabledParameter != null) && String.Compare(autoLoginEnabledParameter.Value, bool.TrueString, true) == 0;
-			var passThroughEnabledParameter = database.GetStringParameter(PassThroughEnabledNoderName);
+			var passThroughEnabledParameter = windowsAuthenticationSection.GetStringParameter(PassThroughEnabledNoderName);
 			IsPassThroughEnabled = (passThroughEnabledParameter != null) && String.Compare(passThroughEnabledParameter.Value, bool.TrueString, true) == 0;
 			// Unlike the two switches, this has no null guard. The passThroughDomain parameter has
 			// to be present.
-			PassThroughDomain = database.GetStringParameter(PassThroughDomainNodeName).Value;
+			PassThroughDomain = windowsAuthenticationSection.GetStringParameter(PassThroughDomainNodeName).Value;
 
 			_customLinks = new List<CustomLink>();
 			// A link is kept only when visible is "true" in any casing and both url and text are
