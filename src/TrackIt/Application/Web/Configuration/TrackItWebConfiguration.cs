@@ -15,7 +15,7 @@ namespace TrackIt.Application.Web.Configuration
 		private const string TechnicianWindowsAuthenticationSectionName = "TechnicianWindowsAuthentication";
 		private const string CustomLinksSectionName = "CustomLinks";
 		private const string AutoLoginEnabledNodeName = "autoLoginEnabled";
-		private const string PassThroughEnabledNoderName = "passThroughEnabled";
+		private const string PassThroughEnabledNodeName = "passThroughEnabled";
 		private const string PassThroughDomainNodeName = "passThroughDomain";
 		private const string UrlAttributeName = "url";
 		private const string TextAttributeName = "text";
@@ -30,7 +30,7 @@ namespace TrackIt.Application.Web.Configuration
 			// A missing parameter means false. Any casing of "True" is accepted, so "true" and
 			// "TRUE" both enable it.
 			IsAutoLoginEnabled = (autoLoginEnabledParameter != null) && String.Compare(autoLoginEnabledParameter.Value, bool.TrueString, true) == 0;
-			var passThroughEnabledParameter = windowsAuthenticationSection.GetStringParameter(PassThroughEnabledNoderName);
+			var passThroughEnabledParameter = windowsAuthenticationSection.GetStringParameter(PassThroughEnabledNodeName);
 			IsPassThroughEnabled = (passThroughEnabledParameter != null) && String.Compare(passThroughEnabledParameter.Value, bool.TrueString, true) == 0;
 			// Unlike the two switches, this has no null guard. The passThroughDomain parameter has
 			// to be present.
