@@ -32,10 +32,10 @@ namespace TrackIt.Utility.Common.Reporting
                 return (bool)value ? _yes : _no;
             }
             var text = Convert.ToString(value, CultureInfo.InvariantCulture).Trim();
-            bool flag;
-            if (bool.TryParse(text, out flag))
+            bool isTrue;
+            if (bool.TryParse(text, out isTrue))
             {
-                return flag ? _yes : _no;
+                return isTrue ? _yes : _no;
             }
             decimal number;
             if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out number))
