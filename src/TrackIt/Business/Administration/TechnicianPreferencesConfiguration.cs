@@ -25,12 +25,12 @@ namespace TrackIt.Business.Administration
         {
             get
             {
-                var preferences = Read((db, technician) => db.Get<TechnicianPreferences>(technician.Id));
+                var preferences = WithTechnician((db, technician) => db.Get<TechnicianPreferences>(technician.Id));
                 return preferences != null && preferences.SurveyPrompted;
             }
             set
             {
-                Read<object>((db, technician) =>
+                WithTechnician<object>((db, technician) =>
                 {
                     var preferences = db.Get<TechnicianPreferences>(technician.Id) ?? new TechnicianPreferences { Id = technician.Id };
                     preferences.SurveyPrompted = value;
@@ -40,7 +40,7 @@ namespace TrackIt.Business.Administration
             }
         }
 
-        private T Read<T>(Func<DBSession, Technician, T> action) where T : class
+        private T WithTechnician<T>(Func<DBSession, Technician, T> action) where T : class
         {
             var db = DBSession.OpenNew(null);
             try
