@@ -111,8 +111,8 @@ namespace CrystalDecisions.CrystalReports.Engine
             {
                 return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             }
-            var name = value.GetType().GetProperty("Name") ?? value.GetType().GetProperty("FullName");
-            return name != null ? Convert.ToString(name.GetValue(value, null)) : value.ToString();
+            var nameProperty = value.GetType().GetProperty("Name") ?? value.GetType().GetProperty("FullName");
+            return nameProperty != null ? Convert.ToString(nameProperty.GetValue(value, null)) : value.ToString();
         }
 
         private static string WritePdf(List<string> lines)
