@@ -14,9 +14,6 @@ namespace TrackIt.Core.Configuration
         }
 
         /// <summary>
-        /// Gets the locator of a technician's preferences section.
-        /// </summary>
-        /// <summary>
         /// Gets the locator of a component's settings for one host, "{key}.{host}".
         /// </summary>
         public static ConfigurationLocator GetRampConfigurationLocator(string key, string host)
@@ -24,6 +21,9 @@ namespace TrackIt.Core.Configuration
             return new ConfigurationLocator(key + "." + host);
         }
 
+        /// <summary>
+        /// Gets the locator of a technician's preferences section.
+        /// </summary>
         public static ConfigurationLocator GetTechnicianPreferencesLocator(string login)
         {
             return new ConfigurationLocator("TechnicianPreferences." + login);

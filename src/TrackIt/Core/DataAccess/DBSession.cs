@@ -127,8 +127,7 @@ namespace TrackIt.Core.DataAccess
         }
 
         /// <summary>
-        /// Undoes the open transaction and forgets the loaded objects, whose state may no longer
-        /// be the stored one.
+        /// Undoes the open transaction.
         /// </summary>
         public void RollbackTransaction()
         {

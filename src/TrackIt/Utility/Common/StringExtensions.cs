@@ -14,9 +14,6 @@ namespace TrackIt.Utility.Common
         }
 
         /// <summary>
-        /// Makes every line break "\r\n"; null stays null.
-        /// </summary>
-        /// <summary>
         /// Gets the text cut to the length, at a word break within the tolerance, with the suffix.
         /// </summary>
         public static string Shorten(this string text, int maxLength, int wordTolerance, string suffix)
@@ -24,6 +21,9 @@ namespace TrackIt.Utility.Common
             return StringUtility.Shorten(text, maxLength, wordTolerance, suffix);
         }
 
+        /// <summary>
+        /// Makes every line break "\r\n"; null stays null.
+        /// </summary>
         public static string NormalizeLineBreaks(this string text)
         {
             return text == null ? null : text.Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", "\r\n");

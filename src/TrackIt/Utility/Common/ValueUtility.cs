@@ -8,9 +8,6 @@ namespace TrackIt.Utility.Common
     public static class ValueUtility
     {
         /// <summary>
-        /// Throws <see cref="ArgumentNullException"/> when the value is null.
-        /// </summary>
-        /// <summary>
         /// Gets whether the text is neither null nor empty.
         /// </summary>
         public static bool IsNotEmptyOrNullString(string value)
@@ -18,6 +15,9 @@ namespace TrackIt.Utility.Common
             return !string.IsNullOrEmpty(value);
         }
 
+        /// <summary>
+        /// Throws <see cref="ArgumentNullException"/> when the value is null.
+        /// </summary>
         public static void AssertNotNullObject(string name, object value)
         {
             if (value == null)
