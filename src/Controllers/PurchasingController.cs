@@ -68,10 +68,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.GetPurchaseOrderPreviewNote, new object[]
-				{
-					id
-				});
+				throw new JsonActionException(ex, PurchasingWebErrorCode.GetPurchaseOrderPreviewNote, id);
 			}
 			return result;
 		}
@@ -91,10 +88,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				html = base.BuildErrorHtmlReport(ex, PurchasingWebErrorCode.PrintPurchaseOrder, new object[]
-				{
-					idCollection
-				});
+				html = base.BuildErrorHtmlReport(ex, PurchasingWebErrorCode.PrintPurchaseOrder, idCollection);
 			}
 			return base.Content(html);
 		}
@@ -106,25 +100,22 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			JsonResult result;
 			try
 			{
-				DBSession dBSession = DBSession.OpenNew(base.ClientCredentials);
-				using (DBSession dBSession2 = dBSession.Connect())
+				DBSession orderSession = DBSession.OpenNew(base.ClientCredentials);
+				using (orderSession.Connect())
 				using (Purchasing purchasingManager = PurchasingFactory.GetInstance(base.ClientCredentials))
 				{
-					PurchaseOrder purchaseOrder = purchasingManager.GetPurchaseOrder(dBSession, id, true);
+					PurchaseOrder purchaseOrder = purchasingManager.GetPurchaseOrder(orderSession, id, true);
 					PurchaseOrderDTO purchaseOrderDTO = new PurchaseOrderDTO(purchaseOrder, base.ClientCredentials);
 					// The session opened above stays with the order after this request ends. Later
 					// calls such as AddPurchaseOrderLineItem reach it through the guid, and
 					// UnlockPurchaseOrder drops it.
-					this.Service.StoreConnectedPurchaseOrder(purchaseOrderDTO.Guid, new ConnectedPurchaseOrder(dBSession, purchaseOrder));
+					this.Service.StoreConnectedPurchaseOrder(purchaseOrderDTO.Guid, new ConnectedPurchaseOrder(orderSession, purchaseOrder));
 					result = base.JsonSuccessResult(purchaseOrderDTO);
 				}
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.OpenPurchaseOrder, new object[]
-				{
-					id
-				});
+				throw new JsonActionException(ex, PurchasingWebErrorCode.OpenPurchaseOrder, id);
 			}
 			return result;
 		}
@@ -132,7 +123,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 		[RequiresDBSession]
 		public JsonResult UnlockPurchaseOrder(Guid guid)
 		{
-			Exception ex = null;
+			Exception unhandledException = null;
 			JsonResult result;
 			try
 			{
@@ -149,23 +140,16 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 						// false result from the manager becomes an unlock error.
 						if (purchaseOrder.WasLocked && !purchasingManager.UnlockPurchaseOrder(base.DatabaseSession, purchaseOrder))
 						{
-							throw new HelpDeskException(DataAccessErrorCode.EntityUnlockError, new object[]
-							{
-								"PurchaseOrder",
-								purchaseOrder.Id
-							});
+							throw new HelpDeskException(DataAccessErrorCode.EntityUnlockError, "PurchaseOrder", purchaseOrder.Id);
 						}
 					}
 				}
 				result = base.JsonSuccessResult();
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ex = new JsonActionException(ex2, PurchasingWebErrorCode.UnlockPurchaseOrder, new object[]
-				{
-					guid
-				});
-				throw ex;
+				unhandledException = new JsonActionException(ex, PurchasingWebErrorCode.UnlockPurchaseOrder, guid);
+				throw unhandledException;
 			}
 			finally
 			{
@@ -176,19 +160,16 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 					this.Service.RemoveConnectedPurchaseOrder(guid);
 					base.AttachmentService.ClearPendingAttachments(guid, BaseAttachmentType.PurchaseOrderAttachment);
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
-					JsonActionException ex4 = new JsonActionException(ex3, HelpDeskWebErrorCode.ClearPendingAttachments, new object[]
-					{
-						guid
-					});
+					JsonActionException cleanupException = new JsonActionException(ex, HelpDeskWebErrorCode.ClearPendingAttachments, guid);
 					// A cleanup error is thrown only when the unlock itself succeeded. Otherwise
 					// it is just logged, so the unlock error is the one the client sees.
-					if (ex == null)
+					if (unhandledException == null)
 					{
-						throw ex4;
+						throw cleanupException;
 					}
-					Log.Error(ex4);
+					Log.Error(cleanupException);
 				}
 			}
 			return result;
@@ -198,8 +179,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 		{
 			// A received date means the whole order is received at once. Without one, only the
 			// per-line counts entered so far are received.
-			bool hasValue = purchaseOrder.ReceivedDate.HasValue;
-			if (hasValue)
+			if (purchaseOrder.ReceivedDate.HasValue)
 			{
 				this.ReceiveAllItems(dbSession, purchaseOrder);
 			}
@@ -213,9 +193,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 		{
 			// Counts are cleared before everything is received, so no partial count stays pending
 			// on a line item afterwards.
-			foreach (LineItem current in purchaseOrder.LineItems)
+			foreach (LineItem lineItem in purchaseOrder.LineItems)
 			{
-				current.CurrentItemReceiveCount = 0;
+				lineItem.CurrentItemReceiveCount = 0;
 			}
 			using (Purchasing purchasingManager = PurchasingFactory.GetInstance(base.ClientCredentials))
 			{
@@ -227,15 +207,15 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 		{
 			using (Purchasing purchasingManager = PurchasingFactory.GetInstance(base.ClientCredentials))
 			{
-				foreach (LineItem current in purchaseOrder.LineItems)
+				foreach (LineItem lineItem in purchaseOrder.LineItems)
 				{
-					if (current.CurrentItemReceiveCount > 0)
+					if (lineItem.CurrentItemReceiveCount > 0)
 					{
-						purchasingManager.Receive(dbSession, current, current.CurrentItemReceiveCount);
+						purchasingManager.Receive(dbSession, lineItem, lineItem.CurrentItemReceiveCount);
 						// The count is reset after each receive, so a later commit does not
 						// receive the same quantity again. Lines with a zero or negative count are
 						// skipped.
-						current.CurrentItemReceiveCount = 0;
+						lineItem.CurrentItemReceiveCount = 0;
 					}
 				}
 			}
@@ -247,21 +227,21 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			JsonResult result;
 			try
 			{
-				DBSession dBSession = DBSession.OpenNew(base.ClientCredentials);
-				using (DBSession dBSession2 = dBSession.Connect())
+				DBSession orderSession = DBSession.OpenNew(base.ClientCredentials);
+				using (orderSession.Connect())
 				using (Purchasing purchasingManager = PurchasingFactory.GetInstance(base.ClientCredentials))
 				{
 					// A new order gets its own session as well and is kept by guid like an opened
 					// one.
-					PurchaseOrder purchaseOrder = purchasingManager.BuildPurchaseOrder(dBSession, true);
+					PurchaseOrder purchaseOrder = purchasingManager.BuildPurchaseOrder(orderSession, true);
 					PurchaseOrderDTO purchaseOrderDTO = new PurchaseOrderDTO(purchaseOrder, base.ClientCredentials);
-					this.Service.StoreConnectedPurchaseOrder(purchaseOrderDTO.Guid, new ConnectedPurchaseOrder(dBSession, purchaseOrder));
+					this.Service.StoreConnectedPurchaseOrder(purchaseOrderDTO.Guid, new ConnectedPurchaseOrder(orderSession, purchaseOrder));
 					result = base.JsonSuccessResult(purchaseOrderDTO);
 				}
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.NewPurchaseOrder, new object[0]);
+				throw new JsonActionException(ex, PurchasingWebErrorCode.NewPurchaseOrder);
 			}
 			return result;
 		}
@@ -290,7 +270,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.ValidatePurchaseOrderNumber, new object[0]);
+				throw new JsonActionException(ex, PurchasingWebErrorCode.ValidatePurchaseOrderNumber);
 			}
 			return result;
 		}
@@ -311,10 +291,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.OpenLineItem, new object[]
-				{
-					id
-				});
+				throw new JsonActionException(ex, PurchasingWebErrorCode.OpenLineItem, id);
 			}
 			return result;
 		}
@@ -358,7 +335,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.DeletePurchaseOrders, new object[0]);
+				throw new JsonActionException(ex, PurchasingWebErrorCode.DeletePurchaseOrders);
 			}
 			return result;
 		}
@@ -393,7 +370,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.CopyPurchaseOrder, new object[0]);
+				throw new JsonActionException(ex, PurchasingWebErrorCode.CopyPurchaseOrder);
 			}
 			return result;
 		}
@@ -406,19 +383,17 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			try
 			{
 				PurchaseOrder purchaseOrder = this.Service.GetPurchaseOrder(guid);
-				DBSession dBSession;
-				base.DatabaseSession = (dBSession = base.DatabaseSession.Connect());
-				using (dBSession)
+				using (base.DatabaseSession = base.DatabaseSession.Connect())
 				{
-					string address = TechnicianDAO.Instance().Convert(base.DatabaseSession, base.TechnicianInfo).Email.Address;
-					string text = string.Empty;
+					string fromAddress = TechnicianDAO.Instance().Convert(base.DatabaseSession, base.TechnicianInfo).Email.Address;
+					string toAddress = string.Empty;
 					// With no name given, or no user found by that name, the To address stays
 					// empty and the e-mail is still prepared.
 					if (requestorFullName != null)
 					{
 						try
 						{
-							text = UserDAO.Instance().GetByFullName(base.DatabaseSession, requestorFullName).Email.Address;
+							toAddress = UserDAO.Instance().GetByFullName(base.DatabaseSession, requestorFullName).Email.Address;
 						}
 						catch (ObjectNotFoundException)
 						{
@@ -429,12 +404,12 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 					{
 						// Only the subject of the built message is used here. The addresses come
 						// from the lookups above.
-						message = purchasingManager.BuildPurchaseOrderEmail(purchaseOrder, text);
+						message = purchasingManager.BuildPurchaseOrderEmail(purchaseOrder, toAddress);
 					}
 					EmailDTO emailDTO = new EmailDTO
 					{
-						FromAddress = address,
-						ToAddress = text,
+						FromAddress = fromAddress,
+						ToAddress = toAddress,
 						Subject = message.Subject
 					};
 					// The PDF is attached under the e-mail's own guid, not the order's guid, so it
@@ -445,7 +420,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.NewRequestorEmail, new object[0]);
+				throw new JsonActionException(ex, PurchasingWebErrorCode.NewRequestorEmail);
 			}
 			return result;
 		}
@@ -458,18 +433,16 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			try
 			{
 				PurchaseOrder purchaseOrder = this.Service.GetPurchaseOrder(guid);
-				DBSession dBSession;
-				base.DatabaseSession = (dBSession = base.DatabaseSession.Connect());
-				using (dBSession)
+				using (base.DatabaseSession = base.DatabaseSession.Connect())
 				{
-					string address = TechnicianDAO.Instance().Convert(base.DatabaseSession, base.TechnicianInfo).Email.Address;
-					string text = string.Empty;
+					string fromAddress = TechnicianDAO.Instance().Convert(base.DatabaseSession, base.TechnicianInfo).Email.Address;
+					string toAddress = string.Empty;
 					// With no vendor name, or no vendor found, the To address stays empty.
 					if (vendorName != null)
 					{
 						try
 						{
-							text = VendorDAO.Instance().Get(base.DatabaseSession, vendorName).ContactInfo.Email.Address;
+							toAddress = VendorDAO.Instance().Get(base.DatabaseSession, vendorName).ContactInfo.Email.Address;
 						}
 						catch (ObjectNotFoundException)
 						{
@@ -478,13 +451,13 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 					// The comment is cut to 30 characters before it goes into the subject. The
 					// localized label is a format string that takes the order number as {0} and
 					// this short comment as {1}.
-					string text2 = StringUtility.Shorten(purchaseOrder.Comment, 30, 1, "...");
+					string shortComment = StringUtility.Shorten(purchaseOrder.Comment, 30, 1, "...");
 					string labelLocalized = base.Localizer.GetLabelLocalized(9234);
-					string subject = string.Format(labelLocalized, purchaseOrder.Number, text2);
+					string subject = string.Format(labelLocalized, purchaseOrder.Number, shortComment);
 					EmailDTO emailDTO = new EmailDTO
 					{
-						FromAddress = address,
-						ToAddress = text,
+						FromAddress = fromAddress,
+						ToAddress = toAddress,
 						Subject = subject
 					};
 					this.GenerateAndAttachPurchaseOrderReport(id, emailDTO.Guid);
@@ -493,7 +466,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.NewVendorEmail, new object[0]);
+				throw new JsonActionException(ex, PurchasingWebErrorCode.NewVendorEmail);
 			}
 			return result;
 		}
@@ -518,31 +491,25 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 					// null afterwards is sent to the client as 0.
 					purchasingManager.CalculateTotal(purchaseOrder);
 				}
-				double? num = purchaseOrder.BillingInformation.SubTotal;
-				double value = num.HasValue ? num.GetValueOrDefault() : 0.0;
-				double? shippingCost = purchaseOrder.BillingInformation.ShippingCost;
-				double value2 = shippingCost.HasValue ? shippingCost.GetValueOrDefault() : 0.0;
-				double? taxRate = purchaseOrder.BillingInformation.TaxRate;
-				double value3 = taxRate.HasValue ? taxRate.GetValueOrDefault() : 0.0;
-				double? salesTax = purchaseOrder.BillingInformation.SalesTax;
-				double value4 = salesTax.HasValue ? salesTax.GetValueOrDefault() : 0.0;
-				double? priceAdjustment = purchaseOrder.BillingInformation.PriceAdjustment;
-				double value5 = priceAdjustment.HasValue ? priceAdjustment.GetValueOrDefault() : 0.0;
-				num = purchaseOrder.BillingInformation.Total;
-				double value6 = num.HasValue ? num.GetValueOrDefault() : 0.0;
+				double subTotal = purchaseOrder.BillingInformation.SubTotal.GetValueOrDefault();
+				double shippingCost = purchaseOrder.BillingInformation.ShippingCost.GetValueOrDefault();
+				double taxRate = purchaseOrder.BillingInformation.TaxRate.GetValueOrDefault();
+				double salesTax = purchaseOrder.BillingInformation.SalesTax.GetValueOrDefault();
+				double priceAdjustment = purchaseOrder.BillingInformation.PriceAdjustment.GetValueOrDefault();
+				double total = purchaseOrder.BillingInformation.Total.GetValueOrDefault();
 				result = base.JsonSuccessResult(new
 				{
-					SubTotal = value,
-					ShippingCost = value2,
-					TaxRate = value3,
-					SalesTax = value4,
-					PriceAdjustment = value5,
-					Total = value6
+					SubTotal = subTotal,
+					ShippingCost = shippingCost,
+					TaxRate = taxRate,
+					SalesTax = salesTax,
+					PriceAdjustment = priceAdjustment,
+					Total = total
 				});
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.SaveLineItem, new object[0]);
+				throw new JsonActionException(ex, PurchasingWebErrorCode.SaveLineItem);
 			}
 			return result;
 		}
@@ -561,10 +528,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.DeleteLineItem, new object[]
-				{
-					id
-				});
+				throw new JsonActionException(ex, PurchasingWebErrorCode.DeleteLineItem, id);
 			}
 			return result;
 		}
@@ -609,7 +573,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.AddLineItem, new object[0]);
+				throw new JsonActionException(ex, PurchasingWebErrorCode.AddLineItem);
 			}
 			return result;
 		}
@@ -625,38 +589,35 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 				PurchaseOrder purchaseOrder = connectedPurchaseOrder.Object;
 				// Null inputs are stored as 0, so totals never compute from a missing shipping
 				// cost, tax rate or adjustment.
-				purchaseOrder.BillingInformation.ShippingCost = new double? (shippingCost.HasValue ? shippingCost.GetValueOrDefault() : 0.0);
-				purchaseOrder.BillingInformation.TaxRate = new double? (taxRate.HasValue ? taxRate.GetValueOrDefault() : 0.0);
-				purchaseOrder.BillingInformation.PriceAdjustment = new double? (priceAdjustment.HasValue ? priceAdjustment.GetValueOrDefault() : 0.0);
+				purchaseOrder.BillingInformation.ShippingCost = shippingCost ?? 0.0;
+				purchaseOrder.BillingInformation.TaxRate = taxRate ?? 0.0;
+				purchaseOrder.BillingInformation.PriceAdjustment = priceAdjustment ?? 0.0;
 				using (Purchasing purchasingManager = PurchasingFactory.GetInstance(base.ClientCredentials))
 				{
 					purchasingManager.CalculateTotal(purchaseOrder);
 				}
-				double? num = purchaseOrder.BillingInformation.SubTotal;
-				double value = num.HasValue ? num.GetValueOrDefault() : 0.0;
+				double subTotal = purchaseOrder.BillingInformation.SubTotal.GetValueOrDefault();
 				double? newShippingCost = purchaseOrder.BillingInformation.ShippingCost;
-				double? num2 = purchaseOrder.BillingInformation.TaxRate;
-				double? num3 = purchaseOrder.BillingInformation.SalesTax;
-				double value2 = num3.HasValue ? num3.GetValueOrDefault() : 0.0;
-				num3 = purchaseOrder.BillingInformation.PriceAdjustment;
-				num = purchaseOrder.BillingInformation.Total;
-				double value3 = num.HasValue ? num.GetValueOrDefault() : 0.0;
+				double? newTaxRate = purchaseOrder.BillingInformation.TaxRate;
+				double salesTax = purchaseOrder.BillingInformation.SalesTax.GetValueOrDefault();
+				double? newPriceAdjustment = purchaseOrder.BillingInformation.PriceAdjustment;
+				double total = purchaseOrder.BillingInformation.Total.GetValueOrDefault();
 				// Unlike SavePurchaseOrderLineItem, shipping cost, tax rate and adjustment are
 				// returned as stored, still nullable. Subtotal, sales tax and total fall back to
 				// 0.
 				result = base.JsonSuccessResult(new
 				{
-					SubTotal = value,
+					SubTotal = subTotal,
 					ShippingCost = newShippingCost,
-					TaxRate = num2,
-					SalesTax = value2,
-					PriceAdjustment = num3,
-					Total = value3
+					TaxRate = newTaxRate,
+					SalesTax = salesTax,
+					PriceAdjustment = newPriceAdjustment,
+					Total = total
 				});
 			}
 			catch (Exception ex)
 			{
-				throw new JsonActionException(ex, PurchasingWebErrorCode.HandleCostChanged, new object[0]);
+				throw new JsonActionException(ex, PurchasingWebErrorCode.HandleCostChanged);
 			}
 			return result;
 		}
@@ -681,8 +642,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			string result = string.Empty;
 			if (taxRate.HasValue)
 			{
-				double? num = taxRate;
-				result = string.Format("{0:0.000}", num);
+				result = string.Format("{0:0.000}", taxRate);
 			}
 			return result;
 		}
@@ -695,9 +655,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			// creator and modifier at the same time.
 			using (Stream stream = reportControllerService.CreateReport("PO_po.rpt", "PURCHASE.ID", ExportFormatType.PortableDocFormat, purchaseOrderId))
 			{
-				byte[] array = TrackItController.ReadFromStream(stream);
+				byte[] reportContent = TrackItController.ReadFromStream(stream);
 				DateTime now = DateTime.Now;
-				base.AttachmentService.Add(BaseAttachmentType.PurchaseOrderAttachment, emailGuid, new AttachmentDTO(BaseAttachmentType.PurchaseOrderAttachment, "PO.pdf", (long)array.Length, base.ClientCredentials.PrincipalName, now, base.ClientCredentials.PrincipalName, now), array);
+				base.AttachmentService.Add(BaseAttachmentType.PurchaseOrderAttachment, emailGuid, new AttachmentDTO(BaseAttachmentType.PurchaseOrderAttachment, "PO.pdf", reportContent.Length, base.ClientCredentials.PrincipalName, now, base.ClientCredentials.PrincipalName, now), reportContent);
 			}
 		}
 	}
