@@ -164,7 +164,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             try
             {
-                var libraryItemDTO = Json.Decode<LibraryItemDTO>((string)this.Request["libraryItemDTO"]);
+                var libraryItemDTO = Json.Decode<LibraryItemDTO>(this.Request["libraryItemDTO"]);
                 using (var library = LibraryFactory.GetInstance(ClientCredentials))
                 {
                     var existingItem = Service.GetConnectedLibraryItem(libraryItemDTO.Guid);
@@ -395,10 +395,10 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             {
                 var connectedLibraryItem = Service.GetConnectedLibraryItem(guid);
                 var resourceAllocation = connectedLibraryItem.Object;
-                var checkOutDeserialize = GetRequestParam<string>(Request, "checkOutDate", null);
+                var checkOutDateJson = GetRequestParam<string>(Request, "checkOutDate", null);
                 var serializer = new JavaScriptSerializer();
                 // The posted date is JSON and may be null, which clears the check out date.
-                var checkOutDate = serializer.Deserialize<DateTime?>(checkOutDeserialize);
+                var checkOutDate = serializer.Deserialize<DateTime?>(checkOutDateJson);
                 var db = connectedLibraryItem.DBSession;
                 var libraryItemDTO = new LibraryItemDTO(db, resourceAllocation);
                 // The DTO is snapshotted before the change so only the fields that differ
