@@ -130,7 +130,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                htmlReport = BuildErrorHtmlReport(new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.GetPreview, id));
+                htmlReport = BuildErrorHtmlReport(new JsonActionException(exception, SolutionWebErrorCode.GetPreview, id));
             }
 
             return Content(htmlReport);
@@ -190,7 +190,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.Get);
+                throw new JsonActionException(exception, SolutionWebErrorCode.Get);
             }
         }
 
@@ -208,7 +208,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                htmlReport = BuildErrorHtmlReport(exception, (ErrorCode)SolutionWebErrorCode.PrintSolution, id);
+                htmlReport = BuildErrorHtmlReport(exception, SolutionWebErrorCode.PrintSolution, id);
             }
 
             return Content(htmlReport);
@@ -234,7 +234,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.NewTopic);
+                throw new JsonActionException(exception, SolutionWebErrorCode.NewTopic);
             }
         }
 
@@ -258,7 +258,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.OpenTopic);
+                throw new JsonActionException(exception, SolutionWebErrorCode.OpenTopic);
             }
         }
 
@@ -332,7 +332,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.SaveTopic);
+                throw new JsonActionException(exception, SolutionWebErrorCode.SaveTopic);
             }
         }
 
@@ -356,7 +356,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.UnlockTopic);
+                throw new JsonActionException(exception, SolutionWebErrorCode.UnlockTopic);
             }
         }
 
@@ -401,7 +401,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             {
                 // The exception is kept so the finally block can tell whether an error is already
                 // propagating.
-                unhandledException = new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.UnlockSolution);
+                unhandledException = new JsonActionException(exception, SolutionWebErrorCode.UnlockSolution);
                 throw unhandledException;
             }
             finally
@@ -412,7 +412,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                 }
                 catch(Exception exception) 
                 {
-                    var jsonActionException = new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.ClearPendingAttachments, guid);
+                    var jsonActionException = new JsonActionException(exception, SolutionWebErrorCode.ClearPendingAttachments, guid);
                     // A cleanup failure is thrown only when the main path succeeded. Otherwise it
                     // is logged so it does not hide the original exception.
                     if(unhandledException == null) throw jsonActionException;
@@ -440,7 +440,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.OpenSolution);
+                throw new JsonActionException(exception, SolutionWebErrorCode.OpenSolution);
             }
         }
 
@@ -470,7 +470,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.OpenSolution);
+                throw new JsonActionException(exception, SolutionWebErrorCode.OpenSolution);
             }
         }
 
@@ -530,7 +530,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.SaveSolution);
+                throw new JsonActionException(exception, SolutionWebErrorCode.SaveSolution);
             }
         }
 
@@ -565,7 +565,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.NewSolution);
+                throw new JsonActionException(exception, SolutionWebErrorCode.NewSolution);
             }
         }
 
@@ -607,7 +607,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.DeleteSolution);
+                throw new JsonActionException(exception, SolutionWebErrorCode.DeleteSolution);
             }
         }
 
@@ -669,7 +669,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.DeleteTopic);
+                throw new JsonActionException(exception, SolutionWebErrorCode.DeleteTopic);
             }
         }
 
@@ -697,7 +697,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                         }
                         catch(HelpDeskException exception)
                         {
-                            if (exception.ErrorCode ==  (ErrorCode)DataAccessErrorCode.EntityLockError)
+                            if (exception.ErrorCode ==  DataAccessErrorCode.EntityLockError)
                             {
                                 base.RollbackTransaction();
                                 lockedBy = exception.GetParameter<string>(2);
@@ -716,7 +716,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.SetSingleSolutionState);
+                throw new JsonActionException(exception, SolutionWebErrorCode.SetSingleSolutionState);
             }
         }
 
@@ -747,7 +747,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
             catch (Exception exception)
             {
-                throw new JsonActionException(exception, (ErrorCode)SolutionWebErrorCode.SetSolutionStateForTopic);
+                throw new JsonActionException(exception, SolutionWebErrorCode.SetSolutionStateForTopic);
             }
         }
 
