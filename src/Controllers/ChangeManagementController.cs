@@ -73,7 +73,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             {
                 // The ids arrive as a JSON string in the "ids" request parameter, and null is the
                 // default when it is absent.
-                requestsForChange = Json.Decode<TrackIt.Core.BOM.IdCollection>(TrackIt.Application.Web.Framework.Mvc.TrackItBaseController.GetRequestParam<string>(Request, "ids", (string)null));
+                requestsForChange = Json.Decode<TrackIt.Core.BOM.IdCollection>(TrackIt.Application.Web.Framework.Mvc.TrackItBaseController.GetRequestParam<string>(Request, "ids", null));
 
                 TrackIt.Application.Web.Base.Controllers.ReportControllerService reportService = new TrackIt.Application.Web.Base.Controllers.ReportControllerService(this);
 
@@ -122,11 +122,11 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             {
                 // Here the business object is created before the connection, the reverse of the
                 // other actions, so the connection is disposed before it.
-                using (ChangeManagement ChangeManagementBusiness = TrackIt.Business.ChangeManagement.ChangeManagementFactory.GetInstance(ClientCredentials))
+                using (ChangeManagement changeManagementBusiness = TrackIt.Business.ChangeManagement.ChangeManagementFactory.GetInstance(ClientCredentials))
                 {
                     using (DBSession newSession = DatabaseSession.Connect())
                     {
-                        RequestForChange requestForChange = ChangeManagementBusiness.GetRequestForChange(DatabaseSession, id);
+                        RequestForChange requestForChange = changeManagementBusiness.GetRequestForChange(DatabaseSession, id);
 
                         RequestForChangeDTO requestForChangeDTO = new RequestForChangeDTO(ClientCredentials, requestForChange, true);
 
