@@ -393,8 +393,8 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
             RequestorName = workOrder.Requestor.User != null ? workOrder.Requestor.User.FullName : workOrder.Requestor.Name;
             RequestorPhoneNumber = workOrder.Requestor.Phone.Number;
             RequestorId = workOrder.Requestor.Id;
-            string smsEmailAddress2;
-            RequestorEmailAddress = workOrder.Requestor.TryGetEmailAddress(out smsEmailAddress2) ? smsEmailAddress2 : String.Empty;
+            string requestorEmailAddress;
+            RequestorEmailAddress = workOrder.Requestor.TryGetEmailAddress(out requestorEmailAddress) ? requestorEmailAddress : String.Empty;
             NotificationCcAddress = workOrder.NotificationCcAddress;
             NotificationBccAddress = workOrder.NotificationBccAddress;
             // A requestor entered only by name is marked with RequestorUserId -1. This tells it
@@ -560,7 +560,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
         private string GetStatusLocalizedName(SecurityCredentials credentials, int statusId)
         {
             string statusName = null;
-            using (var cache = CacheFactory.GetInstance((SecurityCredentials)null))
+            using (var cache = CacheFactory.GetInstance(null))
             {
                 IBOMCollection statuses = cache.GetEntities(CachedEntityType.WorkOrderStatusInfoEntityType, credentials);
                 foreach (WorkOrderStatusInfo status in statuses)
@@ -667,7 +667,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
             // Created, assigned and requestor-entered dates are copied only for a work order that
             // has not been stored yet. For saved work orders these dates cannot be changed from
             // the page.
-            if (workOrder.Id == (int)UndefinedId)
+            if (workOrder.Id == UndefinedId)
             {
                 workOrder.CreatedDate = CreatedDate;
                 workOrder.AssignedDate = AssignedDate;
