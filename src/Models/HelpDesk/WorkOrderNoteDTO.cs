@@ -10,7 +10,6 @@ using TrackIt.Core.BOM.Notification;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Localization;
 using TrackIt.Utility.Common;
-using trackit_messages = TrackIt.Core.BOM.HelpDesk;
 
 namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
 {
@@ -171,7 +170,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
         /// </summary>
         public void UpdateWorkOrderNote(DBSession dbSession, WorkOrderNote note, WorkOrder workOrder = null)
         {
-            if(note.WorkOrderNoteType == trackit_messages.WorkOrderNoteType.EmailMessageNote)
+            if(note.WorkOrderNoteType == WorkOrderNoteType.EmailMessageNote)
             {
                 ValueUtility.AssertNotNullObject("workOrder", workOrder);
             }
@@ -312,7 +311,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
         /// </summary>
         private bool TryTruncateWorkOrderNoteText(WorkOrderNote workOrderNote, out string noteText)
         {
-            var shortenedText = false;
+            var wasShortened = false;
 
             if(String.IsNullOrEmpty(workOrderNote.Text))
             {
@@ -325,14 +324,14 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.HelpDesk
 
                 // Comparing with the trimmed length keeps text that only lost trailing whitespace
                 // from counting as truncated.
-                shortenedText = noteText.Length < workOrderNote.Text.TrimEnd().Length;
+                wasShortened = noteText.Length < workOrderNote.Text.TrimEnd().Length;
 
                 // If text was not shortened, just return full query message
-                if (!shortenedText)
+                if (!wasShortened)
                     noteText = workOrderNote.Text;
             }
 
-            return shortenedText;
+            return wasShortened;
         }
 
         /// <summary>
