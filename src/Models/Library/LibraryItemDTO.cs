@@ -164,7 +164,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Library
             // Make sure to refresh the ResourceAllocation permissions by retrieving the latest 
             // permission state from the database.
 
-            bool canModifyAsset = true;
+            bool canModifyLibraryItem = true;
 
             // Items not yet saved have no stored permission, so they default to modifiable.
             if (libraryItem.Id > 0)
@@ -180,7 +180,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Library
                         using (var library = LibraryFactory.GetInstance(credentials))
                         {
                             var libraryItemPermission = library.GetResourceAllocationPermission(dbSession, libraryItem.Id);
-                            canModifyAsset = libraryItemPermission.CanBeModified;
+                            canModifyLibraryItem = libraryItemPermission.CanBeModified;
                         }
                     }
                 }
@@ -190,7 +190,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Library
                 }
             }
 
-            return canModifyAsset;
+            return canModifyLibraryItem;
         }
 
         /// <summary>
