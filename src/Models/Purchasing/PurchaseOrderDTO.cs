@@ -421,9 +421,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Purchasing
             // The && binds tighter than ||, so a new order (Id 0) is always editable whatever the
             // permissions. A saved order is editable only when it holds the lock (WasLocked or
             // WasAlreadyLockedBySelf) and the user may modify purchase orders.
-            var isAuthorized = (purchaseOrder.Id == 0 || (purchaseOrder.WasLocked || purchaseOrder.WasAlreadyLockedBySelf) && IsAuthorizedForExecution(credentials, PurchasingSecurableOperations.ModifyPurchaseOrder));
+            var isEditable = (purchaseOrder.Id == 0 || (purchaseOrder.WasLocked || purchaseOrder.WasAlreadyLockedBySelf) && IsAuthorizedForExecution(credentials, PurchasingSecurableOperations.ModifyPurchaseOrder));
 
-            this.IsReadOnly = !isAuthorized;
+            this.IsReadOnly = !isEditable;
         }
 
         /// <summary>

@@ -111,7 +111,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Solutions
             {
                 this.TopicId = 0;
                 // A solution with no topic points at the tree root, giving the path "/0".
-                this.TopicNodePath = '/' + (0).ToString();
+                this.TopicNodePath = '/' + SolutionTreeHelper.RootNodeId.ToString();
                 this.TopicDisplayName = string.Empty;
             }
 
@@ -120,10 +120,10 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Solutions
 
             // The && binds tighter than ||, so a new solution is always editable. A saved one
             // needs the lock plus the ModifyWorkOrder permission.
-            var result = (solution.Id == 0 || (solution.WasLocked || solution.WasAlreadyLockedBySelf) &&
+            var isEditable = (solution.Id == 0 || (solution.WasLocked || solution.WasAlreadyLockedBySelf) &&
                 IsAuthorizedForExecution(credentials, HelpDeskSecurableOperations.ModifyWorkOrder));
 
-            this.IsReadOnly = !result;
+            this.IsReadOnly = !isEditable;
             this.Guid = Guid.NewGuid();
             this.AttachmentCount = solution.Attachments.Count;
         }

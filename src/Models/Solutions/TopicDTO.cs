@@ -74,10 +74,10 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Solutions
 
             // The && binds tighter than ||, so a new topic is always editable. A saved one needs
             // the lock plus the ModifyWorkOrder permission.
-            var result = (topic.Id == 0 || (topic.WasLocked ||
+            var isEditable = (topic.Id == 0 || (topic.WasLocked ||
                 topic.WasAlreadyLockedBySelf) && IsAuthorizedForExecution(credentials, HelpDeskSecurableOperations.ModifyWorkOrder));
 
-            this.IsReadOnly = !result;
+            this.IsReadOnly = !isEditable;
         }
 
         public TopicDTO(String name, KnowledgeBaseType parent)
@@ -92,9 +92,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Solutions
             }
             else
             {
-                this.ParentId = 0;
+                this.ParentId = SolutionTreeHelper.RootNodeId;
                 // With no parent the topic sits directly under the root, giving the path "/0".
-                this.ParentNodePath = '/' + (0).ToString();
+                this.ParentNodePath = '/' + SolutionTreeHelper.RootNodeId.ToString();
                 this.ParentDisplayName = string.Empty;
             }
         }
