@@ -148,7 +148,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Library
                 !((libraryItem.Id == 0)
                     || ((libraryItem.WasLocked || libraryItem.WasAlreadyLockedBySelf)
                         && IsAuthorizedForExecution(dbSession.Credentials, LibrarySecurableOperations.Modify)
-                        && this.CanModifyLibrayItem(libraryItem, dbSession.Credentials)));
+                        && this.CanModifyLibraryItem(libraryItem, dbSession.Credentials)));
         }
         
         /// <summary>
@@ -159,7 +159,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Models.Library
         /// <returns>
         /// <c>true</c> if the specified library item can be modified; otherwise, <c>false</c>.
         /// </returns>
-        private bool CanModifyLibrayItem(ResourceAllocation libraryItem, SecurityCredentials credentials)
+        private bool CanModifyLibraryItem(ResourceAllocation libraryItem, SecurityCredentials credentials)
         {
             // Make sure to refresh the ResourceAllocation permissions by retrieving the latest 
             // permission state from the database.
