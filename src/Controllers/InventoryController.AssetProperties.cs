@@ -54,7 +54,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers {
 			} catch (Exception exception) {
 				// Any failure, including a missing asset, is rethrown as a JSON error carrying the
 				// asset id.
-				throw new JsonActionException(exception, (ErrorCode)InventoryWebErrorCode.GetAssetProperties, id);
+				throw new JsonActionException(exception, InventoryWebErrorCode.GetAssetProperties, id);
 			}
 		}
         #endregion Methods

@@ -48,9 +48,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                 {
                     using (Inventory inventory = InventoryFactory.GetInstance(ClientCredentials))
                     {
-                        InstalledSoftware ip = inventory.GetInstalledSoftware(DatabaseSession, id);
+                        InstalledSoftware program = inventory.GetInstalledSoftware(DatabaseSession, id);
 
-                        PrintRecordData card = new PrintRecordData(ip.Id);
+                        PrintRecordData card = new PrintRecordData(program.Id);
 
                         // Fields are added to the card in the order the mobile configuration lists
                         // them, so that order is the order sent to the browser.
@@ -59,16 +59,16 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                         // Each entry is read through dynamic, so its key and isAuto members are
                         // resolved at run time; an entry without them fails here and is reported
                         // through the catch below.
-                        foreach (dynamic key in fields)
+                        foreach (dynamic field in fields)
                         {
-                            PrintRecordProperty field = service.GetProgramPrintRecordProperty(key.key, ip);
+                            PrintRecordProperty recordProperty = service.GetProgramPrintRecordProperty(field.key, program);
 
                             // Auto fields are added only when their value has text; fields that
                             // are not auto are always added, even when empty, so the card keeps
                             // every configured non-auto field.
-                            if (!key.isAuto || !String.IsNullOrWhiteSpace(field.Value))
+                            if (!field.isAuto || !String.IsNullOrWhiteSpace(recordProperty.Value))
                             {
-                                card.Add(field);
+                                card.Add(recordProperty);
                             }
                         }
 
@@ -101,21 +101,21 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                 {
                     using (Inventory inventory = InventoryFactory.GetInstance(ClientCredentials))
                     {
-                        File f = inventory.GetFile(DatabaseSession, id);
+                        File file = inventory.GetFile(DatabaseSession, id);
 
-                        PrintRecordData card = new PrintRecordData(f.Id);
+                        PrintRecordData card = new PrintRecordData(file.Id);
 
                         ArrayList fields = GetMobileConfiguration(false).ViewFileFields;
 
-                        foreach (dynamic key in fields)
+                        foreach (dynamic field in fields)
                         {
-                            PrintRecordProperty field = service.GetFilePrintRecordProperty(key.key, f);
+                            PrintRecordProperty recordProperty = service.GetFilePrintRecordProperty(field.key, file);
 
                             // Same rule as for programs: an empty auto field is dropped, any other
                             // field is kept.
-                            if (!key.isAuto || !String.IsNullOrWhiteSpace(field.Value))
+                            if (!field.isAuto || !String.IsNullOrWhiteSpace(recordProperty.Value))
                             {
-                                card.Add(field);
+                                card.Add(recordProperty);
                             }
                         }
 
