@@ -39,9 +39,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
             try
             {
-                ConnectedAsset guidObjectBundle = Service.GetConnectedAsset(guid);
-                DBSession dbSession = guidObjectBundle.DBSession;
-                Asset asset = guidObjectBundle.Object;
+                ConnectedAsset connectedAsset = Service.GetConnectedAsset(guid);
+                DBSession dbSession = connectedAsset.DBSession;
+                Asset asset = connectedAsset.Object;
 
                 // Only the first audit is searched. Single throws when no value or more than one
                 // value has this id, and the catch below turns that into the endpoint's JSON
@@ -130,9 +130,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             try
             {
-                ConnectedAsset guidObjectBundle = Service.GetConnectedAsset(guid);
-                DBSession dbSession = guidObjectBundle.DBSession;
-                Asset asset = guidObjectBundle.Object;
+                ConnectedAsset connectedAsset = Service.GetConnectedAsset(guid);
+                DBSession dbSession = connectedAsset.DBSession;
+                Asset asset = connectedAsset.Object;
 
                 PropertyValue pv = asset.Audits[0].PropertyValues.Single(p => p.Id == pvId);
 
@@ -170,9 +170,9 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         {
             try
             {
-                ConnectedAsset guidObjectBundle = Service.GetConnectedAsset(guid);
-                DBSession dbSession = guidObjectBundle.DBSession;
-                Asset asset = guidObjectBundle.Object;
+                ConnectedAsset connectedAsset = Service.GetConnectedAsset(guid);
+                DBSession dbSession = connectedAsset.DBSession;
+                Asset asset = connectedAsset.Object;
 
                 PropertyValue pv = asset.Audits[0].PropertyValues.Single(p => p.Id == pvId);
                 // A null parentPvId means no parent. When an id is given, it must match exactly

@@ -122,10 +122,10 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
     private AssetPermission GetAssetPermission(DBSession dbSession, int id)
     {
-      using (var administration = InventoryFactory.GetInstance(this.ClientCredentials))
+      using (var inventory = InventoryFactory.GetInstance(this.ClientCredentials))
       {
         // Ids of zero or below skip the lookup and return null.
-        AssetPermission assetPermission = id > 0 ? administration.GetAssetPermission(dbSession, id) : null;
+        AssetPermission assetPermission = id > 0 ? inventory.GetAssetPermission(dbSession, id) : null;
         if (assetPermission != null)
         {
           // Detached so the permission can outlive this session without further tracking by it.
