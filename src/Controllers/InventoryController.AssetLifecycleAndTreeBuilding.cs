@@ -479,16 +479,16 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         /// </summary>
         private PropertyValue GetCategoryKeyPropertyValue(PropertyCategoryItem pci)
         {
-            PropertyValue pv = null;
-            foreach (PropertyValue pv1 in pci)
+            PropertyValue keyValue = null;
+            foreach (PropertyValue pv in pci)
             {
-                if (pv1.AssetPropertyDefinition.IsPropertyComponentDefinitionKey)
+                if (pv.AssetPropertyDefinition.IsPropertyComponentDefinitionKey)
                 {
-                    pv = pv1;
+                    keyValue = pv;
                     break;
                 }
             }
-            return pv;
+            return keyValue;
         }
 
         private static string GetNodeIconCls(string assetComponentName)
@@ -566,7 +566,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                     base.DatabaseSession, asset.Type.SystemAssetTypeId);
             XmlDocument layout = new XmlDocument();
             layout.LoadXml(hardwareTreeView.Layout);
-            HardwareTreeNode hardwareSettings = new HardwareTreeNode();
+            HardwareTreeNode rootNode = new HardwareTreeNode();
             foreach (AssetComponentDefinition assetComponent in assetComponents)
             {
                 // Only components with no parent start a branch; children are reached through
@@ -576,12 +576,12 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                     string xPath = "XtraTreeListView/" + assetComponent.Name;
                     if (IsTreeItemVisible(layout, xPath))
                     {
-                        BuildTree(hardwareSettings, layout, propertySnapShot, assetComponent, xPath);
+                        BuildTree(rootNode, layout, propertySnapShot, assetComponent, xPath);
                     }
                 }
             }
 
-            return hardwareSettings;
+            return rootNode;
         }
 
         /// <summary>
@@ -704,15 +704,15 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                 var xPathPropertyDefinition = xPath + "/" + propertyDefinition.Description;
                 if (IsTreeItemVisible(layout, xPathPropertyDefinition))
                 {
-                    var pci = propertySnapShot[propertyDefinition.ComponentDefinition.Name];
+                    var category = propertySnapShot[propertyDefinition.ComponentDefinition.Name];
 
-                    foreach (var pci1 in pci)
+                    foreach (var pci in category)
                     {
                         // A property item may lack this description, so it is tested first rather
                         // than letting the indexer fail.
-                        if (pci1.ContainsProperty(propertyDefinition.Description) == false)
+                        if (pci.ContainsProperty(propertyDefinition.Description) == false)
                             continue;
-                        var pv = pci1[propertyDefinition.Description];
+                        var pv = pci[propertyDefinition.Description];
                         if (pv.SystemAssetTypeId == propertyDefinition.ComponentDefinition.SystemAssetTypeId)
                         {
                             var node = new HardwareTreeItem

@@ -291,23 +291,23 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 
         public JsonResult GetMergeRequestProgress(int mergeRequestId)
         {
-            MergeRequestProgress progess = null;
+            MergeRequestProgress progress = null;
             try
             {
                 using (TrackIt.Core.ServiceManagement.ServiceManagement serviceManagement = TrackIt.Core.ServiceManagement.ServiceManagementFactory.GetInstance(base.ClientCredentials))
                 {
-                    progess = serviceManagement.RequestMergeProgress(mergeRequestId);
+                    progress = serviceManagement.RequestMergeProgress(mergeRequestId);
                 }
                 // If the service returns null, the member access throws and the error is reported
                 // as GetMergeRequestProgress.
                 return JsonSuccessResult(new
                 {
-                    fileBeingMerged = progess.FileBeingMerged,
-                    numberOfFilesLeftToMerge = progess.NumberOfFilesLeftToMerge,
-                    filesFailed = progess.FilesFailed,
-                    filesMerged = progess.FilesMerged,
-                    filesSkipped = progess.FilesSkipped,
-                    requestState = progess.RequestState
+                    fileBeingMerged = progress.FileBeingMerged,
+                    numberOfFilesLeftToMerge = progress.NumberOfFilesLeftToMerge,
+                    filesFailed = progress.FilesFailed,
+                    filesMerged = progress.FilesMerged,
+                    filesSkipped = progress.FilesSkipped,
+                    requestState = progress.RequestState
                 });
             }
             catch (Exception ex)
@@ -351,20 +351,20 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
         [CompressAttribute]
         public ContentResult GetMergeLogFileContent(int mergeRequestId)
         {
-            MergeRequestProgress progess = null;
+            MergeRequestProgress progress = null;
             String result = null;
 
             try
             {
                 using (TrackIt.Core.ServiceManagement.ServiceManagement serviceManagement = TrackIt.Core.ServiceManagement.ServiceManagementFactory.GetInstance(base.ClientCredentials))
                 {
-                    progess = serviceManagement.RequestMergeProgress(mergeRequestId);
+                    progress = serviceManagement.RequestMergeProgress(mergeRequestId);
                 }
                 // When the log file does not exist, result stays null and the response has no
                 // content.
-                if (System.IO.File.Exists(progess.LogFile))
+                if (System.IO.File.Exists(progress.LogFile))
                 {
-                    result = System.IO.File.ReadAllText(progess.LogFile);
+                    result = System.IO.File.ReadAllText(progress.LogFile);
                     // Formatting is skipped for an empty file.
                     if (!String.IsNullOrEmpty(result))
                     {
