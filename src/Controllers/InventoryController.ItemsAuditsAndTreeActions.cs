@@ -533,7 +533,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                             if (propertyNode == null)
                             {
                                 propertyNode = new HardwareTreeNode();
-                                propertyNode.name = HttpUtility.HtmlEncode(String.Format(MetadataManager.T2("{0} Properties"), parentNode.name));
+                                propertyNode.name = HttpUtility.HtmlEncode(String.Format(MetadataManager.Translate("{0} Properties"), parentNode.name));
                                 propertyNode.expanded = true;
                                 propertyNode.iconCls = "hd-tree-properties";
                                 propertyNode.isPropertiesNode = true;

@@ -51,7 +51,7 @@ namespace TrackIt.Application.Web.Framework.Common
         /// Translates a text of the program, given in en-US, into the culture of the current
         /// thread through the label that has it; a text no label has is given back as it is.
         /// </summary>
-        public static string T2(string text)
+        public static string Translate(string text)
         {
             return new Localizer(System.Threading.Thread.CurrentThread.CurrentUICulture.Name).GetLabelByDefaultText(text);
         }
