@@ -68,7 +68,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			catch (Exception x)
 			{
 				exception = new JsonActionException(
-					x, InventoryWebErrorCode.UnlockAsset, new object[] { id });
+					x, InventoryWebErrorCode.UnlockAsset, id);
 				throw exception;
 			}
 			finally
@@ -83,7 +83,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 				catch (Exception x)
 				{
 					var exc = new JsonActionException(
-						x, InventoryWebErrorCode.ClearPendingAttachments, new object[] { guid });
+						x, InventoryWebErrorCode.ClearPendingAttachments, guid);
 					// When the try block already failed, that first error is the one the client
 					// gets; a cleanup failure is only logged so it cannot mask it. When the try
 					// block succeeded, the cleanup failure itself is thrown.
@@ -153,7 +153,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception x)
 			{
-				throw new JsonActionException(x, InventoryWebErrorCode.UpdateAssetDepartment, new object[] { newDepartment });
+				throw new JsonActionException(x, InventoryWebErrorCode.UpdateAssetDepartment, newDepartment);
 			}
 		}
 
@@ -203,7 +203,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception x)
 			{
-				throw new JsonActionException(x, InventoryWebErrorCode.UpdateAssetDepartmentNumber, new object[] { newDepartmentNumber });
+				throw new JsonActionException(x, InventoryWebErrorCode.UpdateAssetDepartmentNumber, newDepartmentNumber);
 			}
 		}
 
@@ -221,7 +221,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception x)
 			{
-				throw new JsonActionException(x, InventoryWebErrorCode.UpdateAssetLocation, new object[] { newLocation });
+				throw new JsonActionException(x, InventoryWebErrorCode.UpdateAssetLocation, newLocation);
 			}
 		}
 
@@ -292,7 +292,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception x)
 			{
-				throw new JsonActionException(x, InventoryWebErrorCode.UpdateAssetUser, new object[] { newUserName });
+				throw new JsonActionException(x, InventoryWebErrorCode.UpdateAssetUser, newUserName);
 			}
 		}
 
@@ -474,7 +474,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 			}
 			catch (Exception x)
 			{
-				throw new JsonActionException(x, InventoryWebErrorCode.GetAssetAuditTrail, new object[] { id });
+				throw new JsonActionException(x, InventoryWebErrorCode.GetAssetAuditTrail, id);
 			}
 		}
 

@@ -627,10 +627,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
 		/// </summary>
 		private string FormatCurrency(double? amount)
 		{
-			return string.Format(base.GetSystemCulture(), "{0:C}", new object[]
-			{
-				amount.GetValueOrDefault()
-			});
+			return string.Format(base.GetSystemCulture(), "{0:C}", amount.GetValueOrDefault());
 		}
 
 		/// <summary>
