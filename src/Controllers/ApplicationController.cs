@@ -158,7 +158,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             catch (Exception e)
             {
                 throw new JsonActionException(e,
-                                              (ErrorCode)ApplicationWebErrorCode.GetAnnouncements);
+                                              ApplicationWebErrorCode.GetAnnouncements);
             }
         }
 
@@ -178,7 +178,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             catch (Exception e)
             {
                 throw new JsonActionException(e,
-                                              (ErrorCode)ApplicationWebErrorCode.GetAnnouncements);
+                                              ApplicationWebErrorCode.GetAnnouncements);
             }
         }
 
@@ -232,7 +232,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             catch (Exception e)
             {
                 throw new JsonActionException(e,
-                                              (ErrorCode)ApplicationWebErrorCode.GetAboutBoxInfo);
+                                              ApplicationWebErrorCode.GetAboutBoxInfo);
             }
         }
 
@@ -250,7 +250,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             catch (Exception e)
             {
                 throw new JsonActionException(e,
-                                              (ErrorCode)ApplicationWebErrorCode.GetSupportWebSiteURL);
+                                              ApplicationWebErrorCode.GetSupportWebSiteURL);
             }
         }
         
@@ -287,7 +287,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             catch (Exception e)
             {
                 throw new JsonActionException(e,
-                                              (ErrorCode)ApplicationWebErrorCode.SendEmail);
+                                              ApplicationWebErrorCode.SendEmail);
             }
         }
 
@@ -305,7 +305,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             catch (Exception e)
             {
                 throw new JsonActionException(e,
-                                              (ErrorCode)ApplicationWebErrorCode.ClearEmailAttachments,
+                                              ApplicationWebErrorCode.ClearEmailAttachments,
                                               guid);
             }
         }
