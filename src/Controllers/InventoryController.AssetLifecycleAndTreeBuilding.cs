@@ -534,16 +534,16 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             return nodeIconCls;
         }
 
-        private JsonResult BuildMobileHardwareTree(DBSession ConnectedDatabaseSession, Business.Inventory.Inventory inventory, TrackIt.Core.BOM.Inventory.Asset asset)
+        private JsonResult BuildMobileHardwareTree(DBSession dbSession, Business.Inventory.Inventory inventory, TrackIt.Core.BOM.Inventory.Asset asset)
         {
             using (Administration administration = AdministrationFactory.GetInstance(this.ClientCredentials))
             {
                 // gets systemAssetType of the asset
-                string tvname = CachedAssetTypes.FindAssetTypeById(asset.Type.SystemAssetTypeId).Name;
-                GridView layout = administration.GetDefaultHardwareTreeView(ConnectedDatabaseSession, tvname);
+                string treeViewName = CachedAssetTypes.FindAssetTypeById(asset.Type.SystemAssetTypeId).Name;
+                GridView layout = administration.GetDefaultHardwareTreeView(dbSession, treeViewName);
                 // Takes the first audit in the collection, so the asset must have at least one
                 // audit or the indexer throws.
-                PropertySnapShot propertySnapShot = inventory.GetPropertySnapShot(ConnectedDatabaseSession, asset.Audits[0]);
+                PropertySnapShot propertySnapShot = inventory.GetPropertySnapShot(dbSession, asset.Audits[0]);
                 HardwareTreeNode rootNode = BuildHardwareTree(asset, layout, inventory, propertySnapShot);
                 // Runs after the whole tree is built, so every node and property already exists
                 // when it is reworked.

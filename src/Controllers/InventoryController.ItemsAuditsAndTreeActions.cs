@@ -101,7 +101,7 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
             }
         }
 
-        #region Item Duplicate Serail Number
+        #region Item Duplicate Serial Number
 
         [RequiresDBSessionAttribute]
         [ValidateInput(false)]
