@@ -1761,12 +1761,12 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                 {
                     using (dbSession.Connect())
                     {
-                        DepartmentInfo DepartmentInfo = new DepartmentInfo(department);
-                        DepartmentInfoCollection AllDepartmentInfo = DepartmentDAO.Instance().GetAllInfos(dbSession);
-                        DepartmentNumberInfoCollection AllDepartmentNumberInfo = DepartmentNumberDAO.Instance().GetAllInfos(dbSession);
+                        DepartmentInfo departmentInfo = new DepartmentInfo(department);
+                        DepartmentInfoCollection allDepartmentInfo = DepartmentDAO.Instance().GetAllInfos(dbSession);
+                        DepartmentNumberInfoCollection allDepartmentNumberInfo = DepartmentNumberDAO.Instance().GetAllInfos(dbSession);
                         using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(ClientCredentials))
                         {
-                            helpDesk.HandleWorkOrderDepartmentChanged(dbSession, wo, DepartmentInfo, AllDepartmentInfo, AllDepartmentNumberInfo);
+                            helpDesk.HandleWorkOrderDepartmentChanged(dbSession, wo, departmentInfo, allDepartmentInfo, allDepartmentNumberInfo);
                             workOrderPolicyFields.SetPropertiesFromWorkOrder(wo);
                             workOrderPolicyFields.EventPolicyAndSlaName = helpDesk.GetEventPolicyAndSlaName(dbSession, wo);
                         }
@@ -1803,11 +1803,11 @@ namespace TrackIt.Application.Web.TrackItWeb.Controllers
                     using (dbSession.Connect())
                     {
                         DepartmentNumberInfo departmentNumberInfo = new DepartmentNumberInfo(departmentNumber);
-                        DepartmentInfoCollection AllDepartmentInfo = DepartmentDAO.Instance().GetAllInfos(dbSession);
-                        DepartmentNumberInfoCollection AllDepartmentNumberInfo = DepartmentNumberDAO.Instance().GetAllInfos(dbSession);
+                        DepartmentInfoCollection allDepartmentInfo = DepartmentDAO.Instance().GetAllInfos(dbSession);
+                        DepartmentNumberInfoCollection allDepartmentNumberInfo = DepartmentNumberDAO.Instance().GetAllInfos(dbSession);
                         using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(ClientCredentials))
                         {
-                            helpDesk.HandleWorkOrderDepartmentNumberChanged(dbSession, wo, departmentNumberInfo, AllDepartmentInfo, AllDepartmentNumberInfo);
+                            helpDesk.HandleWorkOrderDepartmentNumberChanged(dbSession, wo, departmentNumberInfo, allDepartmentInfo, allDepartmentNumberInfo);
                             workOrderPolicyFields.SetPropertiesFromWorkOrder(wo);
                             workOrderPolicyFields.EventPolicyAndSlaName = helpDesk.GetEventPolicyAndSlaName(dbSession, wo);
                         }
